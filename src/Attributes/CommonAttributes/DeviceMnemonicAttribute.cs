@@ -1,0 +1,10 @@
+using System;
+
+namespace Ru.RenleRen.Attributes.CommonAttributes
+{
+	[AttributeUsage(AttributeTargets.Field)]
+	public class DeviceMnemonicAttribute: Attribute, INameAttribute
+	{
+		public string Name { get; set; }
+	}
+}

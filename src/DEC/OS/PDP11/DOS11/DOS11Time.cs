@@ -1,0 +1,59 @@
+using System;
+
+using Ru.RenleRen.Helpers;
+using Ru.RenleRen.Support.Interfaces;
+
+namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
+{
+        [Serializable]
+
+        public class DOS11Time
+        {
+                WTime time;
+
+                public DOS11Time(uint value)
+                {
+                        time = Decode(value);
+                }
+                public DOS11Time(IArray<ushort> value, int offset)
+                {
+                        time = Decode(value[offset]);
+                }
+
+                public WTime Time
+                {
+                        get => time;
+                        set => time = value;
+                }
+
+
+                public static WTime Decode(uint w, IInformator informator = null)
+                {
+                        WTime time = new WTime();
+                        UInt16 l = (UInt16)(w / 0x10000);
+                        UInt16 h = (UInt16)(w % 0x10000);
+
+                        int W1 = ((l & 0x7FFF) * 0x8000) + (h & 0x7FFF);
+
+                        UInt32 t = (UInt32)(W1 / 60 / 60 / 60);
+                        time.Hour = t;
+                        W1 -= (int)t * 60 * 60 * 60;
+
+                        t = (UInt32)(W1 / 60 / 60);
+                        time.Minute = t;
+                        W1 -= (int)t * 60 * 60;
+
+                        t = (UInt32)(W1 / 60);
+                        time.Second = t;
+
+                        return time;
+                }
+                public static uint Encode(WTime t)
+                {
+                        return 0;
+                }
+
+                public static explicit operator uint(DOS11Time d) => Encode(d.Time);
+                public static explicit operator DOS11Time(uint b) => new DOS11Time(b);
+        }
+}

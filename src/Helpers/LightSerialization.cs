@@ -1,0 +1,88 @@
+using System.Reflection;
+
+namespace Ru.RenleRen.Helpers;
+
+[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+public class LSerializeAttribute : Attribute
+{
+    public readonly string? MappedName;
+
+    public LSerializeAttribute(string? mappedName = null)
+    {
+        this.MappedName = mappedName;
+    }
+}
+
+public static class LightSerialization
+{
+    public static string[] Serialize(this object obj)
+    {
+        var lines = new List<string>();
+        var members = obj.GetType().GetMembers();
+        foreach (var member in members)
+        {
+            if (GenericHelpers.GetCustomAttribute(member, typeof(LSerializeAttribute)) is LSerializeAttribute attr)
+            {
+                var mappedName = attr.MappedName;
+                if (mappedName.IsNullOrEmpty())
+                {
+                    mappedName = member.Name;
+                }
+
+                var val = obj.GetValue(member);
+                if (member.IsArray())
+                {
+                    Array arr = (Array)val!;
+                    var strVal = string.Empty;
+                    for (var i = 0; i < arr.Length; ++i)
+                    {
+                        var s = arr.GetValue(i)!.ToString();
+                        strVal = strVal + "," + s;
+                    }
+
+                    if (strVal.Length > 0)
+                    {
+                        strVal = strVal[1..strVal.Length];
+                    }
+
+                    lines.Add("" + mappedName + "='" + strVal + "'");
+                }
+                else
+                {
+                    var strVal = val!.ToString();
+                    lines.Add("" + mappedName + "='" + strVal + "'");
+                }
+            }
+        }
+
+        return lines.ToArray();
+    }
+
+    public static T? Deserialize<T>(this string[] lines)
+    {
+        T? retObj = default;
+        var tType = typeof(T);
+        var constructor = typeof(T).GetConstructor(Array.Empty<Type>());
+        if (constructor.IsNotNull())
+        {
+            retObj = (T)constructor.Invoke(Array.Empty<object>());
+            foreach (var line in lines)
+            {
+                var debug = line.Split('=');
+                if (debug.Length == 2)
+                {
+                    var name = debug[0];
+                    var val = debug[1].Trim('\'');
+                    var mems = tType.GetMember(name);
+                    if (mems.Length == 1)
+                    {
+                        var member = mems[0];
+                        retObj!.SetValue(member, val);
+                    }
+                }
+            }
+        }
+
+        return retObj;
+    }
+}
