@@ -120,14 +120,14 @@ namespace Ru.RenleRen.Common.Devices {
               new DEC.FS.PDP11.XXDPFSInfo(Device.TU58) {
                 UFDFirstBlockN = 3, UFDBlocksCount = 16,
                   BitmapFirstBlockN = 19, BitmapsBlocksCount = 4,
-                  MFD1 = 1, MFD2 = 2, BlockSize = 512, BlockCount = 988, PreallocatedBlocks = 51, Interleave = 1,
+                  MFD1 = 1, MFD2 = 2, BlockSize = 512, BlockCount = 512, PreallocatedBlocks = 51, Interleave = 1,
                   BootBlockN = 0,
                   MonitorFirstBlock = 23,
               },
               new DEC.FS.PDP11.DOS11FSInfo(Device.TU58) {
                 UFDFirstBlockN = 3, UFDBlocksCount = 16,
                   BitmapFirstBlockN = 19, BitmapsBlocksCount = 4,
-                  MFD1 = 1, MFD2 = 2, BlockSize = 512, BlockCount = 988, PreallocatedBlocks = 51, Interleave = 1,
+                  MFD1 = 1, MFD2 = 2, BlockSize = 512, BlockCount = 512, PreallocatedBlocks = 51, Interleave = 1,
                   BootBlockN = 0,
                   MonitorFirstBlock = 23,
               },

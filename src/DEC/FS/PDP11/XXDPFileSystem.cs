@@ -110,7 +110,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             DiagDir(stream);
             stream.WriteLine();
 
-            foreach (DOSUfd dir in MFD.Directories.MyCast<DOSUfd>())
+            foreach (UserFilesDirectory dir in MFD.Directories.MyCast<UserFilesDirectory>())
             {
                 if (dir.IsMetaDirectory == false)
                 {
@@ -152,7 +152,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
             if (f.IsContiguous == false)
             {
-                var blk_num = f.BlockList.BlockNums[0];
+                var blk_num = blk_cnt > 0 ? f.BlockList.BlockNums[0] : 0;
                 String entry = $"{fileidx+1,5}  {f.Name,-6}{f.Extension,-3}"                      +
                                $"{f.CreationDateTime.Date.DisplayDate,15}{blk_cnt,11}    "        +
                                $"{OctalConverters.Octal(blk_num, 6)}";

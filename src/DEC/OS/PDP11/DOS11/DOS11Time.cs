@@ -50,7 +50,8 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
                 }
                 public static uint Encode(WTime t)
                 {
-                        return 0;
+                        uint ticks = ((t.Hour * 60 + t.Minute) * 60 + t.Second) * 60;
+                        return (ticks / 0x8000) * 0x10000 + ticks % 0x8000;
                 }
 
                 public static explicit operator uint(DOS11Time d) => Encode(d.Time);

@@ -36,7 +36,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Bitmap pointers
 		/// </summary>
-		[			Map(".BMPTR: .BLKW 70", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
+		[			Map(".BMPTR: .BLKW 70.", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
 		public UInt16[] BitMapPointers;
 
 		static MFD1()
@@ -64,24 +64,10 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		public UInt16 MFD3Link;
 
 		/// <summary>
-		/// Interleave
-		/// DK: - 1
-		/// DX: -16
+		/// Записи UFD по 4 слова: UIC, первый блок UFD, число слов в записи UFD, 0
 		/// </summary>
-		[			Map(".INTRL: .BLKW 1", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
-		public UInt16 Interleave;
-
-		/// <summary>
-		/// Логический номер первого блока второго сегмента битовой карты
-		/// </summary>
-		[			Map(".BMST:  .BLKW 1", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
-		public UInt16 BitMapStartBlockNumber;
-
-		/// <summary>
-		/// Bitmap pointers
-		/// </summary>
-		[			Map(".BMPTR: .BLKW 61", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
-		public UInt16[] BitMapPointers;
+		[			Map(".UFDS:  .BLKW 252.", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
+		public UInt16[] Entries;
 
 		static MFD2()
 		{
@@ -128,7 +114,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Сама битовая карта - слова в битах
 		/// </summary>
-		[			Map(".BMP:  .BLKW 60", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
+		[			Map(".BMP:  .BLKW 60.", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
 		public UInt16[] BitMaps;
 
 		static BitMapSegment()
