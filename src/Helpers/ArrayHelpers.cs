@@ -77,4 +77,15 @@ public static class ArrayHelpers
 
         return true;
     }
+
+    public static void Clear<T>(this T[] arr, T val = default)
+    {
+        Array.Fill(arr, val);
+    }
+
+    // Inject copies src into arr at offset
+    public static void Inject<T>(this T[] arr, int offset, T[] src)
+    {
+        Array.Copy(src, 0, arr, offset, src.Length);
+    }
 }

@@ -85,4 +85,13 @@ public static partial class AttributeHelpers
 
         return ret;
     }
+
+    /// <summary>
+    /// Имя из атрибута A у элемента перечисления; пустая строка, если атрибута нет
+    /// </summary>
+    public static string GetAttribute<A>(this Enum value) where A : Attributes.CommonAttributes.INameAttribute
+    {
+        var memInfo = value.GetType().GetField(value.ToString());
+        return memInfo.IsNotNull() && Attribute.GetCustomAttribute(memInfo, typeof(A)) is A attr ? attr.Name ?? string.Empty : string.Empty;
+    }
 }

@@ -81,3 +81,8 @@ public class WDateTime
         }
     }
 }
+
+public static class DateTimeHelpers
+{
+    public static WDateTime Convert(this DateTime dateTime) => WDateTime.Convert(dateTime);
+}

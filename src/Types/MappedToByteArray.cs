@@ -22,6 +22,7 @@ public class MappedToByteArray
     {
         Bytes = array.Bytes[range];
         Words = array.Words[range, byteOrder];
+        this.array = Bytes;
     }
 
     public MappedToByteArray this [MyRange pRange]
@@ -29,7 +30,8 @@ public class MappedToByteArray
         get => new MappedToByteArray(this, pRange);
         set
         {
-            for (long i = 0; i < array.Length; i++) array[i] = value.Bytes[i];
+            var target = array[pRange];
+            for (long i = 0; i < target.Length; i++) target[i] = value.Bytes[i];
         }
     }
 

@@ -65,8 +65,8 @@ public class SmartArray<T> : IArray<T>
 		get => new SmartArray<T>(this, pRange);
 		set
 		{
-			if (Parent.IsNotNull()) for (long i = 0; i < Length; i++) Parent[MyRange.Start.Value + i] = value[i];
-			else if (Iam.IsNotNull()) for (long i = 0; i < Length; i++) Iam[i] = value[i];
+			var target = new SmartArray<T>(this, pRange);
+			if (Parent.IsNotNull() || Iam.IsNotNull()) for (long i = 0; i < target.Length; i++) target[i] = value[i];
 			else throw new NullReferenceException($"{nameof(SmartArray<T>)}<{typeof(T).Name}>.this[{nameof(MyRange)} pRange].set {nameof(Iam)} is null - check implementation!");
 		}
 	}
@@ -75,8 +75,8 @@ public class SmartArray<T> : IArray<T>
 		get => new SmartArray<T>(this, pRange);
 		set
 		{
-			if (Parent.IsNotNull()) for (long i = 0; i < Length; i++) Parent[MyRange.Start.Value + i] = value[i];
-			else if (Iam.IsNotNull()) for (long i = 0; i < Length; i++) Iam[i] = value[i];
+			var target = new SmartArray<T>(this, pRange);
+			if (Parent.IsNotNull() || Iam.IsNotNull()) for (long i = 0; i < target.Length; i++) target[i] = value[i];
 			else throw new NullReferenceException($"{nameof(SmartArray<T>)}<{typeof(T).Name}>.{nameof(IArray<T>)}.this[{nameof(MyRange)} pRange].set {nameof(Iam)} is null - check implementation!");
 		}
 	}
@@ -165,9 +165,9 @@ public class SmartArray<T> : IArray<T>
 		}
 		else
 		{
-			(start, end) = GetMyBaseRange();
+			(start, end) = Parent is SmartArray<T> sp ? sp.GetMyBaseRange() : (0, Parent.Length);
 			start += MyRange.Start.Value;
-			end -= MyRange.End.Value;
+			end = start + Length;
 		}
 		return (start, end);
 	}

@@ -44,7 +44,7 @@ public class WordSmartArray : IArray<ushort>
 	{
 		Iam = null;
 		Parent = array;
-		MyRange = new MyRange(0, array.Length);
+		MyRange = new MyRange(0, array.Length * 2);
 		this.byteOrder = byteOrder;
 	}
 	public WordSmartArray(WordSmartArray array, MyRange range, ByteOrder byteOrder)
@@ -78,12 +78,8 @@ public class WordSmartArray : IArray<ushort>
 		get => new WordSmartArray(this, pRange, byteOrder);
 		set
 		{
-			if (Parent.IsNotNull()) for (long i = 0; i < Length; i++) Parent[MyRange.Start.Value / 2 + i] = value[i];
-			else if (Iam.IsNotNull()) for (long i = 0; i < (Length + 1) / 2; i++)
-				{
-					if (byteOrder == ByteOrder.BigByteEndian) BytesWordsGenericHelpers.PutBEWord(Iam, i * 2, value[i]);
-					else BytesWordsGenericHelpers.PutLEWord(Iam, i * 2, value[i]);
-				}
+			var target = this[pRange];
+			if (Parent.IsNotNull() || Iam.IsNotNull()) for (long i = 0; i < target.Length; i++) target[i] = value[i];
 			else throw new NullReferenceException("WordSmartArray>.this[MyRange pRange].set Iam is null - check implementation!");
 		}
 	}
@@ -102,7 +98,7 @@ public class WordSmartArray : IArray<ushort>
 	{
 		get
 		{
-			if (Parent.IsNotNull()) return (MyRange.End.Value - MyRange.Start.Value + 1) / 2; 
+			if (Parent.IsNotNull()) return ((MyRange.End.IsFromEnd ? Parent.Length * 2 - MyRange.End.Value : MyRange.End.Value) - MyRange.Start.Value + 1) / 2; 
 			if (Iam.IsNotNull()) return (Iam.Length + 1) / 2; 
 			throw new NullReferenceException("WordSmartArray>.Length Iam is null - check implementation!");
 		}

@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class ArgumentNameAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public ArgumentNameAttribute(string name) => Name = name;
 	}
 }

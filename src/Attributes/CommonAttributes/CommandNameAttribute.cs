@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class CommandNameAttribute : Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public CommandNameAttribute(string name) => Name = name;
 	}
 }

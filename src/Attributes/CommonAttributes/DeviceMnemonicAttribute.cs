@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class DeviceMnemonicAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public DeviceMnemonicAttribute(string name) => Name = name;
 	}
 }

@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class DeviceNameAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public DeviceNameAttribute(string name) => Name = name;
 	}
 }

@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class DisplayNameAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public DisplayNameAttribute(string name) => Name = name;
 	}
 }

@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class ExternalNameAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public ExternalNameAttribute(string name) => Name = name;
 	}
 }

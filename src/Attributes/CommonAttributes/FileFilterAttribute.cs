@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class FileFilterAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public FileFilterAttribute(string name) => Name = name;
 	}
 }

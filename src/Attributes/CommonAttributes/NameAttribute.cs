@@ -6,5 +6,7 @@ namespace Ru.RenleRen.Attributes.CommonAttributes
 	public class NameAttribute: Attribute, INameAttribute
 	{
 		public string Name { get; set; }
+
+		public NameAttribute(string name) => Name = name;
 	}
 }

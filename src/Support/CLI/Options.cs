@@ -1,3 +1,4 @@
+using System.IO;
 using Ru.RenleRen.Helpers;
 
 namespace Ru.RenleRen.Support.CLI
@@ -241,7 +242,7 @@ namespace Ru.RenleRen.Support.CLI
                 else if
                 (
                     StringHelpers.IsCIEQ(StringHelpers.MySubstring(cLineArg, 0, 1), "-") ||
-                    StringHelpers.IsCIEQ(StringHelpers.MySubstring(cLineArg, 0, 1), "/")
+                    (StringHelpers.IsCIEQ(StringHelpers.MySubstring(cLineArg, 0, 1), "/") && OperatingSystem.IsWindows()) // elsewhere '/' starts an absolute path
                 )
                 {
                     // cut single dash
@@ -585,7 +586,16 @@ namespace Ru.RenleRen.Support.CLI
             {
                 this.currOption = null;                 // Just in case
 
-                bool succ = optName.FromCommandNameToEnumValue<TOption>(out TOption optEnum);
+                bool succ;
+                TOption optEnum;
+                try
+                {
+                    succ = optName.FromCommandNameToEnumValue<TOption>(out optEnum);
+                }
+                catch (ArgumentException)   // ambiguous option name
+                {
+                    (succ, optEnum) = (false, default!);
+                }
 
                 // Find option
                 if (succ)

@@ -1,7 +1,5 @@
 using System;
-using Ru.RenleRen.Support.Bytes;
 using Ru.RenleRen.Support.Converters;
-using Ru.RenleRen.Support.Support;
 
 namespace Ru.RenleRen.DEC.Common.PDP11
 {

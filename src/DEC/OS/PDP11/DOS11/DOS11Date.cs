@@ -4,7 +4,6 @@ using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Types.MappedArrays;
 using Ru.RenleRen.Types.MappedArrays.Attributes;
 using Ru.RenleRen.Support.Converters;
-using Ru.RenleRen.Retro.RADIX50;
 using Ru.RenleRen.Support.Interfaces;
 
 namespace Ru.RenleRen.DEC.OS.PDP11.DOS11

@@ -1,0 +1,177 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Ru.RenleRen.Attributes.CommonAttributes;
+using Ru.RenleRen.Common.Exceptions;
+using Ru.RenleRen.Support.CLI;
+using Ru.RenleRen.Support.Std;
+
+namespace Ru.RenleRen;
+
+/// <summary>
+/// Options of the command line
+/// </summary>
+public enum CliOption
+{
+    [CommandName("from")] From,
+    [CommandName("to")] To,
+    [CommandName("dir")] Dir,
+    [CommandName("size")] Size,
+    [CommandName("bad")] Bad,
+    [CommandName("help")] Help,
+}
+
+/// <summary>
+/// Arguments of the options
+/// </summary>
+public enum CliArg
+{
+    [ArgumentName("device[:fs]")] Device,
+    [ArgumentName("file")] File,
+    [ArgumentName("schema")] Schema,
+    [ArgumentName("sections")] Sections,
+    [ArgumentName("bytes")] Bytes,
+    [ArgumentName("blocks")] Blocks,
+}
+
+/// <summary>
+/// One side of a conversion: -from or -to
+/// </summary>
+public record SideArgs(string Device, string FileSystem, string File, string Schema, string Sections);
+
+/// <summary>
+/// The parsed command line
+/// </summary>
+public class CommandLine
+{
+    public SideArgs? From;
+    public SideArgs? To;
+    public bool IsDir;
+    public long Size;
+    public List<long> BadBlocks = new();
+}
+
+public static class Program
+{
+    public const string ProgramName = "RenleRen";
+
+    [ModuleInitializer]
+    internal static void RegisterEncodings() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
+    public static int Main(string[] args) => Run(args, Console.Out, Console.Error);
+
+    public static int Run(string[] args, TextWriter output, TextWriter errors)
+    {
+        var options = DefineOptions();
+        if (args.Length == 0)
+        {
+            PrintHelp(options, output);
+            return 0;
+        }
+        var cl = new CommandLine();
+        for (var status = options.GetFirst(args); status != OptionsStatus.EOF; status = options.GetNext())
+        {
+            if (status != OptionsStatus.OK)
+            {
+                errors.WriteLine(options.CurrErrorText);
+                return 1;
+            }
+            switch (options.CurrentOption)
+            {
+                case CliOption.Help:
+                    PrintHelp(options, output);
+                    return 0;
+                case CliOption.From:
+                    cl.From = GetSide(options);
+                    break;
+                case CliOption.To:
+                    cl.To = GetSide(options);
+                    break;
+                case CliOption.Dir:
+                    cl.IsDir = true;
+                    break;
+                case CliOption.Size:
+                    options.GetArg(CliArg.Bytes, out string size);
+                    if (!long.TryParse(size, out cl.Size) || cl.Size <= 0)
+                    {
+                        errors.WriteLine($"Size \"{size}\" is not a positive number of bytes");
+                        return 1;
+                    }
+                    break;
+                case CliOption.Bad:
+                    options.GetArg(CliArg.Blocks, out string blocks);
+                    foreach (var b in blocks.Split(','))
+                    {
+                        if (!long.TryParse(b, out var blk) || blk < 0)
+                        {
+                            errors.WriteLine($"Bad block \"{b}\" is not a block number");
+                            return 1;
+                        }
+                        cl.BadBlocks.Add(blk);
+                    }
+                    break;
+            }
+        }
+        if (cl.From is null)
+        {
+            errors.WriteLine("Option \"from\" is not given");
+            return 1;
+        }
+        var informator = new ConsoleInformator(output, errors);
+        try
+        {
+            Execute(cl, string.Join(" ", args.Select(a => a.Contains(' ') ? $"\"{a}\"" : a)), informator, new ConsoleLogger(output));
+        }
+        catch (FatalException)
+        {
+            return 1;
+        }
+        return informator.IsNoError && informator.ErrorCount == 0 ? 0 : 1;
+    }
+
+    private static Options<CliOption, CliArg> DefineOptions()
+    {
+        var options = new Options<CliOption, CliArg>(true);
+        var side = new[] { CliArg.Device, CliArg.File };
+        var sections = new[] { CliArg.Schema, CliArg.Sections };
+        options.DefineOption(CliOption.From, side, sections, "", "Source: device (with its file system after ':'), image file or host folder, then the schema and the sections of a container",
+            "RX01:RT11 disk.dsk", "an RT-11 diskette", "DU big.img du 0..2:ODS1", "sections 0 to 2 of a container, as ODS-1 volumes");
+        options.DefineOption(CliOption.To, side, sections, "", "Target, as for -from; without -to and -dir nothing is done",
+            "Path out", "files into the host folder 'out'", "DU new.img du 4..7:", "raw sections 4 to 7 of a new container");
+        options.DefineOption(CliOption.Dir, null, null, "", "List the directory of -from into its log file",
+            "", "", "", "");
+        options.DefineOption(CliOption.Size, new[] { CliArg.Bytes }, null, "", "Size in bytes of the image made by -to",
+            "1048576", "a 1 MB image", "", "");
+        options.DefineOption(CliOption.Bad, new[] { CliArg.Blocks }, null, "", "Bad blocks of the -from image",
+            "12,40", "blocks 12 and 40 are bad", "", "");
+        options.DefineOption(CliOption.Help, null, null, "", "Print this help",
+            "", "", "", "");
+        return options;
+    }
+
+    private static SideArgs GetSide(Options<CliOption, CliArg> options)
+    {
+        options.GetArg(CliArg.Device, out string device);
+        options.GetArg(CliArg.File, out string file);
+        options.GetArg(CliArg.Schema, out string schema);
+        options.GetArg(CliArg.Sections, out string sections);
+        var colon = device.IndexOf(':');
+        return colon < 0
+            ? new SideArgs(device, string.Empty, file, schema, sections)
+            : new SideArgs(device[..colon], device[(colon + 1)..], file, schema, sections);
+    }
+
+    private static void PrintHelp(Options<CliOption, CliArg> options, TextWriter output)
+    {
+        options.Help(output, 100, ProgramName);
+    }
+
+    /// <summary>
+    /// Runs the parsed command line: -dir lists -from, otherwise -from is converted to -to
+    /// </summary>
+    private static void Execute(CommandLine cl, string command, ConsoleInformator informator, ConsoleLogger logger)
+    {
+        // JOIN (issue 3): HostFileDescription from cl.From/cl.To, HostImage.Dir / HostImage.ConvertImage
+        informator.Error("Conversion and listing are not joined yet", command);
+    }
+}
