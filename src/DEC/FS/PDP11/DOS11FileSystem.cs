@@ -2,6 +2,7 @@ using System.IO;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.FS;
 using Ru.RenleRen.Common.FS.Images;
+using Ru.RenleRen.DEC.Common.PDP11;
 using Ru.RenleRen.DEC.OS.PDP11;
 using Ru.RenleRen.DEC.OS.PDP11.DOS11;
 using Ru.RenleRen.Helpers;
@@ -50,8 +51,6 @@ public class DOS11FileSystem : ImageBasedFileSystem
     // Слова одноблочного MFD XXDP
     private const int XXMFDUfdStart = 1, XXMFDUfdCount = 2, XXMFDBitmapStart = 3, XXMFDBitmapCount = 4, XXMFDSelf = 5,
                       XXMFDBlocks = 7, XXMFDPreallocated = 8, XXMFDInterleave = 9, XXMFDMonitor = 11;
-
-    private const string Radix50Chars = " ABCDEFGHIJKLMNOPQRSTUVWXYZ$.%0123456789";
 
     #endregion
 
@@ -556,7 +555,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
                 string ext = Radix50(Word(blk, off + UFDExt)).TrimEnd();
                 DOS11File file = new DOS11File(this)
                 {
-                    Name = (Radix50(Word(blk, off + UFDName1)) + Radix50(Word(blk, off + UFDName2))).TrimEnd(),
+                    Name = Radix50(Word(blk, off + UFDName1), Word(blk, off + UFDName2)).TrimEnd(),
                     Extension = ext.Length > 0 ? "." + ext : string.Empty,
                     Version = string.Empty,
                     CreationDateTime = new WDateTime { Date = DOS11Date.Decode(date, informator), Time = WTime.ZeroTime },
@@ -866,9 +865,9 @@ public class DOS11FileSystem : ImageBasedFileSystem
                 int off = 1 + (fileidx % UFDEntriesPerBlock) * DOS11Consts.DOS11_UFD_ENTRY_WORDCOUNT;
                 List<ushort> fileBlocks = f.BlockList.BlockNums;
                 string name = f.Name.PadRight(6);
-                MyImage.BlkPutWordByWordOffset(blk, off + UFDName1, Radix50(name[..3]));
-                MyImage.BlkPutWordByWordOffset(blk, off + UFDName2, Radix50(name[3..6]));
-                MyImage.BlkPutWordByWordOffset(blk, off + UFDExt, Radix50(f.Extension.TrimStart('.')));
+                MyImage.BlkPutWordByWordOffset(blk, off + UFDName1, Converters.Rad50Encode(name[..3]));
+                MyImage.BlkPutWordByWordOffset(blk, off + UFDName2, Converters.Rad50Encode(name[3..6]));
+                MyImage.BlkPutWordByWordOffset(blk, off + UFDExt, Converters.Rad50Encode(f.Extension.TrimStart('.')));
                 MyImage.BlkPutWordByWordOffset(blk, off + UFDDate, (ushort)(DOS11Date.Encode(f.CreationDateTime.Date) | (f.IsContiguous ? ContiguousFlag : 0)));
                 MyImage.BlkPutWordByWordOffset(blk, off + UFDUsage, 0);
                 MyImage.BlkPutWordByWordOffset(blk, off + UFDStart, fileBlocks.Count > 0 ? fileBlocks[0] : (ushort)0);
@@ -979,28 +978,9 @@ public class DOS11FileSystem : ImageBasedFileSystem
 
     #region Вспомогательные
 
-    private static string Radix50(ushort w)
-    {
-        return w >= 40 * 40 * 40
-                   ? "???"
-                   : $"{Radix50Chars[w / 1600]}{Radix50Chars[w / 40 % 40]}{Radix50Chars[w % 40]}";
-    }
+    private static string Radix50(params ushort[] words) => Converters.Radix50(new SmartArray<ushort>(words));
 
-    private static ushort Radix50(string s)
-    {
-        s = s.PadRight(3);
-        return (ushort)(Radix50Chars.IndexOf(s[0]) * 1600 + Radix50Chars.IndexOf(s[1]) * 40 + Radix50Chars.IndexOf(s[2]));
-    }
-
-    private static bool IsRadix50(string s)
-    {
-        foreach (char c in s)
-        {
-            if (c == ' ' || c == '.' || c == '%' || Radix50Chars.IndexOf(c) < 0) return false;
-        }
-
-        return true;
-    }
+    private static bool IsRadix50(string s) => Converters.IsRadix50(s) && s.IndexOfAny(new[] { ' ', '.', '%' }) < 0;
 
     #endregion
 }
