@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 using Ru.RenleRen.DEC.Common.PDP11;
@@ -36,6 +37,8 @@ namespace Ru.RenleRen.Helpers
             }
         }
 
+        public static void Clear(this MappedArray<ushort> arr, ushort val = 0) => Clear<ushort>(arr, val);
+
         public static T? GetValue<T>(this MappedArray<T>? obj, long elementIndex)
         {
             T? result = default(T?);
@@ -62,25 +65,25 @@ namespace Ru.RenleRen.Helpers
                         memberLen = fullLength.SizeInBytes;
                     }
 
-                    long arrayLen = mappedData.Bytes.Length / memberLen;
+                    long arrayLen = (mappedData.Bytes.Length - off) / memberLen;
                     if (elementIndex >= arrayLen)
                     {
                         throw new IndexOutOfRangeException();
                     }
                     //
-                    MappedToByteArray member = mappedData[new MyRange(elementIndex * memberLen, (elementIndex + 1) * memberLen)];
+                    MappedToByteArray member = mappedData[new MyRange(off + elementIndex * memberLen, off + (elementIndex + 1) * memberLen)];
                     // если тип которого массив наследован от BaseMappedClass
                     if (memberTypeBase.IsSubclassOf(typeof(BaseMappedClass)))
                     {
-                        result = (T)memberTypeBase.GetConstructor(new[] { typeof(MappedToByteArray), typeof(long) })!.Invoke(new object[] { member, off });
+                        result = (T)memberTypeBase.GetConstructor(new[] { typeof(MappedToByteArray), typeof(long) })!.Invoke(new object[] { member, 0L });
                     }
                     else if (typeof(T) == typeof(byte))
                     {
-                        result = (T)typeof(byte).GetInterface("IConvertible")?.GetMethod("To" + typeof(T).Name)!.Invoke(member.Bytes[off], new object?[1] { null })!;
+                        result = (T)typeof(byte).GetInterface("IConvertible")?.GetMethod("To" + typeof(T).Name)!.Invoke(member.Bytes[0], new object?[1] { null })!;
                     }
                     else if (typeof(T) == typeof(ushort))
                     {
-                        result = (T)typeof(ushort).GetInterface("IConvertible")?.GetMethod("To" + typeof(T).Name)!.Invoke(member.Words[off], new object?[1] { null })!;
+                        result = (T)typeof(ushort).GetInterface("IConvertible")?.GetMethod("To" + typeof(T).Name)!.Invoke(member.Words[0], new object?[1] { null })!;
                     }
                     else
                     {
@@ -115,7 +118,7 @@ namespace Ru.RenleRen.Helpers
         /// <returns></returns>
         /// <exception cref="IndexOutOfRangeException"></exception>
         /// <exception cref="ArgumentException"></exception>
-        public static object? GetValue(this BaseMappedClass? obj, string memberName)
+        public static object? GetValue(this BaseMappedClass? obj, [CallerMemberName] string memberName = "")
         {
             object? result = null;
             if (IsNotNull(obj))
@@ -277,7 +280,7 @@ namespace Ru.RenleRen.Helpers
                             memberLen = fullLength.SizeInBytes;
                         }
 
-                        MappedToByteArray member = mappedData[new MyRange(elementIndex * memberLen, (elementIndex + 1) * memberLen)];
+                        MappedToByteArray member = mappedData[new MyRange(off + elementIndex * memberLen, off + (elementIndex + 1) * memberLen)];
                         // если тип которого массив наследован от BaseMappedClass
                         if (valType.IsSubclassOf(typeof(BaseMappedClass)))
                         {
@@ -298,7 +301,7 @@ namespace Ru.RenleRen.Helpers
                                 throw new FormatException($"Mismatch member's length - member length {memberLen} vs object length {valueMemberLen}");
                             }
 
-                            long arrayLen = mappedData.Bytes.Length / memberLen;
+                            long arrayLen = (mappedData.Bytes.Length - off) / memberLen;
                             if (elementIndex >= arrayLen)
                             {
                                 throw new IndexOutOfRangeException();
@@ -306,16 +309,16 @@ namespace Ru.RenleRen.Helpers
                             //
                             for (int i = 0; i < valueMemberLen; i++)
                             {
-                                member.Bytes[off + memberOffset + i] = valueData.Bytes[valueOffset + i];
+                                member.Bytes[i] = valueData.Bytes[valueOffset + i];
                             }
                         }
                         else if (typeof(T) == typeof(byte))
                         {
-                            member.Bytes[off + memberOffset] = ((IConvertible?)value)!.ToByte(null);
+                            member.Bytes[0] = ((IConvertible?)value)!.ToByte(null);
                         }
                         else if (typeof(T) == typeof(ushort))
                         {
-                            member.Words[off + memberOffset] = ((IConvertible?)value)!.ToUInt16(null);
+                            member.Words[0] = ((IConvertible?)value)!.ToUInt16(null);
                         }
                         else
                         {
@@ -332,6 +335,12 @@ namespace Ru.RenleRen.Helpers
                 trail = trail.Prev!;
             }
         }
+
+        /// <summary>
+        /// Установка значения члена класса, имя которого - имя вызывающего свойства
+        /// (memberName типа object, чтобы вызовы SetValue(obj, имя, строка) выбирали перегрузку ниже)
+        /// </summary>
+        public static void SetValue(this BaseMappedClass obj, object value, [CallerMemberName] object memberName = null!) => SetValue(obj, (string)memberName, value);
 
         public static void SetValue(this BaseMappedClass obj, string memberName, object value)
         {
@@ -366,7 +375,7 @@ namespace Ru.RenleRen.Helpers
                         long memberOffsetVal = (long)fldOffsetVal?.GetValue(value)!;
                         //
                         long len1 = memberType.GetTypeLength();
-                        long len2 = memberType.GetTypeLength();
+                        long len2 = valType.GetTypeLength();
                         if (len1 != len2)
                         {
                             throw new FormatException($"Mismatch member's length - member length {len1} vs object length {len2}");
@@ -374,7 +383,7 @@ namespace Ru.RenleRen.Helpers
                         //
                         for (int i = 0; i < len2; i++)
                         {
-                            mappedData.Bytes[memberOffset + objOffset + i] = mappedDataVal.Bytes[memberOffsetVal + i];
+                            mappedData.Bytes[memberOffset + i] = mappedDataVal.Bytes[memberOffsetVal + i];
                         }
                     }
                     else if ((GetCustomAttribute(member, typeof(MapAttribute)) as MapAttribute) is MapAttribute attr)
@@ -552,6 +561,10 @@ namespace Ru.RenleRen.Helpers
                     if ((GetCustomAttribute(mi, typeof(SetAttribute)) as SetAttribute) is SetAttribute setAttribute)
                     {
                         UpdateOffset(ref memberOffset, setAttribute);
+                        if (!setAttribute.IsOffset)
+                        {
+                            memberOffset += objOffset;
+                        }
                     }
                     //
                     if ((GetCustomAttribute(mi, typeof(MapAttribute)) as MapAttribute) is MapAttribute mapAttribute)
@@ -567,13 +580,13 @@ namespace Ru.RenleRen.Helpers
                     }
                     else if ((GetCustomAttribute(mi, typeof(CheckSummAttribute)) as CheckSummAttribute) is CheckSummAttribute _)
                     {
-                        for (long memberOff = objOffset; memberOff < objOffset + memberOffset; memberOff += 2)
+                        for (long memberOff = objOffset; memberOff < memberOffset; memberOff += 2)
                         {
                             checkSum += mappedData.Bytes.GetLEWord(memberOff);
                         }
 
                         partOfCheckSumFlag = true;
-                        mappedData.Bytes.GetLEWord(objOffset + memberOffset);
+                        mappedData.Bytes.GetLEWord(memberOffset);
                         obj.SetValue(mi, true, null);
                     }
                 }
@@ -683,6 +696,10 @@ namespace Ru.RenleRen.Helpers
                         if ((GetCustomAttribute(mi, typeof(SetAttribute)) as SetAttribute) is SetAttribute setAttribute)
                         {
                             UpdateOffset(ref memberOffset, setAttribute);
+                            if (!setAttribute.IsOffset)
+                            {
+                                memberOffset += baseOffset;
+                            }
                         }
                         //
                         if ((GetCustomAttribute(mi, typeof(MapAttribute)) as MapAttribute) is MapAttribute mapAttribute)
@@ -752,7 +769,7 @@ namespace Ru.RenleRen.Helpers
                                                 }
                                                 long arrayElements = mapAttribute.Field switch
                                                 {
-                                                    FieldType.Byte => (string.IsNullOrEmpty(mapAttribute.MapName)) ? (data.Length - memberOffset) / arrayElementTypeSize : arrayElementTypeSize,
+                                                    FieldType.Byte => (string.IsNullOrEmpty(mapAttribute.MapName)) ? memberLen / arrayElementTypeSize : arrayElementTypeSize,
                                                     _ => arrayElementTypeSize != 0 ? arrayElementTypeSize / arrayElementTypeSize : 0,
                                                 };
 
@@ -776,7 +793,7 @@ namespace Ru.RenleRen.Helpers
                                             MethodInfo? aelmtoArray = arrayEl!.GetType().GetMethod("ToArray");
                                             IList args = (IList)arrayEl;
                                             List<long> elementsOffset = new List<long>();
-                                            long offset = 0;
+                                            long offset = memberOffset;
                                             while (offset < data.Length)
                                             {
                                                 object? addEl = data[new MyRange(offset, MyIndex.End)].DynamicCast(arrayElementType!, null!);
@@ -885,6 +902,10 @@ namespace Ru.RenleRen.Helpers
                             else if (mapAttribute.DataType == PDP11Type.Radix50)
                             {
                                 long memberLen2 = (memberLen + 1) / 2;
+                                if (memberOffset + memberLen2 * 2 > data.Length)
+                                {
+                                    memberLen2 = 0; // не влезло - пустая строка
+                                }
                                 string value = mapAttribute.DataOrder == ByteOrder.BigWordEndian ? Converters.InvertRadix50(data.GetWords(memberOffset, memberLen2)).Trim() : Converters.Radix50(data.GetWords(memberOffset, memberLen2)).Trim();
                                 wObj.SetValue(mi, value, mapAttribute);
                             }
@@ -904,11 +925,11 @@ namespace Ru.RenleRen.Helpers
                         if ((GetCustomAttribute(mi, typeof(CheckSummAttribute)) as CheckSummAttribute) is CheckSummAttribute _)
                         {
                             ushort checkSum = 0;
-                            for (long memberOff = baseOffset; memberOff < (baseOffset + memberOffset); memberOff += 2)
+                            for (long memberOff = baseOffset; memberOff < memberOffset; memberOff += 2)
                             {
                                 checkSum += data.GetLEWord(memberOff);
                             }
-                            ushort memberCheckSum = data.GetLEWord(baseOffset + memberOffset);
+                            ushort memberCheckSum = data.GetLEWord(memberOffset);
                             obj.SetValue(mi, checkSum == memberCheckSum, null!);
                         }
                     }
@@ -1037,7 +1058,7 @@ namespace Ru.RenleRen.Helpers
                 }
                 long arrayElements = attr.Field switch
                 {
-                    FieldType.Byte => IsNullOrEmpty(attr.MapName) ? (data.Length - offset) / arrayElementTypeSize : len,
+                    FieldType.Byte => IsNullOrEmpty(attr.MapName) ? len / arrayElementTypeSize : len,
                     _ => arrayElementTypeSize != 0 ? len / arrayElementTypeSize : 0,
                 };
                 arrayValue = Array.CreateInstance(arrayElementType, arrayElements);
@@ -1553,7 +1574,7 @@ namespace Ru.RenleRen.Helpers
             object? result = source;
             Type? sourceType = source!.GetType();
 
-            if (sourceType != destType)
+            if ((sourceType != destType) && !(destType?.IsAssignableFrom(sourceType) ?? false))
             {
                 MethodInfo? boolOp = ReflectionHelpers.MyGetMethod(sourceType, "op_Explicit", new Type[] { sourceType }, destType);
                 if (IsNotNull(boolOp))

@@ -25,6 +25,10 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RT11
             date = Decode(null, value);
         }
 
+        public RT11Date(IArray<ushort> value, int offset) : this(value[offset])
+        {
+        }
+
         /// <summary>
         /// Property - save or load a date of this instance
         /// </summary>

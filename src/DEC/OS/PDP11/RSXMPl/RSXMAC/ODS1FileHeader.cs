@@ -350,7 +350,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                 uFAT="                               :";
             }
             sb.AppendLine($"Record Type                    : {OctalConverters.Octal((byte)header.H_DUFAT.F_RTYP)} {header.H_DUFAT.SF_RTYP}");
-            string sFILATT = header.H_DUFAT.F_RATT != RAT.NONE ? "(" + header.H_DUFAT.SF_RATT + ")" : string.Empty;
+            string sFILATT = header.H_DUFAT.F_RATT != RecordAttributes.NONE ? "(" + header.H_DUFAT.SF_RATT + ")" : string.Empty;
             sb.AppendLine($"Record Attributes              : {OctalConverters.Octal((byte)header.H_DUFAT.F_RATT)} {sFILATT}");
             sb.AppendLine($"Record Size                    : {header.H_DUFAT.F_RSIZ}.");
             sb.AppendLine($"High Allocated block           : {header.H_DUFAT.F_HIBK}.");

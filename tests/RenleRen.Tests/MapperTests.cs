@@ -1,0 +1,68 @@
+using Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC;
+using Ru.RenleRen.DEC.OS.PDP11.RT11.SYSTEM;
+using Ru.RenleRen.Types;
+using Ru.RenleRen.Types.MappedArrays.Attributes;
+
+namespace RenleRen.Tests;
+
+public class MapperTests
+{
+    // блоки образа диска из samples (блоки по 512 байт в логическом порядке)
+    private static SmartArray<byte> Blocks(string sample, int first, int count)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir!.FullName, "RenleRen.slnx"))) dir = dir.Parent;
+        byte[] image = File.ReadAllBytes(Path.Combine(dir.FullName, "..", "shared", "samples", sample));
+        return new SmartArray<byte>(image[(first * 512)..((first + count) * 512)]);
+    }
+
+    private static SmartArray<byte> Rt11Blocks(int first, int count) => Blocks("rt11-disk-494.dsk", first, count);
+
+    [Fact]
+    public void HomeBlockMapsBothWays()
+    {
+        var data = Rt11Blocks(1, 1);
+        var read = new HomeBlock(data);
+        var mapped = new HomeBlock_S(new MappedToByteArray(data));
+        Assert.Equal((1, 6, "V3A", "RT11A", "DECRT11A"), (read.ClusterSize, read.DirectoryFirstBlockNumber, read.SystemVersion, read.VolumeID!.Trim(), read.SystemID!.Trim()));
+        Assert.Equal((1, 6, "V3A", "RT11A", "DECRT11A"), (mapped.ClusterSize, mapped.DirectoryFirstBlockNumber, mapped.SystemVersion, mapped.VolumeID!.Trim(), mapped.SystemID!.Trim()));
+        Assert.Equal(65, read.BadBlockReplacementTable.Length);
+        Assert.Equal(65, mapped.BadBlockReplacementTable!.Count);
+    }
+
+    [Fact]
+    public void NewHomeBlockGetsDefaultsAndValidCheckSum()
+    {
+        var bytes = new SmartArray<byte>(512);
+        new HomeBlock_S(new MappedToByteArray(bytes)).Initialize();
+        var read = new HomeBlock(bytes);
+        Assert.Equal((1, 6, "V05", "RT11A", "DECRT11A"), (read.ClusterSize, read.DirectoryFirstBlockNumber, read.SystemVersion, read.VolumeID!.Trim(), read.SystemID!.Trim()));
+        Assert.True(read.IsCheckSumValid);
+    }
+
+    [Fact]
+    public void DirectorySegmentMapsEntries()
+    {
+        var data = Rt11Blocks(6, 2);
+        var segment = new DirectorySegments(data)[1];
+        Assert.Equal((1, 0, 1, 0, 8), (segment.DirectoryHeader.TotalNumberOfSegments, segment.DirectoryHeader.NextSegment, segment.DirectoryHeader.HighestExtent, segment.DirectoryHeader.ExtraBytesPerEntry, segment.DirectoryHeader.StartDataBlock));
+        Assert.Equal((F_ESTAT.E_PERM, "SWAP", "SYS", 24), (segment.DirectoryEntries[0].Status, segment.DirectoryEntries[0].Name, segment.DirectoryEntries[0].Extension, (int)segment.DirectoryEntries[0].FileSize));
+        Assert.Equal("DXMNSJ.SYS", segment.DirectoryEntries[1].Name + "." + segment.DirectoryEntries[1].Extension);
+
+        var mapped = new DirectorySegments_S(new MappedToByteArray(data))[1];
+        var entry = mapped.DirectoryEntries[1];
+        Assert.Equal((8, F_ESTAT.E_PERM, "DXMNSJ.SYS", 63), (mapped.DirectoryHeader.StartDataBlock, entry.Status, entry.Name.Trim() + "." + entry.Extension.Trim(), (int)entry.FileSize));
+        Assert.Equal(3430, (int)(ushort)entry.Date);
+    }
+
+    [Fact]
+    public void Ods1HeadersMapIndirectOffsetsBigWordValuesAndRetrievalPointers()
+    {
+        var home = new ODS1HomeBlock(Blocks("ods1-disk.dsk", 1, 1));
+        Assert.Equal((1, 2u, "VIXEN"), ((int)home.H_IBSZ, home.H_IBLB, home.H_VNAM.Trim()));
+        var index = new ODS1FileHeader(Blocks("ods1-disk.dsk", 3, 1));
+        var mfd = new ODS1FileHeader(Blocks("ods1-disk.dsk", 6, 1));
+        Assert.Equal(("INDEXF.SYS;1", true, 4), (index.I_FileName, index.IsValid, index.M_RTRV.Length));
+        Assert.Equal(("000000.DIR;1", 2u, 3u, 9809u, 1u), (mfd.I_FileName, mfd.H_DUFAT.F_HIBK, mfd.H_DUFAT.F_EFBK, mfd.M_RTRV[0].StartLBN, mfd.M_RTRV[0].Count));
+    }
+}
