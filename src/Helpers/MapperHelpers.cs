@@ -1052,9 +1052,9 @@ namespace Ru.RenleRen.Helpers
             if (IsNotNull(arrayElementType))
             {
                 long arrayElementTypeSize = arrayElementType.GetTypeLength();
-                if (attr.Field == FieldType.Word)
+                if ((attr.Field == FieldType.Word) && IsNotNullOrEmpty(attr.MapName))
                 {
-                    len *= 2;
+                    len *= 2; // ?MAC у .BLKW - число слов; постоянная длина уже в байтах
                 }
                 long arrayElements = attr.Field switch
                 {

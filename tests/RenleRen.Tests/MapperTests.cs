@@ -1,3 +1,4 @@
+using Ru.RenleRen.DEC.OS.PDP11.DOS11;
 using Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC;
 using Ru.RenleRen.DEC.OS.PDP11.RT11.SYSTEM;
 using Ru.RenleRen.Types;
@@ -10,9 +11,7 @@ public class MapperTests
     // блоки образа диска из samples (блоки по 512 байт в логическом порядке)
     private static SmartArray<byte> Blocks(string sample, int first, int count)
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir!.FullName, "RenleRen.slnx"))) dir = dir.Parent;
-        byte[] image = File.ReadAllBytes(Path.Combine(dir.FullName, "..", "shared", "samples", sample));
+        byte[] image = File.ReadAllBytes(Samples.Path(sample));
         return new SmartArray<byte>(image[(first * 512)..((first + count) * 512)]);
     }
 
@@ -64,5 +63,14 @@ public class MapperTests
         var mfd = new ODS1FileHeader(Blocks("ods1-disk.dsk", 6, 1));
         Assert.Equal(("INDEXF.SYS;1", true, 4), (index.I_FileName, index.IsValid, index.M_RTRV.Length));
         Assert.Equal(("000000.DIR;1", 2u, 3u, 9809u, 1u), (mfd.I_FileName, mfd.H_DUFAT.F_HIBK, mfd.H_DUFAT.F_EFBK, mfd.M_RTRV[0].StartLBN, mfd.M_RTRV[0].Count));
+    }
+
+    [Fact]
+    public void Dos11FixedWordArraysTakeTheirDecimalCounts()
+    {
+        var mfd1 = new MFD1(Blocks("xxdp-rk05.dsk", 1, 1));
+        var bitmap = new BitMapSegment(Blocks("xxdp-rk05.dsk", mfd1.BitMapStartBlockNumber, 1));
+        Assert.Equal((4795, 70, 4799, 0), ((int)mfd1.BitMapStartBlockNumber, mfd1.BitMapPointers.Length, (int)mfd1.BitMapPointers[4], (int)mfd1.BitMapPointers[5]));
+        Assert.Equal((4796, 60, 60, 0xFFFF), ((int)bitmap.LinkNext, (int)bitmap.MapSize, bitmap.BitMaps.Length, (int)bitmap.BitMaps[0]));
     }
 }

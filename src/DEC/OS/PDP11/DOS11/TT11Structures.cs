@@ -36,7 +36,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Bitmap pointers
 		/// </summary>
-		[			Map(".BMPTR: .BLKW 70", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
+		[			Map(".BMPTR: .BLKW 70.", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
 		public UInt16[] BitMapPointers;
 
 		static MFD1()
@@ -128,7 +128,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Сама битовая карта - слова в битах
 		/// </summary>
-		[			Map(".BMP:  .BLKW 60", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
+		[			Map(".BMP:  .BLKW 60.", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)		]
 		public UInt16[] BitMaps;
 
 		static BitMapSegment()
