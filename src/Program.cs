@@ -136,15 +136,15 @@ public static class Program
         var side = new[] { CliArg.Device, CliArg.File };
         var sections = new[] { CliArg.Schema, CliArg.Sections };
         options.DefineOption(CliOption.From, side, sections, "", "Source: device (with its file system after ':'), image file or host folder, then the schema and the sections of a container",
-            "RX01:RT11 disk.dsk", "an RT-11 diskette", "DU big.img du 0..2:ODS1", "sections 0 to 2 of a container, as ODS-1 volumes");
-        options.DefineOption(CliOption.To, side, sections, "", "Target, as for -from; without -to and -dir nothing is done",
-            "Path out", "files into the host folder 'out'", "DU new.img du 4..7:", "raw sections 4 to 7 of a new container");
+            "-from RX01:RT11 disk.dsk", "an RT-11 diskette", "DU big.img du 0..2:ODS1", "sections 0 to 2 of a container, as ODS-1 volumes");
+        options.DefineOption(CliOption.To, side, sections, "", "Target, as for -from",
+            "-to Path out", "files into the host folder 'out'", "DU new.img du 4..7:", "raw sections 4 to 7 of a new container");
         options.DefineOption(CliOption.Dir, null, null, "", "List the directory of -from into its log file",
             "", "", "", "");
         options.DefineOption(CliOption.Size, new[] { CliArg.Bytes }, null, "", "Size in bytes of the image made by -to",
-            "1048576", "a 1 MB image", "", "");
+            "-size 1048576", "a 1 MB image", "", "");
         options.DefineOption(CliOption.Bad, new[] { CliArg.Blocks }, null, "", "Bad blocks of the -from image",
-            "12,40", "blocks 12 and 40 are bad", "", "");
+            "-bad 12,40", "blocks 12 and 40 are bad", "", "");
         options.DefineOption(CliOption.Help, null, null, "", "Print this help",
             "", "", "", "");
         return options;
