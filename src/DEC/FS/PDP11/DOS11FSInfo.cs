@@ -113,7 +113,7 @@ public class DOS11FSInfo : IBFSInfo
         if (GenericHelpers.IsNotNull<DeviceInfo[]>(DevicesDescription.DevicesInfo))
         {
             var deviceData = DevicesDescription.DevicesInfo;
-            var deviceInfo = (DeviceInfo)DeviceInfoHelper.Search<Device>(deviceData, parentDevice.Value);
+            var deviceInfo = (DeviceInfo)DeviceInfoHelper.Search<Device>(deviceData, parentDevice);
             parent = (BlockDeviceInfo)deviceInfo;
         }
     }
