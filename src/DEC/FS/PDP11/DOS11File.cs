@@ -13,11 +13,6 @@ public class DOS11File : BFile
     public BFixedBlocksSizeStream DataStream { get => (BFixedBlocksSizeStream)Streams.GetStream(Stream.Data); set => Streams.AddStream(value); }
         
     public byte ProtectionCode;
-
-    /// <summary>
-    /// Непрерывный файл (иначе - связный).
-    /// </summary>
-    public bool IsContiguous;
     public DOS11BlockList BlockList;
 
     /// <summary>
