@@ -110,6 +110,9 @@ public class DOS11FileSystem : ImageBasedFileSystem
     // Одноблочный MFD XXDP
     private bool IsSingleBlockMFD => fsInfo.MFD2 < 0;
 
+    // Монитор в предраспределённых блоках есть у XXDP; у DOS-11 монитор - обычный файл
+    private bool HasMonitor => FileSystem == FileSystem.XXDP;
+
     #endregion
 
     #region Создатели
@@ -225,7 +228,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
         if (fileIdx < 0)
         {
             MetaFileDescription desc = MetaFiles.Get(fileIdx);
-            if (desc.IsNotNull())
+            if (desc.IsNotNull() && (desc.Type != MetaFileTypes.Monitor || HasMonitor))
             {
                 MetaFile newbFile = new MetaFile(this, desc.Type)
                 {
@@ -300,7 +303,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
 
                 bootBlock = metaFile.FixedDataStream;
             }
-            else if (metaFile.Type == MetaFileTypes.Monitor && metaFile.FixedDataStream.IsNotNull())
+            else if (metaFile.Type == MetaFileTypes.Monitor && HasMonitor && metaFile.FixedDataStream.IsNotNull())
             {
                 monitor = metaFile.FixedDataStream;
             }
@@ -334,6 +337,10 @@ public class DOS11FileSystem : ImageBasedFileSystem
     public override void SortFiles()
     {
         _ = FileSort.SortFiles(MyMetaFiles[(int)MetaFileTypes.OrderInfo], Files);
+        foreach (BDirectory dir in MFD.Directories)
+        {
+            dir.Files.Sort((x, y) => Files.IndexOf((DOS11File)x).CompareTo(Files.IndexOf((DOS11File)y)));
+        }
     }
 
     public override StatusCode Render()
@@ -388,7 +395,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
         {
             if (!dir.IsSpecialDirectory)
             {
-                stream.WriteLine($"UFD {dir.DirectoryName}: {(ufdBlocks.TryGetValue(dir, out List<ushort> blocks) ? blocks.Count : 0)} blocks, {dir.Files.Count} files");
+                stream.WriteLine($"UFD{(dir.DirectoryName.Length > 0 ? " " : string.Empty)}{dir.DirectoryName}: {(ufdBlocks.TryGetValue(dir, out List<ushort> blocks) ? blocks.Count : 0)} blocks, {dir.Files.Count} files");
             }
         }
     }
@@ -629,7 +636,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
     private List<long> MonitorBlocks()
     {
         List<long> blocks = new List<long>();
-        for (long blk = fsInfo.MonitorFirstBlock; blk < fsInfo.PreallocatedBlocks && blk < BlocksCount; blk++)
+        for (long blk = fsInfo.MonitorFirstBlock; HasMonitor && blk < fsInfo.PreallocatedBlocks && blk < BlocksCount; blk++)
         {
             if (!systemBlocks.Contains(blk) && blk != fsInfo.BootBlockN)
             {
@@ -725,6 +732,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
     private StatusCode Layout(out List<long> monitorBlocks)
     {
         StatusCode stc;
+        monitorBlocks = new List<long>();
         bitMap = new DOS11BitMapList();
         systemBlocks = new HashSet<long>();
         ufdBlocks = new Dictionary<UserFilesDirectory, List<ushort>>();
@@ -756,12 +764,6 @@ public class DOS11FileSystem : ImageBasedFileSystem
         foreach (long blk in systemBlocks)
         {
             SetUsed(blk);
-        }
-
-        monitorBlocks = MonitorBlocks();
-        if (monitor.Data.IsNotNull() && monitor.Data.Length > monitorBlocks.Count * fsInfo.BlockSize)
-        {
-            return informator.Set(StatusCode.FileSystemOverflow, $"Monitor too big, has {monitor.Data.Length} bytes, max {monitorBlocks.Count * fsInfo.BlockSize}");
         }
 
         if (MFD.Directories.Count == 0)
@@ -797,6 +799,12 @@ public class DOS11FileSystem : ImageBasedFileSystem
             {
                 return stc;
             }
+        }
+
+        monitorBlocks = MonitorBlocks();
+        if (monitor.Data.IsNotNull() && monitor.Data.Length > monitorBlocks.Count * fsInfo.BlockSize)
+        {
+            return informator.Set(StatusCode.FileSystemOverflow, $"Monitor too big, has {monitor.Data.Length} bytes, max {monitorBlocks.Count * fsInfo.BlockSize}");
         }
 
         return StatusCode.OK;
