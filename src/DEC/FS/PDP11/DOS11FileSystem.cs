@@ -312,10 +312,11 @@ public class DOS11FileSystem : ImageBasedFileSystem
                 // File[n]=[g,m]NAME.EXT,contiguous
                 foreach (string line in metaFile.TextStream.Data.ToStrings())
                 {
-                    string[] parts = line.Split('=', ',');
-                    if (parts.Length > 2 && parts[0].StartsWith("File[") && Array.IndexOf(parts, ContiguousMark) > 1)
+                    int eq = line.IndexOf('=');
+                    if (line.StartsWith("File[") && eq > 0 && line.EndsWith("," + ContiguousMark))
                     {
-                        contiguousNames.Add(parts[1][(parts[1].IndexOf(']') + 1)..]);
+                        string name = line[(eq + 1)..^(ContiguousMark.Length + 1)];
+                        contiguousNames.Add(name[(name.IndexOf(']') + 1)..]);
                     }
                 }
             }
