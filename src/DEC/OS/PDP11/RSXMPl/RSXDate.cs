@@ -18,12 +18,12 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
 
       public RSXDate(ushort paramYear, ushort paramMonth, ushort paramDate)
       {
-         Date = new DateTime(paramYear+1900,paramMonth, paramDate+1);
+         Date = new DateTime(paramYear+1900,paramMonth, paramDate);
       }
       
       public RSXDate(IArray<ushort> data)
       {
-         Date = new DateTime(data[0] + 1900, data[1] == 0 ? 1 : data[1], data[2] + 1);
+         Date = new DateTime(data[0] + 1900, data[1] == 0 ? 1 : data[1], data[2]);
       }
 
       public override readonly string ToString() => Date.ToString("dd-MMM-yyyy", culture);
@@ -44,7 +44,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
 
       public ODS1DateTime(IArray<byte> asBytes, int offset = 0)
       {
-         oDateTime = Decode(asBytes);
+         oDateTime = Decode(asBytes, offset);
       }
 
       public byte[] ODS1Format()
@@ -64,24 +64,24 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
       }
 
 
-      private static WDateTime Decode(IArray<byte> asBytes)
+      private static WDateTime Decode(IArray<byte> asBytes, int offset)
       {
          var outDateTime = new WDateTime{Date = new WDate(),Time = new WTime() };
 
-         if (asBytes[0] != 0x00)
+         if (asBytes[offset] != 0x00)
          {
-            var oday = GetNumber(asBytes[new MyRange(MyIndex.Start, (MyIndex)2)]);
-            var omonth = (uint)Array.IndexOf(WDate.Months, asBytes[new MyRange((MyIndex)2, (MyIndex)5)].ToASCII());
-            var oyear = (uint)(1900 + GetNumber(asBytes[new MyRange((MyIndex)5, (MyIndex)7)]));
+            var oday = GetNumber(asBytes[new MyRange((MyIndex)offset, (MyIndex)(offset + 2))]);
+            var omonth = (uint)Array.IndexOf(WDate.Months, asBytes[new MyRange((MyIndex)(offset + 2), (MyIndex)(offset + 5))].ToASCII());
+            var oyear = (uint)(1900 + GetNumber(asBytes[new MyRange((MyIndex)(offset + 5), (MyIndex)(offset + 7))]));
             uint ohour = 0;
             uint omin = 0;
             uint osecond = 0;
 
-            if (asBytes.Length > 7)
+            if (asBytes.Length - offset > 7)
             {
-               ohour = GetNumber(asBytes[new MyRange((MyIndex)7, (MyIndex)9)]);
-               omin = GetNumber(asBytes[new MyRange((MyIndex)9, (MyIndex)11)]);
-               osecond = GetNumber(asBytes[new MyRange((MyIndex)11, (MyIndex)13)]);
+               ohour = GetNumber(asBytes[new MyRange((MyIndex)(offset + 7), (MyIndex)(offset + 9))]);
+               omin = GetNumber(asBytes[new MyRange((MyIndex)(offset + 9), (MyIndex)(offset + 11))]);
+               osecond = GetNumber(asBytes[new MyRange((MyIndex)(offset + 11), (MyIndex)(offset + 13))]);
             }
 
             outDateTime = new WDateTime{Date = new WDate { Year = oyear, Month = omonth, Day = oday }, Time = new WTime { Hour = ohour, Minute = omin, Second = osecond }};
@@ -190,6 +190,8 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
          protection = val.ProtectionEncode(fpro);
       }
 
+      public static explicit operator ushort(FileProtection p) => p.protection;
+
       public override string ToString()
       {
          return Protection;
@@ -235,6 +237,8 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
 
                if (val < desc.Length)
                   val = (uint)(15 - val);
+               else
+                  val = 15;
             }
 
             returnVal += (ushort)(val << (i*4));

@@ -206,7 +206,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
         {
             get
             {
-                ushort res = (ushort)M_RTRV.Length;
+                ushort res = rpCount;
                 for (int i = 0; i < _additionalHeaders.Count; i++)
                 {
                     res += _additionalHeaders[i].RPCount;
@@ -214,7 +214,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                 return res;
             }
         }
-        public (uint StartVBN, uint Length) GetRP(ushort num)
+        public (uint StartLBN, uint Length) GetRP(ushort num)
         {
             if (num >= RPCount)
                 throw new ArgumentOutOfRangeException(nameof(num), $"Max Retrieval Pointer value - {RPCount}");
@@ -277,7 +277,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                 for (ushort i = 0; i < masterHeader.RPCount; i++)
                 {
                     var rp = masterHeader.GetRP(i);
-                    uint lbn = rp.StartVBN;
+                    uint lbn = rp.StartLBN;
                     uint ln = rp.Length;
                     if (vbnTemp <= vbn && vbn < (vbnTemp + ln))
                     {
@@ -293,7 +293,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                     for (byte i = 0; i < fileHeader.RPCount; i++)
                     {
                         var rp = fileHeader.GetRP(i);
-                        uint lbn = rp.StartVBN;
+                        uint lbn = rp.StartLBN;
                         uint ln = rp.Length;
                         if (vbnTemp <= vbn && vbn < (vbnTemp + ln))
                         {
@@ -350,7 +350,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                 uFAT="                               :";
             }
             sb.AppendLine($"Record Type                    : {OctalConverters.Octal((byte)header.H_DUFAT.F_RTYP)} {header.H_DUFAT.SF_RTYP}");
-            string sFILATT = header.H_DUFAT.F_RATT != RAT.NONE ? "(" + header.H_DUFAT.SF_RATT + ")" : string.Empty;
+            string sFILATT = header.H_DUFAT.F_RATT != RecordAttributes.NONE ? "(" + header.H_DUFAT.SF_RATT + ")" : string.Empty;
             sb.AppendLine($"Record Attributes              : {OctalConverters.Octal((byte)header.H_DUFAT.F_RATT)} {sFILATT}");
             sb.AppendLine($"Record Size                    : {header.H_DUFAT.F_RSIZ}.");
             sb.AppendLine($"High Allocated block           : {header.H_DUFAT.F_HIBK}.");
@@ -415,9 +415,10 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
         }
 
 
-        UInt16 rpCount { get { return (UInt16)(M_USE / 2); } }
-        UInt16 rpMax { get { return (UInt16)(M_MAX / 2); } }
-        (uint StartVBN, uint Length) getRP(ushort num)
+        // M.USE/M.MAX count words; a pointer takes (M.CTSZ + M.LBSZ) bytes: 1/3, 2/2 or 2/4 format
+        UInt16 rpCount { get { return (UInt16)(M_CTSZ + M_LBSZ > 0 ? M_USE * 2 / (M_CTSZ + M_LBSZ) : 0); } }
+        UInt16 rpMax { get { return (UInt16)(M_CTSZ + M_LBSZ > 0 ? M_MAX * 2 / (M_CTSZ + M_LBSZ) : 0); } }
+        (uint StartLBN, uint Length) getRP(ushort num)
         {
             if (num >= rpCount)
                 throw new ArgumentOutOfRangeException(nameof(num), $"Max Retrieval Pointer value - {M_MAX}");

@@ -45,8 +45,8 @@ public class UFAT
         get
         {
             var ot = IsR_RMS_SEQ ? String.Empty :
-                     IsR_RMS_REL ? "Sequential (" :
-                     IsR_RMS_IDX ? "RMSRelative (" :
+                     IsR_RMS_REL ? "RMSRelative (" :
+                     IsR_RMS_IDX ? "RMSIndexed (" :
                      IsR_RMS_DIR ? "RMSHashed (" : "Unknown (";
 
             var s = IsR_UND  ? "Undefined" :
