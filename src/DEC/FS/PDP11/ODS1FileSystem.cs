@@ -1420,15 +1420,15 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             {
                 w[i] = GetWord(data, offset + i * 2);
             }
-            return Retro.RADIX50.Converters.Radix50(w).Trim();
+            return DEC.Common.PDP11.Converters.Radix50(new SmartArray<ushort>(w)).Trim();
         }
 
         private static void PutRadix50(byte[] data, int offset, string text, int words)
         {
-            ushort[] w = Retro.RADIX50.Converters.Radix50(text.PadRight(words * 3));
+            text = text.PadRight(words * 3);
             for (int i = 0; i < words; i++)
             {
-                PutWord(data, offset + i * 2, i < w.Length ? w[i] : (ushort)0);
+                PutWord(data, offset + i * 2, DEC.Common.PDP11.Converters.Rad50Encode(text.Substring(i * 3, 3)));
             }
         }
 
