@@ -430,7 +430,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                             Name = desc.FileName,
                             Extension = desc.ExtensionName
                         };
-                        _ = newbFile.Directories.Add(MFD.SearchOrAddDirectory(this, desc.DirectoryName));
+                        _ = newbFile.Directories.Add(new ODS1Ufd(this, desc.DirectoryName));
                         newbFile.IsFixed = true;
                         RenderVolumeInfo(newbFile);
                         file = newbFile;
@@ -442,7 +442,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                             Name = desc.FileName,
                             Extension = desc.ExtensionName
                         };
-                        _ = newbFile.Directories.Add(MFD.SearchOrAddDirectory(this, desc.DirectoryName));
+                        _ = newbFile.Directories.Add(new ODS1Ufd(this, desc.DirectoryName));
                         newbFile.IsFixed = false;
                         newbFile.FixedDataStream = bootBlock;
                         file = newbFile;
@@ -1004,7 +1004,6 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 }
             }
 
-            Files.Clear();
             return StatusCode.OK;
         }
 
