@@ -286,23 +286,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                     }
                     vbnTemp += ln;
                 }
-                for (int j = 0; j < fileHeaders.Count; j++)
-                {
-                    var fileHeader = fileHeaders[j];
-                    if (!fileHeader.IsValid) break;
-                    for (byte i = 0; i < fileHeader.RPCount; i++)
-                    {
-                        var rp = fileHeader.GetRP(i);
-                        uint lbn = rp.StartLBN;
-                        uint ln = rp.Length;
-                        if (vbnTemp <= vbn && vbn < (vbnTemp + ln))
-                        {
-                            lbn = lbn + ((uint)vbn - (uint)vbnTemp);
-                            return lbn;
-                        }
-                        vbnTemp += ln;
-                    }
-                }
+                // masterHeader.RPCount/GetRP already walk the extension headers (fileHeaders)
             }
             throw new ArgumentOutOfRangeException(nameof(vbn), "VBN No out of range");
         }
