@@ -676,6 +676,18 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                     {
                         plan.UserCharacteristics = (byte)OctalConverters.Octal(value.Split(' ')[0]);
                     }
+                    else if ((label == "File Creation Date/Time" || label == "File Revision Date/Time") && value.Length > 0)
+                    {
+                        DateTime date = DateTime.ParseExact(value, "dd-MMM-yyyy HH:mm", CultureInfo.InvariantCulture);
+                        if (label == "File Creation Date/Time")
+                        {
+                            plan.Created = WDateTime.Convert(date);
+                        }
+                        else
+                        {
+                            plan.Revised = WDateTime.Convert(date);
+                        }
+                    }
                     else if (label == "File Revision No" && value.Length > 0)
                     {
                         plan.RevisionNo = ushort.Parse(value.TrimEnd('.'), CultureInfo.InvariantCulture);
