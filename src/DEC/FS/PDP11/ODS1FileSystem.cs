@@ -836,6 +836,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                     Protection = SystemFileProtection,
                     UserCharacteristics = (byte)F_UCHA.UC_CON,
                     Created = now,
+                    Revised = now,
                 });
             }
             foreach (FilePlan plan in newFiles)
