@@ -921,10 +921,10 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
             // allocation: bitmap file, directories, files
             StatusCode stc = Allocate(reserved[1], 1 + bitmapBlocks, used);
-            if (stc == StatusCode.OK) stc = Allocate(mfdPlan, mfdPlan.Data.Length / BLOCKSIZE, used);
+            if (stc == StatusCode.OK) stc = Allocate(mfdPlan, Math.Max(1, mfdPlan.Data.Length / BLOCKSIZE), used);
             for (int i = 0; stc == StatusCode.OK && i < dirPlans.Count; i++)
             {
-                stc = Allocate(dirPlans[i], dirPlans[i].Data.Length / BLOCKSIZE, used);
+                stc = Allocate(dirPlans[i], Math.Max(1, dirPlans[i].Data.Length / BLOCKSIZE), used);
             }
             for (int i = 0; stc == StatusCode.OK && i < newFiles.Count; i++)
             {
@@ -1129,12 +1129,12 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         }
 
         /// <summary>
-        /// Directory data in whole blocks, as RSX writes them (at least one block)
+        /// Directory data in whole blocks, as RSX writes them (an empty directory has its end of file at block 1)
         /// </summary>
         private static byte[] DirectoryData(List<byte[]> entries)
         {
             long length = entries.Count * DirectoryEntryLength;
-            byte[] data = new byte[Math.Max(1, (length + BLOCKSIZE - 1) / BLOCKSIZE) * BLOCKSIZE];
+            byte[] data = new byte[(length + BLOCKSIZE - 1) / BLOCKSIZE * BLOCKSIZE];
             for (int i = 0; i < entries.Count; i++)
             {
                 Array.Copy(entries[i], 0, data, i * DirectoryEntryLength, DirectoryEntryLength);

@@ -98,7 +98,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
          {
             returnArray.Inject(0, PutNumber(dt.Date.Day));      // Format day of the month
             returnArray.Inject(2, System.Text.Encoding.ASCII.GetBytes(WDate.Months[dt.Date.Month])); // Month in text
-            returnArray.Inject(5, PutNumber(dt.Date.Year % 100)); // Year since 1900
+            returnArray.Inject(5, PutNumber(dt.Date.Year - 1900)); // Year since 1900
 
             if (dt.Time.HasTime)
             {
