@@ -781,14 +781,12 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             if (volumeBlocks < 32)
             {
                 string msg = $"ODS-1: volume of {volumeBlocks} blocks on {deviceInfo.DeviceName} is too small or its size is not set";
-                informator.Error(msg, null);
                 return informator.Set(StatusCode.FileSystemFormatError, msg);
             }
             int bitmapBlocks = (int)((volumeBlocks + BitmapBitsPerBlock - 1) / BitmapBitsPerBlock);
             if (bitmapBlocks > MaxSCBBitmapBlocks || volumeBlocks > 0xFFFFFF)
             {
                 string msg = $"ODS-1: volume of {volumeBlocks} blocks is too large";
-                informator.Error(msg, null);
                 return informator.Set(StatusCode.FileSystemFormatError, msg);
             }
 
@@ -1022,7 +1020,6 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
         private StatusCode Overflow(string msg)
         {
-            informator.Error(msg, null);
             return informator.Set(StatusCode.FileSystemOverflow, msg);
         }
 
