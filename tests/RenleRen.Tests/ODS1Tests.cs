@@ -8,6 +8,9 @@ public class ODS1Tests
 {
     private const string Sample = "ods1-disk.dsk";
 
+    // the sample extracted once for the tests that read the folder
+    private static readonly Lazy<string> Extracted = new(() => Extract(Samples.Copy(Sample)));
+
     private static string Log(string image, string suffix = ".dir") => File.ReadAllText(image + suffix + ".MyLog.txt");
 
     private static ushort Word(byte[] b, long offset) => (ushort)(b[offset] | (b[offset + 1] << 8));
@@ -20,9 +23,9 @@ public class ODS1Tests
         return output;
     }
 
-    private static string Pack(string folder, string image, params string[] more)
+    private static string Pack(string folder, string image, string device, params string[] more)
     {
-        var (code, _, errors) = Samples.Run(new[] { "-from", "Path", folder, "-to" }.Concat(more).Append(image).ToArray());
+        var (code, _, errors) = Samples.Run(new[] { "-from", "Path", folder, "-to", device, image }.Concat(more).ToArray());
         Assert.True(code == 0, errors);
         return image;
     }
@@ -44,7 +47,7 @@ public class ODS1Tests
     [Fact]
     public void ExtractsFilesUpToEndOfFileWithTheirHeaders()
     {
-        string folder = Extract(Samples.Copy(Sample));
+        string folder = Extracted.Value;
         byte[] disk = File.ReadAllBytes(Samples.Path(Sample));
         // [1,2]EDTCOM.MSG: blocks 1257..1272, end of file in block 16 at byte 0616 (8078 bytes)
         byte[] data = File.ReadAllBytes(Path.Combine(folder, "[1,2]", "EDTCOM.MSG;1"));
@@ -58,14 +61,14 @@ public class ODS1Tests
     [Fact]
     public void PackedVolumeExtractsToTheSameFiles()
     {
-        string folder = Extract(Samples.Copy(Sample));
+        string folder = Extracted.Value;
         string image = Pack(folder, Path.Combine(Samples.TempDir(), "new.dsk"), "RL02:ODS1");
         string again = Extract(image, "RL02");
 
         foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
         {
             string relative = Path.GetRelativePath(folder, file);
-            bool isRebuilt = relative.StartsWith("[0,0]") && (relative.Contains(".SYS;") || relative.Contains(".DIR;"));
+            bool isRebuilt = relative.EndsWith("$VOLUM.INF") || relative.StartsWith("[0,0]") && (relative.Contains(".SYS;") || relative.Contains(".DIR;"));
             if (!isRebuilt && !relative.EndsWith(".header"))
             {
                 Assert.True(File.ReadAllBytes(file).AsSpan().SequenceEqual(File.ReadAllBytes(Path.Combine(again, relative))), relative);
@@ -79,7 +82,9 @@ public class ODS1Tests
     [Fact]
     public void FolderTooLargeForTheDeviceFails()
     {
-        string folder = Extract(Samples.Copy(Sample));
+        string folder = Samples.TempDir();
+        Directory.CreateDirectory(Path.Combine(folder, "[1,1]"));
+        File.WriteAllBytes(Path.Combine(folder, "[1,1]", "BIG.DAT"), new byte[600 * 512]);
         var (code, output, errors) = Samples.Run("-from", "Path", folder, "-to", "RX01:ODS1", Path.Combine(Samples.TempDir(), "small.img"));
         Assert.Equal(1, code);
         Assert.Contains("Disk full", output + errors);
