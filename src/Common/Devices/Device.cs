@@ -197,13 +197,13 @@ namespace Ru.RenleRen.Common.Devices
         [DeviceMnemonic("HX")]
         [Description("HX - Emulated VT52 disk drive")]
         HX = 46,
-        [DeviceName("DWK")]
-        [DeviceMnemonic("DW")]
-        [Description("RD from DWK")]
-        MY = 47,
         [DeviceName("MY")]
         [DeviceMnemonic("MY")]
         [Description("MY from DWK, MZ from UKNC")]
+        MY = 47,
+        [DeviceName("DWK")]
+        [DeviceMnemonic("DW")]
+        [Description("RD from DWK")]
         DWK = 48
     }
 

@@ -9,6 +9,11 @@ using static Ru.RenleRen.Helpers.StringHelpers;
 namespace Ru.RenleRen.Common.Devices
 {
     /// <summary>
+    /// Transforms a logical block number into a physical one
+    /// </summary>
+    public delegate long MakeInterlace(long blkNum, long maxBlkNum);
+
+    /// <summary>
     /// The base device information block
     /// </summary>
     public abstract class DeviceInfo : IDeviceType
@@ -32,8 +37,8 @@ namespace Ru.RenleRen.Common.Devices
         /// </summary>
         public abstract DeviceType Type { get; }
 
-        public string DeviceName => GetDeviceName(this.Device);
-        public string Mnemonic => GetDeviceMnemonic(this.Device);
+        public string DeviceName => this.Device.GetDeviceName();
+        public string Mnemonic => this.Device.GetDeviceMnemonic();
 
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Ru.RenleRen.Common.FS
         public bool IsSpecialDirectory => IsMetaDirectory || IsLostAndFoundDirectory;
 
         public List<BDirectory> Directories = new List<BDirectory>();
-        public List<BFile> Files = new List<BFile>();
+        public BList<BFile> Files = new BList<BFile>();
 
         public BDirectory(BFileSystem parent)
         {

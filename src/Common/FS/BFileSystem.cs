@@ -60,7 +60,7 @@ namespace Ru.RenleRen.Common.FS
 
         public virtual int FilesCount => 0;
 
-        public static void CheckDoubles(BDirectory ufd, BFile file)
+        public static int CheckDoubles(BDirectory ufd, BFile file)
         {
             file.DoubleCount = 0;
 
@@ -76,6 +76,8 @@ namespace Ru.RenleRen.Common.FS
             {
                 file.DoubleCount++;
             }
+
+            return file.DoubleCount;
         }
     }
 }

@@ -13,6 +13,7 @@ using Ru.RenleRen.Windows.WindowsFSUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 public class HostImage
@@ -41,7 +42,7 @@ public class HostImage
    {
       informator = pInformator;
 
-      if (pHostFileDescription.DeviceInfo.Type == DeviceType.NONE)
+      if (pHostFileDescription.DeviceInfo.Type == DeviceType.Unknown)
       {
          this.informator.Fatal("HostImage: unknown device type");
       }
@@ -272,11 +273,11 @@ public class HostImage
          return;
       }
 
-      if (fromSectionsFilters.IsNotNullOrEmpty() && fromHostFile.Schema == SectionSchema.NONE)
+      if (fromSectionsFilters.IsNotNullOrEmpty() && fromHostFile.Schema == SectionSchemas.None)
       {
          informator.Fatal("For -from is not specified schema");
       }
-      if (toSectionsFilters.IsNotNullOrEmpty() && toHostFile.Schema == SectionSchema.NONE)
+      if (toSectionsFilters.IsNotNullOrEmpty() && toHostFile.Schema == SectionSchemas.None)
       {
          informator.Fatal("For -to is not specified schema");
       }
@@ -375,7 +376,7 @@ public class HostImage
    {
       long fileSize = 0;
 
-      if (pHostFileDescription.DeviceInfo.Type == DeviceType.NONE)
+      if (pHostFileDescription.DeviceInfo.Type == DeviceType.Unknown)
       {
          informator.Set(StatusCode.HostFileError, "Unknown device type - unsupported");
          return fileSize;
@@ -911,7 +912,7 @@ public class HostImage
          {
             FileSystem fileSystem = (filteredSectionIndex.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
             SectionDescription sectionDescription = new SectionDescription(filteredSectionIndex.Index, string.Empty, fileSystem);
-            if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, forceSizes: true))
+            if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
             {
                this.sections.Add(sectionDescription);
                isChanged = true;
@@ -982,7 +983,7 @@ public class HostImage
                         isChanged = true;
                         FileSystem fileSystem = (sectionsFilter.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
                         SectionDescription sectionDescription = new SectionDescription(idx, string.Empty, fileSystem);
-                        if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, forceSizes: true))
+                        if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
                         {
                            idx1 = 0;
                            for (; idx1 < this.sections.Count; idx1++)
@@ -1036,7 +1037,7 @@ public class HostImage
          {
             FileSystem fileSystem = FileSystem.NONE;
             SectionDescription section = new SectionDescription(needed, string.Empty, fileSystem);
-            if (SectionHelpers.FillSectionInfo(section, this.HostFileDescription.Schema, 0, forceSizes: true))
+            if (SectionHelpers.FillSectionInfo(section, this.HostFileDescription.Schema, 0, isCreateImage: true))
             {
                this.sections.Insert(idx, section);
             }
@@ -1052,7 +1053,7 @@ public class HostImage
       int result = -1;
       if (name.IsNotNullOrEmpty())
       {
-         SectionDescription? section = sections.Select(x => x.Name.IsCSEQ(name));
+         SectionDescription? section = sections.FirstOrDefault(x => x.Name.IsCSEQ(name));
          if (section.IsNotNull())
          {
             result = section.Index;

@@ -47,7 +47,7 @@ public class DOS11FSInfo : IBFSInfo
     public int MFD2;
 
     // Указывает на родительское устройство с типом Device
-    private readonly Device? parentDevice;
+    private readonly Device parentDevice;
     private BlockDeviceInfo? parent;
     public BlockDeviceInfo? Parent
     {
