@@ -3,9 +3,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Ru.RenleRen.Attributes.CommonAttributes;
+using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.Exceptions;
+using Ru.RenleRen.Common.FS;
 using Ru.RenleRen.Support.CLI;
+using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Support.Std;
+using Ru.RenleRen.Windows.WindowsFS;
 
 namespace Ru.RenleRen;
 
@@ -172,7 +176,106 @@ public static class Program
     /// </summary>
     private static void Execute(CommandLine cl, string command, ConsoleInformator informator, ConsoleLogger logger)
     {
-        // JOIN (issue 3): HostFileDescription from cl.From/cl.To, HostImage.Dir / HostImage.ConvertImage
-        informator.Error("Conversion and listing are not joined yet", command);
+        var (from, fromFilters) = Describe(cl.From!, "-from", informator, true);
+        if (from is null)
+        {
+            return;
+        }
+        var badBlocks = cl.BadBlocks.Select(b => new BadBlockInfo { BlockN = (int)b }).ToArray();
+        if (cl.IsDir)
+        {
+            var image = new HostImage(informator, from, false, true, badBlocks);
+            if (informator.IsNoError)
+            {
+                image.Dir(fromFilters, command, from.FileName, ".dir");
+            }
+            return;
+        }
+        if (cl.To is null)
+        {
+            informator.Error("Option \"to\" is not given (or -dir to list -from)");
+            return;
+        }
+        var (to, toFilters) = Describe(cl.To, "-to", informator, false);
+        if (to is null)
+        {
+            return;
+        }
+        to.ForcedDataSize = cl.Size;
+        HostImage.ConvertImage(informator, logger, command, string.Empty, from, badBlocks, fromFilters, to, toFilters);
+    }
+
+    /// <summary>
+    /// Builds one side: the device by its name, its file system (named after ':', or the device's only one, or none - raw),
+    /// its schema (given, or the device's only one) and the section filters (a filter without ':fs' takes the side's file system)
+    /// </summary>
+    private static (HostFileDescription? Description, SectionsFilter[]? Filters) Describe(SideArgs side, string option, ConsoleInformator informator, bool mustExist)
+    {
+        if (DevicesDescription.DevicesInfo.Search(side.Device) is not DeviceInfo device)
+        {
+            informator.Error($"{option}: unknown device \"{side.Device}\"; devices: {DevicesDescription.DevicesInfo.GetListOfDevice()}");
+            return default;
+        }
+        var fileSystems = device.FSInfos.Select(f => f.FileSystem).ToArray();
+        var fs = fileSystems.Length == 1 ? fileSystems[0] : FileSystem.NONE;
+        if (side.FileSystem.Length > 0 && (!TryEnum(side.FileSystem, out fs) || !fileSystems.Contains(fs)))
+        {
+            informator.Error($"{option}: device {device.DeviceName} does not carry file system \"{side.FileSystem}\"; its file systems: " +
+                             (fileSystems.Length > 0 ? string.Join(",", fileSystems.Select(f => f.GetName())) : "none"));
+            return default;
+        }
+        var schema = device.SectionSchemas.Length == 1 ? device.SectionSchemas[0] : SectionSchemas.None;
+        if (side.Schema.Length > 0 && (!TryEnum(side.Schema, out schema) || !device.SectionSchemas.Contains(schema)))
+        {
+            informator.Error($"{option}: device {device.DeviceName} does not use schema \"{side.Schema}\"; its schemas: " +
+                             (device.SectionSchemas.Length > 0 ? string.Join(",", device.SectionSchemas.Select(x => x.GetName())) : "none"));
+            return default;
+        }
+        var file = device.Device == Device.Path ? Path.TrimEndingDirectorySeparator(side.File) : side.File;
+        if (mustExist && !File.Exists(file) && !Directory.Exists(file))
+        {
+            informator.Error($"{option}: \"{file}\" does not exist");
+            return default;
+        }
+        SectionsFilter[]? filters = null;
+        if (side.Sections.Length > 0)
+        {
+            (bool isCorrect, string message, SectionsFilter[] parsed, bool[] isDefault) = (false, string.Empty, [], []);
+            try
+            {
+                (isCorrect, message, parsed, isDefault) = side.Sections.GetSectionFilters();
+            }
+            catch (ArgumentException)
+            {
+                message = $"Section file system is ambiguous in '{side.Sections}'";
+            }
+            if (!isCorrect)
+            {
+                informator.Error($"{option}: {message}");
+                return default;
+            }
+            for (var i = 0; i < parsed.Length; i++)
+            {
+                if (isDefault[i])
+                {
+                    parsed[i].FileSystem = fs;
+                }
+            }
+            filters = device.Device == Device.Path ? parsed.ForPathFS() : parsed;
+        }
+        return (new HostFileDescription(device, file, schema, fs), filters);
+    }
+
+    private static bool TryEnum<T>(string name, out T value) where T : Enum
+    {
+        try
+        {
+            return name.ToEnumValue(out value);
+        }
+        catch (ArgumentException)
+        {
+            value = default!;
+            return false;
+        }
     }
 }

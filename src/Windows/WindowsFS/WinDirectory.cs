@@ -18,9 +18,14 @@ public class WinDirectory : BDirectory
     }
 
     /// <summary>
+    /// Last level of directory name
+    /// </summary>
+    public override string SimpleDirectoryName => DirectoryParts[^1];
+
+    /// <summary>
     /// Return all level for directory name
     /// </summary>
-    public override string[] DirectoryParts => directoryName.IsNotNullOrEmpty() ? directoryName.Split('\\') : new[] { string.Empty };
+    public override string[] DirectoryParts => directoryName.IsNotNullOrEmpty() ? directoryName.Split('\\', '/') : new[] { string.Empty };
 
     public WinDirectory(BFileSystem parent) : base(parent) { }
 

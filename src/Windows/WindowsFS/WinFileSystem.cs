@@ -70,6 +70,7 @@ public class WinFileSystem : PathBasedFileSystem
         foreach (DirectoryInfo dii in di.GetDirectories())
         {
             WinDirectory ufd2 = (WinDirectory)ufd.SearchOrAddDirectory(this, dii.Name);
+            ufd2.DirectoryName = Path.Combine(ufd.DirectoryName, dii.Name);
             if (dii.Name.IsCIEQ("@MetaFiles@"))
             {
                 FileInfo[] filesInfo2 = dii.GetFiles();
