@@ -181,15 +181,16 @@ public class HostImage
       for (int i = 0; i < filteredDirSectionIndexes.Count; i++)
       {
          FilteredSections filteredDirSectionIndex = filteredDirSectionIndexes[i];
-         SectionDescription sectionDescription = this.sections[filteredDirSectionIndex.Index];
+         int sectionPosition = this.SectionPosition(filteredDirSectionIndex.Index);
+         SectionDescription sectionDescription = this.sections[sectionPosition];
          string dirSectionName = sectionDescription.Name.IsNotNullOrEmpty() ? " ['" + sectionDescription.Name + "']" : string.Empty;
          string dirSectionInfo = this.IsMultiSections ? $"'{sectionDescription.Index}'{dirSectionName} " : string.Empty;
-         if (sectionDescription.FileSystem != FileSystem.NONE)
+         if (filteredDirSectionIndex.FileSystem != FileSystem.NONE)
          {
             this.informator.Info($"'{dirImageFileName}' {dirSectionInfo}directory show...");
-            if (this.Mount(filteredDirSectionIndex.Index, filteredDirSectionIndex.FileSystem, true, false) == StatusCode.OK)
+            if (this.Mount(sectionPosition, filteredDirSectionIndex.FileSystem, true, false) == StatusCode.OK)
             {
-               Dir(tw, isSectionWasFiltered, filteredDirSectionIndex.Index);
+               Dir(tw, isSectionWasFiltered, sectionPosition);
                sectionDescription.FS?.Destroy();
             }
          }
@@ -534,7 +535,14 @@ public class HostImage
          sectionDescriptions = new List<SectionDescription>();
          this.informator.Set(StatusCode.HostFileError, "Error while try get info about '" + curEntryName + "'");
       }
+      sectionDescriptions.Sort((x, y) => x.Index.CompareTo(y.Index));
       return sectionDescriptions;
+   }
+
+   /// <returns>Position in the sections list of the section with this Index</returns>
+   int SectionPosition(int index)
+   {
+      return this.sections.FindIndex(x => x.Index == index);
    }
 
    void Connect(HostFileDescription pHostFileDescription, bool isCreationAllowed)
@@ -1265,9 +1273,9 @@ public class HostImage
                               int filteredSectionIndex, List<FilteredSections> filteredFromSectionIndexes, HostImage fromHostImage,
                               List<FilteredSections> filteredToSectionIndexes, HostImage toHostImage)
    {
-      int fromSectionIdx = filteredFromSectionIndexes[filteredSectionIndex].Index;
+      int fromSectionIdx = fromHostImage.SectionPosition(filteredFromSectionIndexes[filteredSectionIndex].Index);
       FileSystem fromFileSystem = filteredFromSectionIndexes[filteredSectionIndex].FileSystem;
-      int toSectionIdx = filteredToSectionIndexes[filteredSectionIndex].Index;
+      int toSectionIdx = toHostImage.SectionPosition(filteredToSectionIndexes[filteredSectionIndex].Index);
       FileSystem toFileSystem = filteredToSectionIndexes[filteredSectionIndex].FileSystem;
       string fromImageFilteredSection = fromHostImage.sections[fromSectionIdx].Name.IsNotNullOrEmpty()
                                               ? fromHostImage.sections[fromSectionIdx].Name
@@ -1362,8 +1370,9 @@ public class HostImage
          hostFileDescriptionCloned.ForcedDataSize = 0;
 
          HostImage hostImageForDir = new HostImage(informator, hostFileDescriptionCloned, false, true, null);
-         hostImageForDir.Mount(dirIdx, forDir.sections[dirIdx].FS.FileSystem, true, false);
-         hostImageForDir.Dir(tw, isSectionsInRequest, dirIdx);
+         int dirPosition = hostImageForDir.SectionPosition(forDir.sections[dirIdx].Index);
+         hostImageForDir.Mount(dirPosition, forDir.sections[dirIdx].FS.FileSystem, true, false);
+         hostImageForDir.Dir(tw, isSectionsInRequest, dirPosition);
          hostImageForDir.Destroy();
       }
       else
