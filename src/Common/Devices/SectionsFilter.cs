@@ -462,12 +462,12 @@ namespace Ru.RenleRen.Common.Devices
 
 		public static bool IsMultiSections(this List<FilteredSections> sections)
 			{
-			return sections.IsNotNullOrEmpty() && (sections.Count > 1 || !sections[0].IsNotNull());
+			return sections.IsNotNullOrEmpty() && (sections.Count > 1 || sections[0].Index > 0 || sections[0].Name.IsNotNullOrEmpty());
 		}
 
 		public static bool IsMultiSectionsForWinFS(this List<SectionDescription> sections)
 		{
-			return sections.Count > 1 || sections[0].Index != 0 && sections[0].Name.IsNotNullOrEmpty();
+			return sections.Count > 1 || sections[0].Index != 0 || sections[0].Name.IsNotNullOrEmpty();
 		}
 
 		public static string GetSectionNameForWinFS(this SectionDescription section)

@@ -120,12 +120,16 @@ namespace Ru.RenleRen.Common.FS
                     {
                         string[] lines = StringHelpers.BytesWithBOMsToStrings(data);
 
+                        metaFile.TextStream = new BTextStream { Type = Stream.Text };
+
                         metaFile.TextStream.Data.Add(lines);
 
                         metaFile.TextStream.IsValid = true;
                     }
                     else if(metaFile.Type == MetaFileTypes.BootBlock || metaFile.Type == MetaFileTypes.Monitor)
                     {
+                        metaFile.FixedDataStream = new BFixedBlocksSizeStream { Type = Stream.Fixed };
+
                         metaFile.FixedDataStream.Data = new FixedSizeBlocksImage(data);
 
                         metaFile.FixedDataStream.IsValid = true;

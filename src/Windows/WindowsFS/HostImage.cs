@@ -290,11 +290,11 @@ public class HostImage
       {
          informator.Fatal("Opening '" + fromHostFile.FileName + "' image file failed");
       }
-      if (toHostFile.ForcedDataSize == 0)
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
       {
          toHostFile.ForcedDataSize = fromHostImage.HostFileDescription.FileSize;
       }
-      if (toHostFile.ForcedDataSize == 0)
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
       {
          toHostFile.ForcedDataSize = fromHostImage.FullSize;
       }
@@ -446,7 +446,7 @@ public class HostImage
          string entryExt = Path.GetExtension(onlyName);
          string entryNameWithoutExt = Path.GetFileNameWithoutExtension(onlyName);
 
-         if (entryExt.IsNullOrEmpty())
+         if (entryExt.IsNullOrEmpty() || !onlyName.StartsWith(SectionHelpers.SectionDeviceSuffix + ".", StringComparison.OrdinalIgnoreCase))
          {
             if (!fileOrDirWithoutExt) fileOrDirWithoutExtName = curEntryName;
             fileOrDirWithoutExt = true;
@@ -704,7 +704,7 @@ public class HostImage
          if (maxBlockCount == 0)
          {
             maxBlockCount = blockCount;
-            sectionDescription.Size = maxBlockCount * blockDeviceInfo.BlockSize;
+            sectionDescription.Size = maxBlockCount * this.HostFileDescription.DeviceInfo.BlockSize;
          }
 
          if (blockCount <= 0 || maxBlockCount <= 0 || blockCount > maxBlockCount)
@@ -1386,7 +1386,7 @@ public class HostImage
       SectionDescription section = this.sections[idx];
       if (section.FileSystem == FileSystem.NONE)
       {
-         if (!Directory.Exists(path))
+         if (!this.IsReadonly && !Directory.Exists(path))
          {
             Directory.CreateDirectory(path);
          }

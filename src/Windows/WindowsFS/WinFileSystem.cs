@@ -125,7 +125,7 @@ public class WinFileSystem : PathBasedFileSystem
                 if (fileInDir.IsNull())
                 {
                     int metaIdx = MetaFiles.CreateMetaFile(this, ufd.DirectoryName, fileNameWithExtension, fileExtension!, fileVersion, fiInfo.LastWriteTime, fiInfo.IsReadOnly, doubleCount, out fileInDir);
-                    MyMetaFiles[-metaIdx - 1] = fileInDir;
+                    MyMetaFiles[-metaIdx] = fileInDir;
                     ufd.Files.Add(fileInDir);
                     fileInDir.Directories.Add(ufd);
                 }
@@ -184,7 +184,7 @@ public class WinFileSystem : PathBasedFileSystem
 
         if (fileIdx < 0)
         {
-            fileIdx = -fileIdx - 1;
+            fileIdx = -fileIdx;
             if (fileIdx < MyMetaFiles.Length)
             {
                 bfile = MyMetaFiles[fileIdx];
@@ -204,6 +204,7 @@ public class WinFileSystem : PathBasedFileSystem
         if (metaFileIndex > 0)
         {
             MyMetaFiles[metaFileIndex] = metaFile;
+            metaFile.Directories.Add(MFD.SearchOrAddDirectory(this, MetaFiles.MetaFilesDirectoryName));
         }
         else
         {
@@ -218,8 +219,10 @@ public class WinFileSystem : PathBasedFileSystem
             }
             if (oldFile.IsNull())
             {
-                oldFile = new(this) { Name = hostFileName, Extension = string.Empty, IsReadonly = false };
+                oldFile = new(this) { Name = hostFileName, Extension = string.Empty, IsReadonly = false, CreationDateTime = WDateTime.Convert(hostFileDate) };
                 Files.Add(oldFile);
+                MFD.Files.Add(oldFile);
+                oldFile.Directories.Add(MFD);
             }
             BFileStream? bfs = oldFile!.DataStream;
             oldFile.IsReadonly = isReadonly;
@@ -229,7 +232,7 @@ public class WinFileSystem : PathBasedFileSystem
             }
             else
             {
-                bfs = new();
+                bfs = new() { Data = new Common.FS.Images.FixedSizeBlocksImage(data) };
                 oldFile.DataStream = bfs;
                 oldFile.DataStream.IsValid = true;
             }
@@ -253,7 +256,7 @@ public class WinFileSystem : PathBasedFileSystem
                 {
                     MetaFileDescription mfd = MetaFiles.Get(index);
                     meta.Directories.Add(new WinDirectory(this) { DirectoryName = mfd.DirectoryName });
-                    index = -index - 1;
+                    index = -index;
                     MyMetaFiles[index] = meta;
                 }
             }
