@@ -1,0 +1,92 @@
+using System.Text;
+using Ru.RenleRen.Common.Devices;
+using Ru.RenleRen.Common.FS;
+using Ru.RenleRen.Support.Std;
+using Ru.RenleRen.Windows.WindowsFS;
+
+namespace RenleRen.Tests;
+
+/// <summary>
+/// Rules the framework's jobs rest on: section filters, sections in a folder, meta files, interleave
+/// </summary>
+public class FrameworkTests
+{
+    [Theory]
+    [InlineData("0..2:ODS1", false, 0, 2, FileSystem.ODS1, false)]
+    [InlineData("3", false, 3, 3, FileSystem.NONE, true)]
+    [InlineData("all:", true, -1, -1, FileSystem.NONE, false)]
+    public void SectionFilterAndItsDefault(string spec, bool isAll, int from, int to, FileSystem fs, bool isDefault)
+    {
+        var (isCorrect, _, filters, isDefaultFs) = spec.GetSectionFilters();
+
+        Assert.True(isCorrect);
+        Assert.Equal((isAll, from, to, fs, isDefault), (filters[0].IsAll, filters[0].FromIndex, filters[0].ToIndex, filters[0].FileSystem, isDefaultFs[0]));
+    }
+
+    [Fact]
+    public void SingleFilterOnFolderIsItsRoot()
+    {
+        var filters = "5:RT11".GetSectionFilters().filters.ForPathFS();
+
+        Assert.Equal((0, 0, FileSystem.WinFS), (filters[0].FromIndex, filters[0].ToIndex, filters[0].FileSystem));
+    }
+
+    [Theory]
+    [InlineData(0, "", false)]
+    [InlineData(3, "", true)]
+    [InlineData(0, "boot", true)]
+    public void OneSectionIsMultiWhenNumberedOrNamed(int index, string name, bool isMulti)
+    {
+        var sections = new List<SectionDescription> { new(index, name, FileSystem.WinFS) };
+        var filtered = new List<FilteredSections> { new(index, name, FileSystem.WinFS) };
+
+        Assert.Equal(isMulti, sections.IsMultiSectionsForWinFS());
+        Assert.Equal(isMulti, filtered.IsMultiSections());
+    }
+
+    [Fact]
+    public void SectionFileNameAndPrefixInFolder()
+    {
+        Assert.Equal("$$ection$.007.boot", new SectionDescription(7, "boot", FileSystem.NONE).GetSectionNameForWinFS());
+
+        var a = Path.Combine(Samples.TempDir(), "a");
+        Directory.CreateDirectory(a);
+        File.WriteAllText(Path.Combine(a, "TEST.001"), "not a section");
+        File.WriteAllText(Path.Combine(a, "README"), "plain");
+
+        Assert.Equal(0, Samples.Run("-from", "Path", a, "-to", "Path", a + "b").code);
+        Assert.Equal("not a section", File.ReadAllText(Path.Combine(a + "b", "TEST.001")));
+    }
+
+    [Fact]
+    public void MetaFilesKeepTheirTypeSlotAndContent()
+    {
+        var root = Samples.TempDir();
+        var fs = new Ru.RenleRen.Windows.WindowsFS.WinFileSystem(new ConsoleInformator(TextWriter.Null, TextWriter.Null),
+            (WinFSInfo)DevicesDescription.DevicesInfo[0].FSInfos[0], root, false);
+
+        fs.Put("$ORDER.INF", DateTime.Now, false, Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("B.DAT\nA.TXT")).ToArray());
+        fs.Put("$BOOT.BLK", DateTime.Now, false, new byte[] { 1, 2, 3 });
+        fs.Put("DATA.BIN", DateTime.Now, false, new byte[] { 9 });
+        fs.Save();
+
+        var order = (MetaFile)fs.Get(-(int)MetaFileTypes.OrderInfo);
+        Assert.Equal(new[] { "B.DAT", "A.TXT" }, order.TextStream.Data.ToStrings());
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(root, "@MetaFiles@", "$BOOT.BLK")));
+        Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(Path.Combine(root, "DATA.BIN")));
+    }
+
+    [Theory]
+    [InlineData("CPM8")]
+    [InlineData("RX01")]
+    [InlineData("RX02")]
+    [InlineData("RX50")]
+    public void InterleaveIsPermutationOfDevice(string name)
+    {
+        var device = (BlockDeviceInfo)DevicesDescription.DevicesInfo.Search(name);
+
+        var physical = Enumerable.Range(0, device.BlockCount).Select(b => device.ToPhysical(b, device.BlockCount)).Order();
+
+        Assert.Equal(Enumerable.Range(0, device.BlockCount).Select(b => (long)b), physical);
+    }
+}
