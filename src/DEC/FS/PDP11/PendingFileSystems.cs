@@ -160,25 +160,6 @@ public class CAPS11FileSystem : PendingFileSystem
 
 #endregion
 
-#region ODS-1
-
-public class ODS1Ufd : BDirectory
-{
-    public ODS1Ufd(BFileSystem parent, string directoryName) : base(parent, directoryName) { }
-}
-
-public class ODS1FileSystem : PendingFileSystem
-{
-    public override FileSystem FileSystem => FileSystem.ODS1;
-
-    public ODS1FileSystem(IInformator pInformator, ODS1FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData, BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        : base(pInformator, pImageData, pChangedBlocks, pIsReadonly, badBlocks)
-    {
-    }
-}
-
-#endregion
-
 #region BRU-1 (диск)
 
 public class BRU1Ufd : BDirectory
