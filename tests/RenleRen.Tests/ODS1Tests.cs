@@ -153,6 +153,16 @@ public class ODS1Tests
         Assert.False(new ODS1FileHeader(new SmartArray<byte>(first)).IsValid);
     }
 
+    [Theory]
+    [InlineData("[RWED,RWED,RWE,R]", 0xE800)]   // 0164000, the default
+    [InlineData("[RWED,RWED,,]", 0xFF00)]
+    [InlineData("[RWED,RWED,XYZ,R]", 0xEF00)]   // an unknown token denies all, it does not spill into the next field
+    public void ProtectionTextEncodesToTheHeaderWord(string text, int word)
+    {
+        Assert.Equal(word, (ushort)new Ru.RenleRen.DEC.OS.PDP11.RSXMPl.FileProtection(text));
+        Assert.Equal(text.Replace("XYZ", ""), new Ru.RenleRen.DEC.OS.PDP11.RSXMPl.FileProtection((ushort)word).Protection);
+    }
+
     private static byte[] Header(ushort fnum, byte segment, byte countSize, byte lbnSize, ushort next, ushort[] pointers)
     {
         byte[] h = new byte[512];
