@@ -13,6 +13,7 @@ using Ru.RenleRen.Windows.WindowsFSUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 public class HostImage
@@ -41,7 +42,7 @@ public class HostImage
    {
       informator = pInformator;
 
-      if (pHostFileDescription.DeviceInfo.Type == DeviceType.NONE)
+      if (pHostFileDescription.DeviceInfo.Type == DeviceType.Unknown)
       {
          this.informator.Fatal("HostImage: unknown device type");
       }
@@ -180,15 +181,16 @@ public class HostImage
       for (int i = 0; i < filteredDirSectionIndexes.Count; i++)
       {
          FilteredSections filteredDirSectionIndex = filteredDirSectionIndexes[i];
-         SectionDescription sectionDescription = this.sections[filteredDirSectionIndex.Index];
+         int sectionPosition = this.SectionPosition(filteredDirSectionIndex.Index);
+         SectionDescription sectionDescription = this.sections[sectionPosition];
          string dirSectionName = sectionDescription.Name.IsNotNullOrEmpty() ? " ['" + sectionDescription.Name + "']" : string.Empty;
          string dirSectionInfo = this.IsMultiSections ? $"'{sectionDescription.Index}'{dirSectionName} " : string.Empty;
-         if (sectionDescription.FileSystem != FileSystem.NONE)
+         if (filteredDirSectionIndex.FileSystem != FileSystem.NONE)
          {
             this.informator.Info($"'{dirImageFileName}' {dirSectionInfo}directory show...");
-            if (this.Mount(filteredDirSectionIndex.Index, filteredDirSectionIndex.FileSystem, true, false) == StatusCode.OK)
+            if (this.Mount(sectionPosition, filteredDirSectionIndex.FileSystem, true, false) == StatusCode.OK)
             {
-               Dir(tw, isSectionWasFiltered, filteredDirSectionIndex.Index);
+               Dir(tw, isSectionWasFiltered, sectionPosition);
                sectionDescription.FS?.Destroy();
             }
          }
@@ -272,11 +274,11 @@ public class HostImage
          return;
       }
 
-      if (fromSectionsFilters.IsNotNullOrEmpty() && fromHostFile.Schema == SectionSchema.NONE)
+      if (fromSectionsFilters.IsNotNullOrEmpty() && fromHostFile.Schema == SectionSchemas.None)
       {
          informator.Fatal("For -from is not specified schema");
       }
-      if (toSectionsFilters.IsNotNullOrEmpty() && toHostFile.Schema == SectionSchema.NONE)
+      if (toSectionsFilters.IsNotNullOrEmpty() && toHostFile.Schema == SectionSchemas.None)
       {
          informator.Fatal("For -to is not specified schema");
       }
@@ -288,11 +290,11 @@ public class HostImage
       {
          informator.Fatal("Opening '" + fromHostFile.FileName + "' image file failed");
       }
-      if (toHostFile.ForcedDataSize == 0)
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
       {
          toHostFile.ForcedDataSize = fromHostImage.HostFileDescription.FileSize;
       }
-      if (toHostFile.ForcedDataSize == 0)
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
       {
          toHostFile.ForcedDataSize = fromHostImage.FullSize;
       }
@@ -375,7 +377,7 @@ public class HostImage
    {
       long fileSize = 0;
 
-      if (pHostFileDescription.DeviceInfo.Type == DeviceType.NONE)
+      if (pHostFileDescription.DeviceInfo.Type == DeviceType.Unknown)
       {
          informator.Set(StatusCode.HostFileError, "Unknown device type - unsupported");
          return fileSize;
@@ -444,7 +446,7 @@ public class HostImage
          string entryExt = Path.GetExtension(onlyName);
          string entryNameWithoutExt = Path.GetFileNameWithoutExtension(onlyName);
 
-         if (entryExt.IsNullOrEmpty())
+         if (entryExt.IsNullOrEmpty() || !onlyName.StartsWith(SectionHelpers.SectionDeviceSuffix + ".", StringComparison.OrdinalIgnoreCase))
          {
             if (!fileOrDirWithoutExt) fileOrDirWithoutExtName = curEntryName;
             fileOrDirWithoutExt = true;
@@ -533,7 +535,14 @@ public class HostImage
          sectionDescriptions = new List<SectionDescription>();
          this.informator.Set(StatusCode.HostFileError, "Error while try get info about '" + curEntryName + "'");
       }
+      sectionDescriptions.Sort((x, y) => x.Index.CompareTo(y.Index));
       return sectionDescriptions;
+   }
+
+   /// <returns>Position in the sections list of the section with this Index</returns>
+   int SectionPosition(int index)
+   {
+      return this.sections.FindIndex(x => x.Index == index);
    }
 
    void Connect(HostFileDescription pHostFileDescription, bool isCreationAllowed)
@@ -695,7 +704,7 @@ public class HostImage
          if (maxBlockCount == 0)
          {
             maxBlockCount = blockCount;
-            sectionDescription.Size = maxBlockCount * blockDeviceInfo.BlockSize;
+            sectionDescription.Size = maxBlockCount * this.HostFileDescription.DeviceInfo.BlockSize;
          }
 
          if (blockCount <= 0 || maxBlockCount <= 0 || blockCount > maxBlockCount)
@@ -911,7 +920,7 @@ public class HostImage
          {
             FileSystem fileSystem = (filteredSectionIndex.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
             SectionDescription sectionDescription = new SectionDescription(filteredSectionIndex.Index, string.Empty, fileSystem);
-            if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, forceSizes: true))
+            if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
             {
                this.sections.Add(sectionDescription);
                isChanged = true;
@@ -982,7 +991,7 @@ public class HostImage
                         isChanged = true;
                         FileSystem fileSystem = (sectionsFilter.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
                         SectionDescription sectionDescription = new SectionDescription(idx, string.Empty, fileSystem);
-                        if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, forceSizes: true))
+                        if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
                         {
                            idx1 = 0;
                            for (; idx1 < this.sections.Count; idx1++)
@@ -1036,7 +1045,7 @@ public class HostImage
          {
             FileSystem fileSystem = FileSystem.NONE;
             SectionDescription section = new SectionDescription(needed, string.Empty, fileSystem);
-            if (SectionHelpers.FillSectionInfo(section, this.HostFileDescription.Schema, 0, forceSizes: true))
+            if (SectionHelpers.FillSectionInfo(section, this.HostFileDescription.Schema, 0, isCreateImage: true))
             {
                this.sections.Insert(idx, section);
             }
@@ -1052,7 +1061,7 @@ public class HostImage
       int result = -1;
       if (name.IsNotNullOrEmpty())
       {
-         SectionDescription? section = sections.Select(x => x.Name.IsCSEQ(name));
+         SectionDescription? section = sections.FirstOrDefault(x => x.Name.IsCSEQ(name));
          if (section.IsNotNull())
          {
             result = section.Index;
@@ -1264,9 +1273,9 @@ public class HostImage
                               int filteredSectionIndex, List<FilteredSections> filteredFromSectionIndexes, HostImage fromHostImage,
                               List<FilteredSections> filteredToSectionIndexes, HostImage toHostImage)
    {
-      int fromSectionIdx = filteredFromSectionIndexes[filteredSectionIndex].Index;
+      int fromSectionIdx = fromHostImage.SectionPosition(filteredFromSectionIndexes[filteredSectionIndex].Index);
       FileSystem fromFileSystem = filteredFromSectionIndexes[filteredSectionIndex].FileSystem;
-      int toSectionIdx = filteredToSectionIndexes[filteredSectionIndex].Index;
+      int toSectionIdx = toHostImage.SectionPosition(filteredToSectionIndexes[filteredSectionIndex].Index);
       FileSystem toFileSystem = filteredToSectionIndexes[filteredSectionIndex].FileSystem;
       string fromImageFilteredSection = fromHostImage.sections[fromSectionIdx].Name.IsNotNullOrEmpty()
                                               ? fromHostImage.sections[fromSectionIdx].Name
@@ -1361,8 +1370,9 @@ public class HostImage
          hostFileDescriptionCloned.ForcedDataSize = 0;
 
          HostImage hostImageForDir = new HostImage(informator, hostFileDescriptionCloned, false, true, null);
-         hostImageForDir.Mount(dirIdx, forDir.sections[dirIdx].FS.FileSystem, true, false);
-         hostImageForDir.Dir(tw, isSectionsInRequest, dirIdx);
+         int dirPosition = hostImageForDir.SectionPosition(forDir.sections[dirIdx].Index);
+         hostImageForDir.Mount(dirPosition, forDir.sections[dirIdx].FS.FileSystem, true, false);
+         hostImageForDir.Dir(tw, isSectionsInRequest, dirPosition);
          hostImageForDir.Destroy();
       }
       else
@@ -1376,7 +1386,7 @@ public class HostImage
       SectionDescription section = this.sections[idx];
       if (section.FileSystem == FileSystem.NONE)
       {
-         if (!Directory.Exists(path))
+         if (!this.IsReadonly && !Directory.Exists(path))
          {
             Directory.CreateDirectory(path);
          }
