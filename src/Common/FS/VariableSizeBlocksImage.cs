@@ -109,7 +109,7 @@ namespace Ru.RenleRen.Common.FS
             else
             {
                 this.CurrentBlock = null;
-                this.IsEndOfFile = false;
+                this.IsEndOfFile = true;
             }
             this.IsError = this.IsEndOfTape;
         }
@@ -194,17 +194,17 @@ namespace Ru.RenleRen.Common.FS
             long l = 0L;
             for (int i = 0; i < fixedPartCount; i++)
             {
-                l += this.fixedPart.Tape[i].Data.Length;
+                l += this.fixedPart.Tape[i].Data?.Length ?? 0;
             }
             for (int i = 0; i < variablePartCount; i++)
             {
-                l += this.variablePart.Tape[i].Data.Length;
+                l += this.variablePart.Tape[i].Data?.Length ?? 0;
             }
             byte[] buf = new byte[l];
             l = 0;
             for (int i = 0; i < fixedPartCount; i++)
             {
-                long ll = this.fixedPart.Tape[i].Data.Length;
+                long ll = this.fixedPart.Tape[i].Data?.Length ?? 0;
                 for (int j = 0; j < ll; j++)
                 {
                     buf[l + j] = this.fixedPart.Tape[i].Data[j];
@@ -214,7 +214,7 @@ namespace Ru.RenleRen.Common.FS
 
             for (int i = 0; i < variablePartCount; i++)
             {
-                long ll = this.variablePart.Tape[i].Data.Length;
+                long ll = this.variablePart.Tape[i].Data?.Length ?? 0;
                 for (int j = 0; j < ll; j++)
                 {
                     buf[l + j] = this.variablePart.Tape[i].Data[j];
@@ -229,17 +229,17 @@ namespace Ru.RenleRen.Common.FS
             long l = 0L;
             for (int i = 0; i < fixedPartCount; i++)
             {
-                l += this.fixedPart.Tape[i].Data.Length;
+                l += this.fixedPart.Tape[i].Data?.Length ?? 0;
             }
             for (int i = 0; i < variablePartCount; i++)
             {
-                l += this.variablePart.Tape[i].Data.Length;
+                l += this.variablePart.Tape[i].Data?.Length ?? 0;
             }
             var buf = new LongArray<byte>(l);
             l = 0;
             for (int i = 0; i < fixedPartCount; i++)
             {
-                long ll = this.fixedPart.Tape[i].Data.Length;
+                long ll = this.fixedPart.Tape[i].Data?.Length ?? 0;
                 for (int j = 0; j < ll; j++)
                 {
                     buf[l + j] = this.fixedPart.Tape[i].Data[j];
@@ -249,7 +249,7 @@ namespace Ru.RenleRen.Common.FS
 
             for (int i = 0; i < variablePartCount; i++)
             {
-                long ll = this.variablePart.Tape[i].Data.Length;
+                long ll = this.variablePart.Tape[i].Data?.Length ?? 0;
                 for (int j = 0; j < ll; j++)
                 {
                     buf[l + j] = this.variablePart.Tape[i].Data[j];
@@ -290,7 +290,7 @@ namespace Ru.RenleRen.Common.FS
         }
         public override void Save(string path, long fileOffset, long offset = 0L, long length = 0)
         {
-            using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
             {
                 using (BinaryWriter bw = new BinaryWriter(fs))
                 {
@@ -299,7 +299,7 @@ namespace Ru.RenleRen.Common.FS
                     {
                         for (int i = 0; i < fixedPartCount; i++)
                         {
-                            bw.Write(fixedPart.Tape[i].Data.ToArray());
+                            bw.Write(fixedPart.Tape[i].ToArray());
                         }
                     }
                     if (variablePartCount > 0)

@@ -43,12 +43,12 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 
         public String FileName
         {
-            get { return FileNamePart1 + FileNamePart2; }
+            get { return (FileNamePart1.PadRight(6) + FileNamePart2).TrimEnd(); }
         }
 
         public Boolean IsExtendedName
         {
-            get { return FileNamePart2.IsNotNullOrEmpty(); }
+            get { return !string.IsNullOrWhiteSpace(FileNamePart2); }
         }
 
         static MTFileHeader()
@@ -69,7 +69,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Radix50 prepresentation
 		/// </summary>
-		[            Map("E.FNAM: .BLKW 2", PDP11Type.Radix50, ByteOrder.LittleByteEndian)        ]
+		[            Map(".FNAM1: .BLKW 2", PDP11Type.Radix50, ByteOrder.LittleByteEndian)        ]
 		public String FileNamePart1
 		{
 			get { return (string)MapperHelpers.GetValue(this, "FileNamePart1"); }
@@ -78,7 +78,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 
         public String FileName
 		{
-			get { return FileNamePart1 + FileNamePart2; }
+			get { return (FileNamePart1.PadRight(6) + FileNamePart2).TrimEnd(); }
 			set
 			{
 				FileNamePart1 = value.MySubstring(0, 6);
@@ -93,7 +93,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 		/// <summary>
 		/// Radix50 prepresentation
 		/// </summary>
-		[			Map("E.FEXT: .BLKW 1", PDP11Type.Radix50, ByteOrder.LittleByteEndian)		]
+		[			Map(".FEXT:  .BLKW 1", PDP11Type.Radix50, ByteOrder.LittleByteEndian)		]
 		public String FileExt
 		{
 			get { return (string)MapperHelpers.GetValue(this, "FileExt"); }
