@@ -23,7 +23,7 @@ public class MTDOS11Tests
         var lines = File.ReadAllLines(tape + ".dir.MyLog.txt");
         var first = Array.FindIndex(lines, l => l.StartsWith("MTBOOT"));
         Assert.True(first >= 0, string.Join("\n", lines));
-        Assert.Equal(new[] { "MTBOOT", ".SYS", "1", "23-FEB-1985", "[0,1]", "<233>" }, lines[first].Split(' ', StringSplitOptions.RemoveEmptyEntries));
+        Assert.Equal(new[] { "MTBOOT.SYS", "1", "23-FEB-1985", "[0,1]", "<233>" }, lines[first].Split(' ', StringSplitOptions.RemoveEmptyEntries));
         Assert.StartsWith("INIT", lines[first + 1]);
         Assert.Contains(lines, l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries).SequenceEqual(new[] { "TOTL", "FILES:", "404" }));
     }
@@ -37,7 +37,7 @@ public class MTDOS11Tests
         Assert.True(code == 0, errors);
         Assert.Equal(404, Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Count(f => !f.Contains("@MetaFiles@")));
         var image = File.ReadAllBytes(tape);
-        Assert.Equal(image[22..534], File.ReadAllBytes(Path.Combine(dir, "[0,1]", "MTBOOT.SYS")));
+        Assert.Equal(image[26..538], File.ReadAllBytes(Path.Combine(dir, "[0,1]", "MTBOOT.SYS")));
         Assert.Equal(297, Directory.GetFiles(Path.Combine(dir, "[1,2]")).Length);
 
         var packed = Path.Combine(Path.GetDirectoryName(tape)!, "new.tap");
@@ -56,8 +56,8 @@ public class MTDOS11Tests
         Assert.Equal(File.ReadAllBytes(tape), File.ReadAllBytes(copy));
     }
 
-    // Пишет файлы на пустую ленту и возвращает её записи (null - метка ленты)
-    private static (VariableSizeBlocksImage image, List<byte[]?> records) RenderTape(params (string name, int length)[] files)
+    // Пишет файлы на пустую ленту
+    private static VariableSizeBlocksImage RenderTape(params (string name, int length)[] files)
     {
         var image = new VariableSizeBlocksImage();
         var fs = NewFS(image);
@@ -66,12 +66,18 @@ public class MTDOS11Tests
             Assert.Equal(StatusCode.OK, fs.Put(name, new DateTime(1985, 2, 23), false, Enumerable.Range(0, length).Select(i => (byte)i).ToArray()));
         }
         Assert.Equal(StatusCode.OK, fs.Render());
+        return image;
+    }
+
+    // Записи ленты (null - метка ленты)
+    private static List<byte[]?> Records(VariableSizeBlocksImage image)
+    {
         var records = new List<byte[]?>();
         for (image.Rewind(), image.Read(); !image.IsError; image.Read())
         {
             records.Add(image.IsEndOfFile ? null : image.CurrentBlock.ToArray());
         }
-        return (image, records);
+        return records;
     }
 
     private static MTDOS11FileSystem NewFS(VariableSizeBlocksImage image)
@@ -80,7 +86,7 @@ public class MTDOS11Tests
     [Fact]
     public void RecordsAreHeaderDataAndTapeMarkPerFileAndTwoMarksAtTheEnd()
     {
-        var (_, records) = RenderTape(("ABCDEFGHI.TXT", 600), ("EMPTY.DAT", 0));
+        var records = Records(RenderTape(("ABCDEFGHI.TXT", 600), ("EMPTY.DAT", 0)));
         Assert.Equal(new int?[] { 14, 512, 512, null, 14, null, null, null }, records.Select(r => r?.Length).ToArray());
         var header = new MTFileHeader(new SmartArray<byte>(records[0]!));
         Assert.Equal(("ABCDEF", "GHI", "ABCDEFGHI", true, "TXT", "[1,1]", 0x9B, "23-FEB-1985"),
@@ -93,7 +99,8 @@ public class MTDOS11Tests
     [Fact]
     public void ParseReadsNamesAndLengthsBackAndStopsAtTheDoubleMark()
     {
-        var (image, _) = RenderTape(("ABCDEFGHI.TXT", 600), ("EMPTY.DAT", 0));
+        var image = RenderTape(("ABCDEFGHI.TXT", 600), ("EMPTY.DAT", 0));
+        image.Write(new SmartArray<byte>(new byte[14]));
         var fs = NewFS(image);
         Assert.Equal(StatusCode.OK, fs.Parse());
         Assert.Equal(2, fs.FilesCount);
@@ -103,9 +110,12 @@ public class MTDOS11Tests
     }
 
     [Fact]
-    public void NamesOutsideRadix50AreRefused()
+    public void BadNamesAndHeadersAreRefused()
     {
-        var fs = NewFS(new VariableSizeBlocksImage());
+        var image = new VariableSizeBlocksImage();
+        image.Write(new SmartArray<byte>(new byte[512]));
+        var fs = NewFS(image);
+        Assert.Equal(StatusCode.FileSystemFormatError, fs.Parse());
         Assert.Equal(StatusCode.FileSystemFormatError, fs.Put("A_B.TXT", DateTime.Now, false, new byte[1]));
     }
 }

@@ -1338,6 +1338,15 @@ public class HostImage
             fromHostImage.ReadSection(fromSectionIdx);
          }
 
+         if (fromHostImage.sections[fromSectionIdx].Data is VariableSizeBlocksImage tape)
+         {
+            // a tape is copied record by record
+            toHostImage.sections[toSectionIdx].Data = tape;
+            toHostImage.SaveSection(isOnlySectionInRequest, toSectionIdx);
+            DirFromFile(informator, tw, isSectionsInRequest, toHostImage, toSectionIdx);
+            return;
+         }
+
          LongArray<byte> bytes = ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).BlkGetLongPhysicalBlocks(0, ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).PhysicalBlocksCount);
          #endregion
 

@@ -359,7 +359,7 @@ public class MTDOS11FileSystem : ImageBasedFileSystem
         {
             long length = RecordsCount(f);
             blocks += length;
-            stream.WriteLine($"{f.Name,-9}{f.Extension,-4}{length,7}  {f.CreationDateTime.Date.DisplayDate,11}  {f.Directories[0].DirectoryName,-9} <{OctalConverters.Octal(f.ProtectionCode, 3)}>");
+            stream.WriteLine($"{f.FileName,-13}{length,7}  {f.CreationDateTime.Date.DisplayDate,11}  {f.Directories[0].DirectoryName,-9} <{OctalConverters.Octal(f.ProtectionCode, 3)}>");
         }
 
         stream.WriteLine();

@@ -108,32 +108,6 @@ public class DOS11FileSystem : PendingFileSystem
 
 #endregion
 
-#region DOS-11 (магнитная лента)
-
-public class MTDOS11FSInfo : IBFSInfo
-{
-    public override FileSystem FileSystem => FileSystem.DOS11;
-
-    public override IBFSCreator FSCreator => Creator;
-
-    public MTDOS11FSInfo(Device parentDevice) { }
-
-    public MTDOS11FileSystem Creator(IInformator pInformator, bool isReadonly, BlocksImage data, BoolArray changedBlocksFlags, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        => new(pInformator, this, isReadonly, data, changedBlocksFlags, badBlocks, pIsDDMayBePatched);
-}
-
-public class MTDOS11FileSystem : PendingFileSystem
-{
-    public override FileSystem FileSystem => FileSystem.DOS11;
-
-    public MTDOS11FileSystem(IInformator pInformator, MTDOS11FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData, BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        : base(pInformator, pImageData, pChangedBlocks, pIsReadonly, badBlocks)
-    {
-    }
-}
-
-#endregion
-
 #region CAPS-11
 
 public class CAPS11FSInfo : IBFSInfo
