@@ -9,6 +9,7 @@ using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Support.Interfaces;
 using Ru.RenleRen.Support.Std;
 using Ru.RenleRen.Support.SupportLibs;
+using Ru.RenleRen.Types;
 using WindowsFSUtils = Ru.RenleRen.Windows.WindowsFSUtils;
 using Stream = Ru.RenleRen.Common.FS.Stream;
 
@@ -877,8 +878,7 @@ public class RT11FileSystem : ImageBasedFileSystem
 
     private void RenderHomeBlock()
     {
-        long hb = HomeBlockN * RT11_BLOCKSIZE;
-        HomeBlock_S home = new HomeBlock_S();
+        HomeBlock_S home = new HomeBlock_S(new MappedToByteArray(MyImage.Bytes), HomeBlockN * RT11_BLOCKSIZE);
         home.Initialize();
         home.ClusterSize = clusterSize;
         home.DirectoryFirstBlockNumber = firstDirectoryBlockN;
@@ -887,11 +887,11 @@ public class RT11FileSystem : ImageBasedFileSystem
         home.OwnerName = ownerName;
         home.SystemID = systemId;
         MapperHelpers.UpdateCheckSumms(home);
-        MyImage.Bytes.Put(hb, home.Data.ToArray());
     }
 
     private StatusCode RenderDirectory()
     {
+        MappedToByteArray image = new MappedToByteArray(MyImage.Bytes);
         int perSegment = EntriesPerSegment;
         // элемент Files.Count - пустая область после последнего файла
         for (int i = 0; i <= Files.Count; i++)
@@ -902,7 +902,7 @@ public class RT11FileSystem : ImageBasedFileSystem
             RT11File file = i < Files.Count ? Files[i] : null;
             if (i % perSegment == 0)
             {
-                DirectoryHeader_S header = new DirectoryHeader_S
+                _ = new DirectoryHeader_S(image, segOffset)
                 {
                     TotalNumberOfSegments = directorySegmentCount,
                     NextSegment = (ushort)(segmentNum < highestSegment ? segmentNum + 1 : 0),
@@ -910,12 +910,9 @@ public class RT11FileSystem : ImageBasedFileSystem
                     ExtraBytesPerEntry = extraBytes,
                     StartDataBlock = file.IsNotNull() ? file.StartBlock : (ushort)(fileSpaceBlockNum + usedFileBlocks)
                 };
-                MyImage.Bytes.Put(segOffset, header.Data.ToArray());
-                BlockDesc.Set(segOffset / RT11_BLOCKSIZE, "$Directory");
-                BlockDesc.Set(segOffset / RT11_BLOCKSIZE + 1, "$Directory");
             }
 
-            DirectoryEntry_S entry = new DirectoryEntry_S();
+            DirectoryEntry_S entry = new DirectoryEntry_S(image, entryOffset);
             if (file.IsNotNull())
             {
                 F_ESTAT status = F_ESTAT.E_PERM;
@@ -926,19 +923,18 @@ public class RT11FileSystem : ImageBasedFileSystem
                 entry.Extension = file.Extension.TrimStart('.');
                 entry.FileSize = file.BlockCount;
                 entry.Date = new RT11Date(0) { Date = file.CreationDateTime.Date };
+                if (file.DirectoryExtensionStream.IsNotNull())
+                {
+                    MyImage.Bytes.Put(entryOffset + DirectoryEntrySize, file.DirectoryExtensionStream.Data.ToArray());
+                }
             }
             else
             {
                 entry.Status = F_ESTAT.E_EMPTY;
                 entry.FileSize = (ushort)freeBlocks;
             }
-            MyImage.Bytes.Put(entryOffset, entry.Data.ToArray(0, DirectoryEntrySize));
-            if (file.IsNotNull() && file.DirectoryExtensionStream.IsNotNull())
-            {
-                MyImage.Bytes.Put(entryOffset + DirectoryEntrySize, file.DirectoryExtensionStream.Data.ToArray());
-            }
             // признак конца сегмента: затирается следующим элементом
-            MyImage.BlkPutWordByByteOffset(0, entryOffset + EntrySize, (ushort)F_ESTAT.E_EOS);
+            new DirectoryEntry_S(image, entryOffset + EntrySize).Status = F_ESTAT.E_EOS;
         }
         return StatusCode.OK;
     }
@@ -958,10 +954,6 @@ public class RT11FileSystem : ImageBasedFileSystem
             if (file.DataStream.IsNotNull())
             {
                 MyImage.BlkPutBytes(blk, 0, file.DataStream.Data.ToArray());
-            }
-            for (long b = file.StartBlock; b < file.StartBlock + file.BlockCount; b++)
-            {
-                BlockDesc.Set(b, $"{file.FullName}");
             }
         }
     }
