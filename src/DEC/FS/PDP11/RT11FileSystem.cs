@@ -260,7 +260,8 @@ public class RT11FileSystem : ImageBasedFileSystem
         {
             Stream desttype = stream.Type.GetExternalName().IsNullOrEmpty() ? Stream.Data : stream.Type;
             byte[] data = stream.Data.IsNotNull() ? stream.Data.ToArray() : EmptyArray<byte>.Value;
-            StatusCode stc = PutStream(file.FileName, file.CreationDateTime ?? file.ModifyDateTime, file.IsReadonly, desttype, data);
+            // дата файла хоста - время последней записи (его и ставит WinFS при выгрузке), у файлов томов - дата создания
+            StatusCode stc = PutStream(file.FileName, file.ModifyDateTime ?? file.CreationDateTime, file.IsReadonly, desttype, data);
             if (stc != StatusCode.OK)
             {
                 return stc;
@@ -504,7 +505,7 @@ public class RT11FileSystem : ImageBasedFileSystem
         }
         else if (metaFile.Type == MetaFileTypes.VolumeInfo && metaFile.TextStream.IsNotNull())
         {
-            ParseVolumeInfo(metaFile.TextStream.Data.ToArray());
+            ParseVolumeInfo(metaFile.TextStream.Data.ToStrings());
         }
         return StatusCode.OK;
     }
@@ -532,7 +533,8 @@ public class RT11FileSystem : ImageBasedFileSystem
         long newBlocks = BlockCountWith(file, desttype, data.Length);
         if (newBlocks > ushort.MaxValue || CalcBlockUsage(newBlocks - oldBlocks, file.IsNull() ? 1 : 0, true) != StatusCode.OK)
         {
-            return informator.Set(StatusCode.FileSystemOverflow, $"Disk full, file \"{hostFileName}\" with {data.Length} bytes too large");
+            informator.Error($"Disk full, file \"{hostFileName}\" with {data.Length} bytes too large");
+            return informator.Set(StatusCode.FileSystemOverflow);
         }
 
         if (file.IsNull())
