@@ -400,6 +400,22 @@ public class RT11FileSystem : ImageBasedFileSystem
         MyImage.BlkPutBytes(start, 0, stream.Data.ToArray());
     }
 
+    /// <summary>
+    /// Изменён ли блок RT-11 (флаги изменений - по блокам устройства)
+    /// </summary>
+    private bool IsBlockChanged(long blk)
+    {
+        long devBlocks = fsInfo.BlockSize / deviceInfo.BlockSize;
+        for (long devBlk = blk * devBlocks; devBlk < (blk + 1) * devBlocks && devBlk < ChangedData.Length; devBlk++)
+        {
+            if (ChangedData.Get(devBlk))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
     private void MarkFilestreamAsChanged(BFixedBlocksSizeStream stream, long start, long blkCount)
     {
         if (stream.IsNull())
@@ -410,7 +426,7 @@ public class RT11FileSystem : ImageBasedFileSystem
         stream.IsChanged = false;
         for (long blk = start; !stream.IsChanged && blk < start + blkCount; blk++)
         {
-            stream.IsChanged |= ChangedData.Get(blk);
+            stream.IsChanged |= IsBlockChanged(blk);
         }
     }
 
@@ -421,10 +437,10 @@ public class RT11FileSystem : ImageBasedFileSystem
 
         MarkFilestreamAsChanged(bootBlock, 0, 1);
         MarkFilestreamAsChanged(monitor, MonitorFirstBlockN, MonitorBlocksCount);
-        isStructСhanged = ChangedData.Get(HomeBlockN);
+        isStructСhanged = IsBlockChanged(HomeBlockN);
         for (long blk = firstDirectoryBlockN; blk < firstDirectoryBlockN + directorySegmentCount * 2L; blk++)
         {
-            isStructСhanged |= ChangedData.Get(blk);
+            isStructСhanged |= IsBlockChanged(blk);
         }
         for (int i = 0; i < Files.Count; i++)
         {
