@@ -52,36 +52,6 @@ public abstract class PendingFileSystem : ImageBasedFileSystem
     public override string[] FileOrder() => [];
 }
 
-#region RT-11
-
-public class RT11FSInfo : IBFSInfo
-{
-    public int FirstDirectoryBlockN;
-    public int ReplacableBadBlocks;
-    public int DirectorySegmentCount;
-
-    public override FileSystem FileSystem => FileSystem.RT11;
-
-    public override IBFSCreator FSCreator => Creator;
-
-    public RT11FSInfo(Device parentDevice) { }
-
-    public RT11FileSystem Creator(IInformator pInformator, bool isReadonly, BlocksImage data, BoolArray changedBlocksFlags, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        => new(pInformator, this, isReadonly, data, changedBlocksFlags, badBlocks, pIsDDMayBePatched);
-}
-
-public class RT11FileSystem : PendingFileSystem
-{
-    public override FileSystem FileSystem => FileSystem.RT11;
-
-    public RT11FileSystem(IInformator pInformator, RT11FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData, BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        : base(pInformator, pImageData, pChangedBlocks, pIsReadonly, badBlocks)
-    {
-    }
-}
-
-#endregion
-
 #region CAPS-11
 
 public class CAPS11FSInfo : IBFSInfo
