@@ -94,7 +94,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11
         }
     }
 
-    [Macro(".MTHDR")]
+    [Macro(".CPHDR")]
     [Serializable]
     public class CAPS11FileHeader_S : BaseMappedClass
     {

@@ -24,17 +24,17 @@ namespace Ru.RenleRen.DEC.OS.PDP11.CAPS11
 
 		public CAPS11Date(byte[] asBytes, Int32 offset = 0)
 		{
-			oDate = Decode(asBytes);
+			oDate = Decode(asBytes, offset);
 		}
 
 		public CAPS11Date(IArray<Byte> asBytes, Int32 offset = 0)
 		{
-			oDate = Decode(asBytes);
+			oDate = Decode(asBytes, offset);
 		}
 
 		public CAPS11Date(MappedToByteArray asBytes, Int32 offset = 0)
 		{
-			oDate = Decode(asBytes.Bytes);
+			oDate = Decode(asBytes.Bytes, offset);
 		}
 
 		public CAPS11Date(String str)
@@ -73,13 +73,13 @@ namespace Ru.RenleRen.DEC.OS.PDP11.CAPS11
 
 		#region Static
 
-		private static WDate Decode(IArray<Byte> asBytes)
+		private static WDate Decode(IArray<Byte> asBytes, Int32 offset)
         {
             WDate result = new WDate();
-			if(asBytes[0] == 0) return result;
-			UInt32 day = GetNumber(asBytes[new MyRange(0, 2)]);
-			UInt32 month = GetNumber(asBytes[new MyRange(2, 4)]);
-			UInt32 year = checked(1900u + GetNumber(asBytes[new MyRange(4, 6)]));
+			if(asBytes[offset] == 0) return result;
+			UInt32 day = GetNumber(asBytes[new MyRange(offset, offset + 2)]);
+			UInt32 month = GetNumber(asBytes[new MyRange(offset + 2, offset + 4)]) - 1;
+			UInt32 year = checked(1900u + GetNumber(asBytes[new MyRange(offset + 4, offset + 6)]));
             result = new WDate
             {
                 Year = year,
@@ -89,13 +89,13 @@ namespace Ru.RenleRen.DEC.OS.PDP11.CAPS11
 			return result;
         }
 
-		private static WDate Decode(Byte[] asBytes)
+		private static WDate Decode(Byte[] asBytes, Int32 offset)
 		{
 			WDate result = new WDate();
-			if(asBytes.Length == 0 || asBytes[0] == 0) return result;
-			UInt32 day = GetNumber(asBytes, 0);
-			UInt32 month = GetNumber(asBytes, 2);
-			UInt32 year = checked(1900u + GetNumber(asBytes, 4));
+			if(asBytes.Length <= offset || asBytes[offset] == 0) return result;
+			UInt32 day = GetNumber(asBytes, offset);
+			UInt32 month = GetNumber(asBytes, offset + 2) - 1;
+			UInt32 year = checked(1900u + GetNumber(asBytes, offset + 4));
 			result = new WDate
 			{
 				Year = year,
@@ -113,9 +113,9 @@ namespace Ru.RenleRen.DEC.OS.PDP11.CAPS11
 				Int32 year = checked((Int32)dt.Year - 1900);
 				if(year < 0) year = 0;
 				if(year > 99) year = 99;
-				rslt = dt.Day.ToString("00") + dt.Month.ToString("00") + year.ToString("00");
+				rslt = dt.Day.ToString("00") + (dt.Month + 1).ToString("00") + year.ToString("00");
 			}
-			return System.Text.Encoding.ASCII.GetBytes(rslt);
+			return rslt.Length == 0 ? new Byte[6] : System.Text.Encoding.ASCII.GetBytes(rslt);
 		}
 
 		static private UInt32 GetNumber(IArray<byte> bytes)
