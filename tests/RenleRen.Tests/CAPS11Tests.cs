@@ -50,9 +50,9 @@ public class CAPS11Tests
         return (folder, files);
     }
 
-    private static string WriteCassette(string folder)
+    private static string WriteCassette(string folder, string? cassette = null)
     {
-        var cassette = Path.Combine(Samples.TempDir(), "new.cas");
+        cassette ??= Path.Combine(Samples.TempDir(), "new.cas");
         var (code, _, errors) = Samples.Run("-from", "Path", folder, "-to", "TU60", cassette);
         Assert.True(code == 0, errors);
         return cassette;
@@ -87,7 +87,7 @@ public class CAPS11Tests
     public void ListingShowsFilesInTapeOrderWithTypeLengthAndDate()
     {
         var (folder, _) = HostFolder();
-        var cassette = WriteCassette(folder);
+        var cassette = WriteCassette(folder, WriteCassette(Samples.TempDir()));   // written over an existing cassette
         var (code, _, errors) = Samples.Run("-from", "TU60", cassette, "-dir");
         Assert.True(code == 0, errors);
 

@@ -290,11 +290,11 @@ public class HostImage
       {
          informator.Fatal("Opening '" + fromHostFile.FileName + "' image file failed");
       }
-      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 } or RecordDeviceInfo))
       {
          toHostFile.ForcedDataSize = fromHostImage.HostFileDescription.FileSize;
       }
-      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 } or RecordDeviceInfo))
       {
          toHostFile.ForcedDataSize = fromHostImage.FullSize;
       }
