@@ -82,32 +82,6 @@ public class RT11FileSystem : PendingFileSystem
 
 #endregion
 
-#region DOS-11 (диск) и XXDP
-
-public class DOSUfd : UserFilesDirectory
-{
-    public DOSUfd(BFileSystem parent, string directoryName) : base(parent, directoryName) { }
-}
-
-public class DOS11FileSystem : PendingFileSystem
-{
-    protected DOSUfd MFD;
-
-    public override FileSystem FileSystem => FileSystem.DOS11;
-
-    public DOS11FileSystem(IInformator pInformator, DOS11FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData, BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        : base(pInformator, pImageData, pChangedBlocks, pIsReadonly, badBlocks)
-    {
-        MFD = new DOSUfd(this, string.Empty);
-    }
-
-    protected long BlocksCount => 0;
-
-    protected long BitmapUsedBlocksCount() => 0;
-}
-
-#endregion
-
 #region BRU-1 (диск)
 
 public class BRU1Ufd : BDirectory
