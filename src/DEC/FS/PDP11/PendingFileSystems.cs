@@ -52,32 +52,6 @@ public abstract class PendingFileSystem : ImageBasedFileSystem
     public override string[] FileOrder() => [];
 }
 
-#region CAPS-11
-
-public class CAPS11FSInfo : IBFSInfo
-{
-    public override FileSystem FileSystem => FileSystem.CAPS11;
-
-    public override IBFSCreator FSCreator => Creator;
-
-    public CAPS11FSInfo(Device parentDevice) { }
-
-    public CAPS11FileSystem Creator(IInformator pInformator, bool isReadonly, BlocksImage data, BoolArray changedBlocksFlags, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        => new(pInformator, this, isReadonly, data, changedBlocksFlags, badBlocks, pIsDDMayBePatched);
-}
-
-public class CAPS11FileSystem : PendingFileSystem
-{
-    public override FileSystem FileSystem => FileSystem.CAPS11;
-
-    public CAPS11FileSystem(IInformator pInformator, CAPS11FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData, BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
-        : base(pInformator, pImageData, pChangedBlocks, pIsReadonly, badBlocks)
-    {
-    }
-}
-
-#endregion
-
 #region BRU-1 (диск)
 
 public class BRU1Ufd : BDirectory
