@@ -26,7 +26,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         public override FileSystem FileSystem => FileSystem.BRU1;
 
         public Device Device { get; set; }
-        public Ru.RenleRen.Common.Devices.BlockDeviceInfo Parent
+        public Ru.RenleRen.Common.Devices.RecordDeviceInfo Parent
         {
             get
             {
@@ -41,7 +41,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         public const string RootDirectoryName = "[0,0]";
 
         private readonly Device parentDevice;
-        private BlockDeviceInfo parent;
+        private RecordDeviceInfo parent;
         private readonly IBFSCreator fsCreator;
 
         public MTBRU1FSInfo(Device parentDevice)
@@ -63,7 +63,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             {
 
                 var info = (DeviceInfo)DeviceInfoHelper.Search(DevicesDescription.DevicesInfo, parentDevice);
-                parent = (BlockDeviceInfo)(object)info;
+                parent = (RecordDeviceInfo)info;
             }
         }
     }
