@@ -124,7 +124,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         private static readonly ushort DefaultFileProtection = Convert.ToUInt16("164000", 8);
         private static readonly string NoBootText = "This volume does not contain a bootable system";
 
-        public string SetName = "BACKUP";
+        public string SetName = "RSX11";   // BRU names a set after the disk volume by default
         public string VolumeName = "RSX11";
         public ushort VolumeOwner = 0x101;
         public DateTime Created = DateTime.Now;
