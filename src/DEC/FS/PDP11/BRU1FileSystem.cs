@@ -14,6 +14,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
     public class BRU1FileSystem : BRU1BaseFileSystem
     {
         private readonly BRU1FSInfo fsInfo;
+        private long writtenBlocks;
 
         public BRU1FileSystem(IInformator pInformator, BRU1FSInfo pFSInfo, bool pIsReadonly, BlocksImage pImageData,
             BoolArray pChangedBlocks, BadBlockInfo[] badBlocks, bool pIsDDMayBePatched)
@@ -45,8 +46,13 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 informator.Error(msg, null);
                 return informator.Set(StatusCode.FileSystemOverflow, msg);
             }
-            MyImage.BlkPutBytes(0, 0, new byte[UsableBlocks * BLOCKSIZE]);
             MyImage.BlkPutBytes(0, 0, blocks);
+            if (writtenBlocks > needed)
+            {
+                // what an earlier Render wrote past the end of this set
+                MyImage.BlkPutBytes(needed, 0, new byte[(writtenBlocks - needed) * BLOCKSIZE]);
+            }
+            writtenBlocks = needed;
             return StatusCode.OK;
         }
 
