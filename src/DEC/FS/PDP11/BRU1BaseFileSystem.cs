@@ -21,6 +21,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
     public abstract class BRU1BaseFileSystem : ImageBasedFileSystem
     {
         protected const int BLOCKSIZE = BRU1BackupSet.BlockSize;
+        private static readonly string[] ReservedFileNames = { "INDEXF", "BITMAP", "BADBLK", "CORIMG" };
 
         protected BRU1BackupSet Set;
         protected UserFilesDirectory MFD;
@@ -166,6 +167,16 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             if (!TryParseUic(dirPart, out ushort uic))
             {
                 return informator.Set(StatusCode.FileSystemNotSupportedFeature, $"BRU: directory {dirPart} is not a UIC [g,m]");
+            }
+            if (uic == 0 && (ext == BRU1BackupSet.DirectoryType || (ext == "SYS" && Array.IndexOf(ReservedFileNames, name) >= 0)))
+            {
+                // the volume's own files are not backed up; a directory file of [0,0] is the directory, its UFD record
+                if (ext == BRU1BackupSet.DirectoryType && TryParseUic(name, out ushort dirUic) && dirUic != 0)
+                {
+                    string dirName = Set.SearchOrAddDirectory(dirUic).DirectoryName;
+                    _ = MFD.SearchOrAddDirectory(this, dirName.TrimStart('[').TrimEnd(']'));
+                }
+                return StatusCode.OK;
             }
             if (!ushort.TryParse(version.TrimStart(';'), NumberStyles.None, CultureInfo.InvariantCulture, out ushort ver) || ver == 0)
             {
