@@ -1122,7 +1122,7 @@ namespace Ru.RenleRen.Helpers
             }
         }
 
-        [ThreadStatic] // tests map in parallel threads
+        [ThreadStatic]
         private static Chain? trail = null;
 
         private static object? GetValueByMacName(string name)
