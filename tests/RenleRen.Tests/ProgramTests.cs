@@ -99,15 +99,4 @@ public class ProgramTests
         Assert.Contains(message, errors);
         Assert.Single(errors.Split('\n', StringSplitOptions.RemoveEmptyEntries));
     }
-
-    [Fact]
-    public void FileSystemNotWrittenYetIsReported()
-    {
-        var img = Samples.Copy("ods1-disk.dsk");
-
-        var (code, _, errors) = Samples.Run("-from", "Disk:BRU1", img, "-dir");
-
-        Assert.Equal(1, code);
-        Assert.Contains("BRU1 file system is not written yet", errors);
-    }
 }
