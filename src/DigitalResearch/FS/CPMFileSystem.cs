@@ -36,6 +36,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private ushort fsFreeBlocks = 0;
         private ushort fileSpaceBlockNum = 0;
         private ushort renderFreeSpaceBlockNum = 0;
+        private long renderDirectoryPos = 0;
         private CPMFilesDirectory MFD;
         private List<CPMFile> Files;
         private readonly FixedSizeBlocksImage cpmNoBootBlock = new FixedSizeBlocksImage(new byte[CPM_BLOCKSIZE]);
@@ -111,6 +112,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
             {
                 ParseFileData(Files[fileNum]);
             }
+            _ = CalcBlockUsage(0);
+            fsFreeBlocks = (ushort)(freeBlocks + usedFileBlocks - fsUsedFileBlocks);
 
             MarkFilestreamsAsChanged();
 
@@ -119,7 +122,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         public override StatusCode Zero()
         {
-            throw new NotImplementedException("CPMFileSystem.Zero");
+            Init();
+            return Render();
         }
 
         public override BFile Get(int fileIdx)
@@ -221,9 +225,9 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 }
                 else if (metaFile.Type == MetaFileTypes.Monitor)
                 {
-                    if (data.Length > CPM_BLOCKSIZE * 4)
+                    if (data.Length > CPM_BLOCKSIZE * fsInfo.SystemAreaSize)
                     {
-                        return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {data.Length} bytes, max {CPM_BLOCKSIZE * 4}");
+                        return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {data.Length} bytes, max {CPM_BLOCKSIZE * fsInfo.SystemAreaSize}");
                     }
                     systemArea.Data = new FixedSizeBlocksImage(data);
                 }
@@ -235,6 +239,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             else
             {
                 WindowsFSUtils.Utils.FileNameFromHost(hostFileName, 8, 3, out string fileName, out string fileExtension);
+                (fileName, fileExtension) = (ToCPMName(fileName), ToCPMName(fileExtension));
                 CPMFile file = null;
                 for (int fileNum = 0; fileNum < Files.Count; fileNum++)
                 {
@@ -252,7 +257,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                     {
                         Name = fileName,
                         Extension = fileExtension,
-                        Version = "1",
+                        Version = ";1",
                         CreationDateTime = WDateTime.Convert(hostFileDate.Date),
                     };
                     if (file.CreationDateTime.Date.Year < 1972)
@@ -341,9 +346,9 @@ namespace Ru.RenleRen.DigitalResearch.FS
                         }
                         else if (metaFile.Type == MetaFileTypes.Monitor)
                         {
-                            if (metaFile.FixedDataStream.IsNotNull() && (metaFile.FixedDataStream.Data.Length != CPM_BLOCKSIZE * 4))
+                            if (metaFile.FixedDataStream.IsNotNull() && (metaFile.FixedDataStream.Data.Length != CPM_BLOCKSIZE * fsInfo.SystemAreaSize))
                             {
-                                return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {metaFile.FixedDataStream.Data.Length} bytes, must {CPM_BLOCKSIZE * 4}");
+                                return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {metaFile.FixedDataStream.Data.Length} bytes, must {CPM_BLOCKSIZE * fsInfo.SystemAreaSize}");
                             }
                             if (metaFile.FixedDataStream.IsNotNull())
                             {
@@ -371,6 +376,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                     }
 
                     WindowsFSUtils.Utils.FileNameFromHost(filenameOnDevice, 8, 3, out string fileName, out string fileExtension);
+                    (fileName, fileExtension) = (ToCPMName(fileName), ToCPMName(fileExtension));
                     CPMFile cpmFile = null;
                     for (int fileNum = 0; fileNum < Files.Count; fileNum++)
                     {
@@ -389,7 +395,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                             Name = fileName,
                             Extension = fileExtension,
                             Version = file.Version,
-                            CreationDateTime = date,
+                            CreationDateTime = new WDateTime { Date = new WDate { Year = date.Date.Year, Month = date.Date.Month, Day = date.Date.Day }, Time = new WTime() },
                             IsPermanent = file.IsPermanent,
                             DoubleCount = file.DoubleCount
                         };
@@ -524,11 +530,6 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 stream.WriteLine(entryAsText);
             }
 
-            if (StringHelpers.IsNotNullOrEmpty(entryAsText))
-            {
-                stream.WriteLine(entryAsText);
-            }
-
             string diffText = usedFileBlocks != fsUsedFileBlocks ? $" (FS specified {fsUsedFileBlocks} blocks)" : string.Empty;
             stream.WriteLine($" {Files.Count} files, {usedFileBlocks} blocks{diffText}");
 
@@ -613,6 +614,43 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         private void Render(BFixedBlocksSizeStream stream)
         {
+            long start = stream == systemArea ? fsInfo.SystemAreaFrom : fsInfo.BootBlockFrom;
+            MyImage.BlkPutBytes(start, 0, stream.Data.ToArray());
+        }
+
+        private void Render(BFixedBlocksSizeStream stream, List<ushort> clusters)
+        {
+            byte[] data = stream.Data.ToArray();
+            long clusterBytes = fsInfo.ClusterLengthInBlocks * CPM_BLOCKSIZE;
+            for (int clusNum = 0; clusNum < clusters.Count; clusNum++)
+            {
+                (long clusStart, long _) = GetBlockNumsForCluster(clusters[clusNum]);
+                long pos = clusNum * clusterBytes;
+                MyImage.BlkPutBytes(clusStart, 0, data[(int)pos..(int)Math.Min(pos + clusterBytes, data.Length)]);
+            }
+        }
+
+        private long NeededClusters(long byteCount) => FixedSizeBlocksImage.NeededBlocks(byteCount, fsInfo.ClusterLengthInBlocks * CPM_BLOCKSIZE);
+
+        // записей каталога на файл: по 16 кластеров в записи, хотя бы одна
+        private int NeededEntries(long byteCount) => (int)Math.Max(1, (NeededClusters(byteCount) + fsInfo.DirectoryEntryLength - 17) / (fsInfo.DirectoryEntryLength - 16));
+
+        private long ClustersCount => (BlocksCount - fsInfo.SystemAreaSize - 1) / fsInfo.ClusterLengthInBlocks;
+
+        private int DirectoryEntriesCount => (fsInfo.DirectoryClusterEnd - fsInfo.DirectoryClusterStart + 1) * fsInfo.ClusterLengthInBlocks * CPM_BLOCKSIZE / fsInfo.DirectoryEntryLength;
+
+        private static string ToCPMName(string name)
+        {
+            // CP/M хранит имена заглавными буквами, без символов <>.,;:=?*[] и пробелов
+            char[] chars = name.ToUpperInvariant().ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if ((chars[i] <= ' ') || (chars[i] > '~') || ("<>,;:=?*[]".IndexOf(chars[i]) >= 0) || ((chars[i] == '.') && (i > 0)))
+                {
+                    chars[i] = '_';
+                }
+            }
+            return new string(chars);
         }
 
         private void MarkFilestreamAsChanged(BFixedBlocksSizeStream stream)
@@ -650,13 +688,38 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private StatusCode CalcBlockUsage(int testDataSize)
         {
             ushort countUsed = 0;
+            int entriesUsed = 0;
+            for (int fileNum = 0; fileNum < Files.Count; fileNum++)
+            {
+                // файл без данных (ещё добавляемый в Put) получает запись только при размещении
+                if (Files[fileNum].DataStream.IsNotNull())
+                {
+                    long length = Files[fileNum].DataStream.Data.Length;
+                    countUsed += (ushort)(NeededClusters(length) * fsInfo.ClusterLengthInBlocks);
+                    entriesUsed += NeededEntries(length);
+                }
+                else if (testDataSize == 0)
+                {
+                    entriesUsed++;
+                }
+            }
 
             if (testDataSize > 0)
             {
-                countUsed += (ushort)MyImage.NeededBlocks(testDataSize);
+                countUsed += (ushort)(NeededClusters(testDataSize) * fsInfo.ClusterLengthInBlocks);
+                entriesUsed += NeededEntries(testDataSize);
             }
 
-            ushort blocksOnDevice = (ushort)BlocksCount;
+            // блоки области данных без каталога
+            ushort blocksOnDevice = (ushort)((ClustersCount - fsInfo.DirectoryClusterEnd - 1) * fsInfo.ClusterLengthInBlocks);
+            if (countUsed > blocksOnDevice)
+            {
+                return informator.Set(StatusCode.FileSystemOverflow, $"Disk full, {countUsed} blocks needed, {blocksOnDevice} on disk");
+            }
+            if (entriesUsed > DirectoryEntriesCount)
+            {
+                return informator.Set(StatusCode.FileSystemOverflow, $"Directory full, {entriesUsed} entries needed, {DirectoryEntriesCount} on disk");
+            }
             if (testDataSize > 0)
             {
                 return StatusCode.OK;
@@ -730,7 +793,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 if (dirSector[rec] == 0)
                 {
                     string fname = dirSector[new MyRange(rec + 1, rec + 9)].ToASCII().TrimEnd();
-                    string ext = "." + dirSector[new MyRange(rec + 9, rec + 12)].ToASCII().TrimEnd();
+                    string ext = dirSector[new MyRange(rec + 9, rec + 12)].ToASCII().TrimEnd();
+                    ext = ext.Length > 0 ? "." + ext : string.Empty;
                     ushort extNum = dirSector[rec + 12];
 
                     CPMFile file = null;
@@ -766,6 +830,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                         if (dirSector[rec + 16 + dirRec] != 0)
                         {
                             file.Clusters.Add((ushort)dirSector[rec + 16 + dirRec]);
+                            fsUsedFileBlocks += fsInfo.ClusterLengthInBlocks;
                         }
                     }
                     file.Length = file.SectorsCount * CPM_BLOCKSIZE;
@@ -813,7 +878,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         private void ParseFileData(CPMFile file)
         {
-            BFixedBlocksSizeStream s = new BFixedBlocksSizeStream();
+            BFixedBlocksSizeStream s = new BFixedBlocksSizeStream { Type = Stream.Data };
             file.DataStream = s;
             s.Data = new FixedSizeBlocksImage(file.Length);
             s.Data.SetBlockSize(CPM_BLOCKSIZE, null);
@@ -918,9 +983,9 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 return informator.Set(StatusCode.FileSystemFormatError, $"bootblock has illegal size of {bootBlock.Data.Length} bytes.");
             }
 
-            if (systemArea.Data.IsNotNull())
+            if (systemArea.Data.IsNotNull() && (systemArea.Data.Length > CPM_BLOCKSIZE * fsInfo.SystemAreaSize))
             {
-                _ = systemArea.Data.Length;
+                return informator.Set(StatusCode.FileSystemFormatError, $"system area has illegal size of {systemArea.Data.Length} bytes.");
             }
 
             stc = CalcBlockUsage(0);
@@ -929,9 +994,19 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 return informator.ErrorCode;
             }
 
+            // файлы размещаются подряд, начиная с первого кластера после каталога
+            fileSpaceBlockNum = (ushort)(fsInfo.DirectoryClusterEnd + 1);
+            renderFreeSpaceBlockNum = fileSpaceBlockNum;
             for (int fileNum = 0; fileNum < Files.Count; fileNum++)
             {
-                _ = Files[fileNum].DataStream.IsNotNull();
+                CPMFile file = Files[fileNum];
+                file.Length = file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
+                file.SectorsCount = (ushort)MyImage.NeededBlocks(file.Length);
+                file.Clusters.Clear();
+                for (long clusNum = NeededClusters(file.Length); clusNum > 0; clusNum--)
+                {
+                    file.Clusters.Add(renderFreeSpaceBlockNum++);
+                }
             }
 
             return StatusCode.OK;
@@ -939,8 +1014,43 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         private StatusCode RenderDirectoryEntry(CPMFile f)
         {
+            SmartArray<byte> dirSector = GetClusters(fsInfo.DirectoryClusterStart, fsInfo.DirectoryClusterEnd).Bytes;
             if (f.IsNull())
+            {
+                // пустые записи каталога заполняются 0xE5
+                dirSector.Set(renderDirectoryPos, dirSector.Length - renderDirectoryPos, 0xE5);
                 return StatusCode.OK;
+            }
+
+            string name = f.Name.PadRight(8) + f.Extension.TrimStart('.').PadRight(3);
+            int clustersPerEntry = fsInfo.DirectoryEntryLength - 16;
+            int sectorsPerEntry = clustersPerEntry * fsInfo.ClusterLengthInBlocks;
+            int sectorsLeft = f.SectorsCount;
+            int extNum = 0;
+            do
+            {
+                long rec = renderDirectoryPos;
+                dirSector.Set(rec, fsInfo.DirectoryEntryLength, 0);
+                for (int i = 0; i < 11; i++)
+                {
+                    dirSector[rec + 1 + i] = (byte)name[i];
+                }
+                dirSector[rec + 12] = (byte)(extNum & 0x1F);
+                dirSector[rec + 14] = (byte)(extNum >> 5);
+                dirSector[rec + 15] = (byte)Math.Min(sectorsLeft, sectorsPerEntry);
+                for (int i = 0; i < clustersPerEntry; i++)
+                {
+                    int clusIdx = extNum * clustersPerEntry + i;
+                    if (clusIdx < f.Clusters.Count)
+                    {
+                        dirSector[rec + 16 + i] = (byte)f.Clusters[clusIdx];
+                        fsUsedFileBlocks += fsInfo.ClusterLengthInBlocks;
+                    }
+                }
+                sectorsLeft -= sectorsPerEntry;
+                extNum++;
+                renderDirectoryPos += fsInfo.DirectoryEntryLength;
+            } while (sectorsLeft > 0);
 
             return StatusCode.OK;
         }
@@ -949,6 +1059,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
         {
             fsUsedFileBlocks = 0;
             fsFreeBlocks = 0;
+            renderDirectoryPos = 0;
             for (int i = 0; i < Files.Count; i++)
             {
                 CPMFile f = Files[i];
@@ -967,7 +1078,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 CPMFile file = Files[i];
                 if (file.IsPermanent && file.DataStream.IsNotNull())
                 {
-                    Render(file.DataStream);
+                    Render(file.DataStream, file.Clusters);
                 }
             }
         }
