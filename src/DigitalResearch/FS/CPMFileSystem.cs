@@ -372,7 +372,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
                     if (st.IsNotNull() && (CalcBlockUsage(data.Length) != StatusCode.OK))
                     {
-                        return informator.Set(StatusCode.FileSystemOverflow, $"Disk full, file \"{filenameOnDevice}\" with {data.Length} bytes too large");
+                        informator.Error($"Disk full, file \"{filenameOnDevice}\" with {data.Length} bytes too large");
+                        return informator.Set(StatusCode.FileSystemOverflow);
                     }
 
                     WindowsFSUtils.Utils.FileNameFromHost(filenameOnDevice, 8, 3, out string fileName, out string fileExtension);
