@@ -361,7 +361,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 {
                     string filename = file.FileName;
                     string filenameOnDevice = file.FullName;
-                    WDateTime date = file.CreationDateTime;
+                    WDateTime date = file.CreationDateTime ?? WDateTime.ZeroDate1972;
                     Stream desttype = Stream.Data;
                     byte[] data = null;
                     BFileStream st = file.GetStream(Stream.Data);
