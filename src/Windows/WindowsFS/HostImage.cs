@@ -290,11 +290,11 @@ public class HostImage
       {
          informator.Fatal("Opening '" + fromHostFile.FileName + "' image file failed");
       }
-      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 } or RecordDeviceInfo))
       {
          toHostFile.ForcedDataSize = fromHostImage.HostFileDescription.FileSize;
       }
-      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 }))
+      if (toHostFile.ForcedDataSize == 0 && !(toHostFile.DeviceInfo is BlockDeviceInfo { BlockCount: > 0 } or RecordDeviceInfo))
       {
          toHostFile.ForcedDataSize = fromHostImage.FullSize;
       }
@@ -1336,6 +1336,15 @@ public class HostImage
          if (fromHostImage.DeviceInfo.Device == Device.Path && fromHostImage.sections[fromSectionIdx].Data.IsNull())
          {
             fromHostImage.ReadSection(fromSectionIdx);
+         }
+
+         if (fromHostImage.sections[fromSectionIdx].Data is VariableSizeBlocksImage tape)
+         {
+            // a tape is copied record by record
+            toHostImage.sections[toSectionIdx].Data = tape;
+            toHostImage.SaveSection(isOnlySectionInRequest, toSectionIdx);
+            DirFromFile(informator, tw, isSectionsInRequest, toHostImage, toSectionIdx);
+            return;
          }
 
          LongArray<byte> bytes = ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).BlkGetLongPhysicalBlocks(0, ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).PhysicalBlocksCount);
