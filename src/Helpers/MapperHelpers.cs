@@ -1122,7 +1122,6 @@ namespace Ru.RenleRen.Helpers
             }
         }
 
-        [ThreadStatic]
         private static Chain? trail = null;
 
         private static object? GetValueByMacName(string name)
