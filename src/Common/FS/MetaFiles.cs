@@ -172,6 +172,17 @@ namespace Ru.RenleRen.Common.FS
             return idx;
         }
 
+        /// <summary>
+        /// Текстовый поток метафайла из строк
+        /// </summary>
+        public static void RenderText(this MetaFile metaFile, List<string> lines, bool isChanged)
+        {
+            metaFile.TextStream = new BTextStream { Type = Stream.Text };
+            metaFile.TextStream.Data.Add(lines);
+            metaFile.TextStream.IsChanged = isChanged;
+            metaFile.TextStream.IsValid = true;
+        }
+
         public static void GetMetaInfo(this MetaFile metaFile, string fileName)
         {
             if(metaFile.Type == MetaFileTypes.MetaInfo || metaFile.Type == MetaFileTypes.OrderInfo || metaFile.Type == MetaFileTypes.VolumeInfo)

@@ -5,6 +5,7 @@ using System.Text;
 using Ru.RenleRen.DEC.Common.PDP11;
 using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Types;
+using static Ru.RenleRen.DEC.FS.PDP11.ODS1FileSystem;
 
 namespace Ru.RenleRen.DEC.FS.PDP11
 {
@@ -34,7 +35,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                     return Data.Length;
                 }
                 uint efbk = BRU1BackupSet.GetDWord(Header, BRU1BackupSet.HeaderEfbkOffset);
-                ushort ffby = BRU1BackupSet.GetWord(Header, BRU1BackupSet.HeaderEfbkOffset + 4);
+                ushort ffby = GetWord(Header, BRU1BackupSet.HeaderEfbkOffset + 4);
                 return efbk == 0 ? Data.Length : (efbk - 1L) * BRU1BackupSet.BlockSize + ffby;
             }
         }
@@ -247,7 +248,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 left -= count;
             }
             h[HeaderMapOffset + 8] = (byte)(pointers * 2);                 // M.USE (words)
-            PutWord(h, 510, CheckSum(h, 510));                             // H.CKSM
+            PutWord(h, 510, CheckSum(h, 0, 510));                             // H.CKSM
             return h;
         }
 
@@ -284,12 +285,12 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             hb[44] = 7;                                                    // H.WISZ
             hb[45] = 5;                                                    // H.FIEX
             hb[46] = 3;                                                    // H.LRUC
-            PutWord(hb, 58, CheckSum(hb, 58));                             // H.CHK1
+            PutWord(hb, 58, CheckSum(hb, 0, 58));                             // H.CHK1
             PutAscii(hb, 60, Ods1DateTime(Created) + "\0");                // H.VDAT
             PutAscii(hb, 472, VolumeName.PadRight(12)[..12]);              // H.INDN
             PutAscii(hb, 484, UicText(VolumeOwner).PadRight(12));          // H.INDO
             PutAscii(hb, HomeIndfOffset, FormatName.PadRight(12));         // H.INDF
-            PutWord(hb, 510, CheckSum(hb, 510));                           // H.CHK2
+            PutWord(hb, 510, CheckSum(hb, 0, 510));                           // H.CHK2
             return hb;
         }
 
@@ -407,7 +408,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 List<byte[]> entries = new List<byte[]>();
                 foreach (BRU1SetFile file in dir.Files)
                 {
-                    entries.Add(DirectoryEntry(file));
+                    entries.Add(DirectoryEntry(file.FileNumber, file.FileSeq, file.Name, file.Type, file.Version));
                 }
                 AddBlockRecords(records, entries, DirectoryEntryLength, dir.IsMFD && entries.Count == 0 ? 0 : 1);
             }
@@ -484,20 +485,6 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 Array.Copy(blocks[i], 0, record, DataPrefixLength + i * BlockSize, BlockSize);
             }
             return record;
-        }
-
-        /// <summary>
-        /// ODS-1 directory entry: file id (3 words), Radix-50 name (3 words), type, version
-        /// </summary>
-        public static byte[] DirectoryEntry(BRU1SetFile file)
-        {
-            byte[] e = new byte[DirectoryEntryLength];
-            PutWord(e, 0, file.FileNumber);
-            PutWord(e, 2, file.FileSeq);
-            PutRadix50(e, 6, file.Name, 3);
-            PutRadix50(e, 12, file.Type, 1);
-            PutWord(e, 14, file.Version);
-            return e;
         }
 
         /// <summary>
@@ -816,18 +803,10 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
         #region helpers
 
-        public static ushort GetWord(byte[] data, long offset) => (ushort)(data[offset] | (data[offset + 1] << 8));
-
         /// <summary>
         /// Two words, high word first (as F.EFBK)
         /// </summary>
         public static uint GetDWord(byte[] data, long offset) => ((uint)GetWord(data, offset) << 16) | GetWord(data, offset + 2);
-
-        public static void PutWord(byte[] data, long offset, ushort value)
-        {
-            data[offset] = (byte)value;
-            data[offset + 1] = (byte)(value >> 8);
-        }
 
         public static void PutDWord(byte[] data, long offset, uint value)
         {
@@ -838,35 +817,6 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         private static void PutAscii(byte[] data, int offset, string text)
         {
             Encoding.ASCII.GetBytes(text, 0, text.Length, data, offset);
-        }
-
-        private static void PutRadix50(byte[] data, int offset, string text, int words)
-        {
-            text = text.PadRight(words * 3);
-            for (int i = 0; i < words; i++)
-            {
-                PutWord(data, offset + i * 2, Converters.Rad50Encode(text.Substring(i * 3, 3)));
-            }
-        }
-
-        private static string FromRadix50(byte[] data, int offset, int words)
-        {
-            ushort[] w = new ushort[words];
-            for (int i = 0; i < words; i++)
-            {
-                w[i] = GetWord(data, offset + i * 2);
-            }
-            return Converters.Radix50(new SmartArray<ushort>(w)).Trim();
-        }
-
-        private static ushort CheckSum(byte[] data, int to)
-        {
-            int sum = 0;
-            for (int offset = 0; offset < to; offset += 2)
-            {
-                sum += GetWord(data, offset);
-            }
-            return (ushort)sum;
         }
 
         private static string Fit(string text, int length) => (text ?? string.Empty).PadRight(length)[..length];

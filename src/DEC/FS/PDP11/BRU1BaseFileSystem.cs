@@ -158,8 +158,8 @@ namespace Ru.RenleRen.DEC.FS.PDP11
                 version = name[verPos..];
                 name = name[..verPos];
             }
-            name = ToRadix50Name(name, 9);
-            ext = ToRadix50Name(ext.TrimStart('.'), 3);
+            name = ODS1FileSystem.ToRadix50Name(name, 9);
+            ext = ODS1FileSystem.ToRadix50Name(ext.TrimStart('.'), 3);
             if (name.Length == 0)
             {
                 return informator.Set(StatusCode.FileSystemFormatError, $"BRU: no Radix-50 name for a file in {dirPart}");
@@ -333,20 +333,12 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             {
                 date = Encoding.ASCII.GetString(file.Header, BRU1BackupSet.HeaderIdentOffset + 25, 13);
                 date = date.Length == 13 && date[0] != '\0' ? $"{date[..2]}-{date[2..5]}-{date[5..7]} {date[7..9]}:{date[9..11]}" : string.Empty;
-                owner = BRU1BackupSet.UicText(BRU1BackupSet.GetWord(file.Header, 8));
+                owner = BRU1BackupSet.UicText(ODS1FileSystem.GetWord(file.Header, 8));
             }
             return $"{name,-20}{file.Blocks + ".",8} {file.Length,10}  {date,-16} {owner}";
         }
 
-        public override string ToHostFileName(BFile file, string streamName)
-        {
-            string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-            if (fixedname.Length == 0) fixedname = "_";
-
-            string s = fixedname + file.Extension.TrimEnd() + file.Version;
-            if (StringHelpers.IsNotNullOrEmpty(streamName)) s += streamName;
-            return s;
-        }
+        public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, file.Version + streamName);
 
         public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
         {
@@ -354,22 +346,6 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         }
 
         public override string[] FileOrder() => Array.Empty<string>();
-
-        /// <summary>
-        /// Upper case, only Radix-50 letters and digits, cut to the field
-        /// </summary>
-        private static string ToRadix50Name(string name, int maxLength)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (char c in name.ToUpperInvariant())
-            {
-                if (sb.Length < maxLength && ((c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '$'))
-                {
-                    sb.Append(c);
-                }
-            }
-            return sb.ToString();
-        }
 
         /// <summary>
         /// A data stream over the set file's bytes

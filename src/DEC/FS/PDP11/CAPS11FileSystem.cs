@@ -210,13 +210,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             stream.WriteLine();
         }
 
-        public override string ToHostFileName(BFile file, string streamName)
-        {
-            string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-            if (fixedname.Length == 0) fixedname = "_";
-
-            return fixedname + file.Extension.TrimEnd() + streamName;
-        }
+        public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, streamName);
 
         public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
         {

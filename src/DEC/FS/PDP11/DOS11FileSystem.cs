@@ -239,7 +239,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
                 newbFile.IsFixed = desc.Type != MetaFileTypes.BootBlock && desc.Type != MetaFileTypes.Monitor;
                 if (desc.Type == MetaFileTypes.MetaInfo)
                 {
-                    RenderText(newbFile, MetaInfoLines());
+                    newbFile.RenderText(MetaInfoLines(), isStructChanged);
                 }
                 else if (desc.Type == MetaFileTypes.OrderInfo)
                 {
@@ -249,11 +249,11 @@ public class DOS11FileSystem : ImageBasedFileSystem
                         strings.Add(Files[i].FileName);
                     }
 
-                    RenderText(newbFile, strings);
+                    newbFile.RenderText(strings, isStructChanged);
                 }
                 else if (desc.Type == MetaFileTypes.VolumeInfo)
                 {
-                    RenderText(newbFile, VolumeInfoLines(newbFile));
+                    newbFile.RenderText(VolumeInfoLines(newbFile), isStructChanged);
                 }
                 else if (desc.Type == MetaFileTypes.BootBlock)
                 {
@@ -431,15 +431,7 @@ public class DOS11FileSystem : ImageBasedFileSystem
         stream.WriteLine($"FREE BLKS: {BlocksCount - BitmapUsedBlocksCount()}");
     }
 
-    public override string ToHostFileName(BFile file, string streamName)
-    {
-        string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-        if (fixedname.Length == 0) fixedname = "_";
-
-        string s = fixedname + file.Extension.TrimEnd();
-        if (StringHelpers.IsNotNullOrEmpty(streamName)) s += streamName;
-        return s;
-    }
+    public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, streamName);
 
     public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
     {
@@ -973,14 +965,6 @@ public class DOS11FileSystem : ImageBasedFileSystem
         strings.Add(string.Empty);
         BlockDesc.Render(strings, BadBlocks);
         return strings;
-    }
-
-    private void RenderText(MetaFile outFile, List<string> strings)
-    {
-        outFile.TextStream = new BTextStream { Type = Stream.Text };
-        outFile.TextStream.Data.Add(strings);
-        outFile.TextStream.IsChanged = isStructChanged;
-        outFile.TextStream.IsValid = true;
     }
 
     #endregion

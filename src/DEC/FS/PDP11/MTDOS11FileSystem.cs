@@ -217,10 +217,7 @@ public class MTDOS11FileSystem : ImageBasedFileSystem
                     }
                 }
 
-                newbFile.TextStream = new BTextStream { Type = Stream.Text };
-                newbFile.TextStream.Data.Add(strings);
-                newbFile.TextStream.IsChanged = isStructChanged;
-                newbFile.TextStream.IsValid = true;
+                newbFile.RenderText(strings, isStructChanged);
                 file = newbFile;
             }
         }
@@ -367,15 +364,7 @@ public class MTDOS11FileSystem : ImageBasedFileSystem
         stream.WriteLine($"TOTL FILES: {Files.Count,4}");
     }
 
-    public override string ToHostFileName(BFile file, string streamName)
-    {
-        string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-        if (fixedname.Length == 0) fixedname = "_";
-
-        string s = fixedname + file.Extension.TrimEnd();
-        if (StringHelpers.IsNotNullOrEmpty(streamName)) s += streamName;
-        return s;
-    }
+    public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, streamName);
 
     public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
     {

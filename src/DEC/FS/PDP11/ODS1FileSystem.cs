@@ -1114,14 +1114,19 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             PutWord(ufat, 12, (ushort)(length % BLOCKSIZE));
         }
 
-        private static byte[] DirectoryEntry(FilePlan plan)
+        private static byte[] DirectoryEntry(FilePlan plan) => DirectoryEntry(plan.FileNumber, plan.FileSeq, plan.Name, plan.Type, plan.Version);
+
+        /// <summary>
+        /// Directory entry: file id (3 words), Radix-50 name (3 words), type, version
+        /// </summary>
+        internal static byte[] DirectoryEntry(ushort fileNumber, ushort fileSeq, string name, string type, ushort version)
         {
             byte[] entry = new byte[DirectoryEntryLength];
-            PutWord(entry, 0, plan.FileNumber);
-            PutWord(entry, 2, plan.FileSeq);
-            PutRadix50(entry, 6, plan.Name, 3);
-            PutRadix50(entry, 12, plan.Type, 1);
-            PutWord(entry, 14, plan.Version);
+            PutWord(entry, 0, fileNumber);
+            PutWord(entry, 2, fileSeq);
+            PutRadix50(entry, 6, name, 3);
+            PutRadix50(entry, 12, type, 1);
+            PutWord(entry, 14, version);
             return entry;
         }
 
@@ -1256,9 +1261,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             strings.Add($"Volume blocks  : {volumeBlocks}");
             strings.Add($"Free blocks    : {freeBlocks}");
 
-            outFile.TextStream = new BTextStream { Type = Stream.Text };
-            outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsValid = true;
+            outFile.RenderText(strings, false);
         }
 
         #endregion
@@ -1339,15 +1342,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             return $"{name,-20}{used,7}./{file.BlkCount + ".",-7} {contiguous} {date,-18} {owner,-10} {protection}";
         }
 
-        public override string ToHostFileName(BFile file, string streamName)
-        {
-            string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-            if (fixedname.Length == 0) fixedname = "_";
-
-            string s = fixedname + file.Extension.TrimEnd() + file.Version;
-            if (StringHelpers.IsNotNullOrEmpty(streamName)) s += streamName;
-            return s;
-        }
+        public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, file.Version + streamName);
 
         public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
         {
@@ -1360,9 +1355,9 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
         private FixedSizeBlocksImage MyImage => (FixedSizeBlocksImage)base.Image;
 
-        private static ushort GetWord(byte[] data, int offset) => (ushort)(data[offset] | (data[offset + 1] << 8));
+        internal static ushort GetWord(byte[] data, long offset) => (ushort)(data[offset] | (data[offset + 1] << 8));
 
-        private static void PutWord(byte[] data, int offset, ushort value)
+        internal static void PutWord(byte[] data, long offset, ushort value)
         {
             data[offset] = (byte)value;
             data[offset + 1] = (byte)(value >> 8);
@@ -1384,7 +1379,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         /// <summary>
         /// Sum of the words in [from, to) bytes
         /// </summary>
-        private static ushort CheckSum(byte[] data, int from, int to)
+        internal static ushort CheckSum(byte[] data, int from, int to)
         {
             int sum = 0;
             for (int offset = from; offset < to; offset += 2)
@@ -1409,7 +1404,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
         /// <summary>
         /// Upper case, only Radix-50 letters and digits, cut to the field
         /// </summary>
-        private static string ToRadix50Name(string name, int maxLength)
+        internal static string ToRadix50Name(string name, int maxLength)
         {
             StringBuilder sb = new StringBuilder();
             foreach (char c in name.ToUpperInvariant())
@@ -1422,7 +1417,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             return sb.ToString();
         }
 
-        private static string FromRadix50(byte[] data, int offset, int words)
+        internal static string FromRadix50(byte[] data, int offset, int words)
         {
             ushort[] w = new ushort[words];
             for (int i = 0; i < words; i++)
@@ -1432,7 +1427,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             return DEC.Common.PDP11.Converters.Radix50(new SmartArray<ushort>(w)).Trim();
         }
 
-        private static void PutRadix50(byte[] data, int offset, string text, int words)
+        internal static void PutRadix50(byte[] data, int offset, string text, int words)
         {
             text = text.PadRight(words * 3);
             for (int i = 0; i < words; i++)

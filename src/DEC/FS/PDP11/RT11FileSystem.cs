@@ -342,17 +342,7 @@ public class RT11FileSystem : ImageBasedFileSystem
         stream.WriteLine();
     }
 
-    public override string ToHostFileName(BFile file, string streamName)
-    {
-        string fixedname = WindowsFSUtils.Utils.CheckSpecialNames(file.Name.TrimEnd());
-        string fileExt = file.Extension.TrimEnd();
-        if (fixedname.Length == 0) fixedname = "_";
-
-        string s = fixedname;
-        if (StringHelpers.IsNotNullOrEmpty(fileExt)) s += fileExt;
-        if (StringHelpers.IsNotNullOrEmpty(streamName)) s += streamName;
-        return s;
-    }
+    public override string ToHostFileName(BFile file, string streamName) => WindowsFSUtils.Utils.HostFileName(file, streamName);
 
     public override string FromHostFileName(string hostFileName, out string fileName, out string fileExtension)
     {
@@ -812,10 +802,7 @@ public class RT11FileSystem : ImageBasedFileSystem
             info += file.PrefixStream.IsNotNull() ? $",prefix {file.PrefixBlockCount} blocks" : string.Empty;
             strings.Add($"File[{i}]={file.FileName}{info}");
         }
-        outFile.TextStream = new BTextStream { Type = Stream.Text };
-        outFile.TextStream.Data.Add(strings);
-        outFile.TextStream.IsChanged = isStructСhanged;
-        outFile.TextStream.IsValid = true;
+        outFile.RenderText(strings, isStructСhanged);
     }
 
     private void RenderOrderInfo(MetaFile outFile)
@@ -825,10 +812,7 @@ public class RT11FileSystem : ImageBasedFileSystem
         {
             strings.Add(Files[i].FileName);
         }
-        outFile.TextStream = new BTextStream { Type = Stream.Text };
-        outFile.TextStream.Data.Add(strings);
-        outFile.TextStream.IsChanged = isStructСhanged;
-        outFile.TextStream.IsValid = true;
+        outFile.RenderText(strings, isStructСhanged);
     }
 
     private void RenderVolumeInfo(MetaFile outFile)
@@ -859,10 +843,7 @@ public class RT11FileSystem : ImageBasedFileSystem
 
         BlockDesc.Render(strings, BadBlocks);
 
-        outFile.TextStream = new BTextStream { Type = Stream.Text };
-        outFile.TextStream.Data.Add(strings);
-        outFile.TextStream.IsChanged = isStructСhanged;
-        outFile.TextStream.IsValid = true;
+        outFile.RenderText(strings, isStructСhanged);
     }
 
     private StatusCode Layout()
