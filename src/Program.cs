@@ -140,9 +140,9 @@ public static class Program
         var side = new[] { CliArg.Device, CliArg.File };
         var sections = new[] { CliArg.Schema, CliArg.Sections };
         options.DefineOption(CliOption.From, side, sections, "", "Source: device (with its file system after ':'), image file or host folder, then the schema and the sections of a container",
-            "-from RX01:RT11 disk.dsk", "an RT-11 diskette", "DU big.img du 0..2:ODS1", "sections 0 to 2 of a container, as ODS-1 volumes");
+            "-from RX01:RT11 disk.dsk", "an RT-11 diskette", "Disk big.img du 0..2:ODS1", "sections 0 to 2 of a container, as ODS-1 volumes");
         options.DefineOption(CliOption.To, side, sections, "", "Target, as for -from",
-            "-to Path out", "files into the host folder 'out'", "DU new.img du 4..7:", "raw sections 4 to 7 of a new container");
+            "-to Path out", "files into the host folder 'out'", "Disk new.img du 4..7:", "raw sections 4 to 7 of a new container");
         options.DefineOption(CliOption.Dir, null, null, "", "List the directory of -from into its log file",
             "", "", "", "");
         options.DefineOption(CliOption.Size, new[] { CliArg.Bytes }, null, "", "Size in bytes of the image made by -to",
@@ -218,10 +218,12 @@ public static class Program
         }
         var fileSystems = device.FSInfos.Select(f => f.FileSystem).ToArray();
         var fs = fileSystems.Length == 1 ? fileSystems[0] : FileSystem.NONE;
+        void NotCarried(string name) =>
+            informator.Error($"{option}: device {device.DeviceName} does not carry file system \"{name}\"; its file systems: " +
+                             (fileSystems.Length > 0 ? string.Join(",", fileSystems.Select(f => f.GetName())) : "none"));
         if (side.FileSystem.Length > 0 && (!TryEnum(side.FileSystem, out fs) || !fileSystems.Contains(fs)))
         {
-            informator.Error($"{option}: device {device.DeviceName} does not carry file system \"{side.FileSystem}\"; its file systems: " +
-                             (fileSystems.Length > 0 ? string.Join(",", fileSystems.Select(f => f.GetName())) : "none"));
+            NotCarried(side.FileSystem);
             return default;
         }
         var schema = device.SectionSchemas.Length == 1 ? device.SectionSchemas[0] : SectionSchemas.None;
@@ -262,6 +264,11 @@ public static class Program
                 }
             }
             filters = device.Device == Device.Path ? parsed.ForPathFS() : parsed;
+            if (filters.FirstOrDefault(f => f.FileSystem != FileSystem.NONE && !fileSystems.Contains(f.FileSystem)) is SectionsFilter alien)
+            {
+                NotCarried(alien.FileSystem.GetName());
+                return default;
+            }
         }
         return (new HostFileDescription(device, file, schema, fs), filters);
     }

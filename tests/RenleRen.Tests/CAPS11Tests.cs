@@ -81,6 +81,10 @@ public class CAPS11Tests
         Assert.Equal(new byte[32], records[i]);
         Assert.Null(records[i + 1]);
         Assert.Equal(i + 2, records.Count);
+        // a file in a subfolder is an error: the other files are written, the run exits with 1
+        Directory.CreateDirectory(Path.Combine(folder, "sub"));
+        File.WriteAllText(Path.Combine(folder, "sub", "S.TXT"), "s");
+        Assert.Equal(1, Samples.Run("-from", "Path", folder, "-to", "TU60", Path.Combine(Samples.TempDir(), "sub.cas")).code);
     }
 
     [Fact]

@@ -81,6 +81,9 @@ public class Dos11Tests
         var (code, _, errors) = Samples.Run("-from", "Path", folder, "-to", "RX01:XXDP", Path.Combine(Samples.TempDir(), "full.img"));
         Assert.Equal(1, code);
         Assert.Contains("Volume is full", errors);
+        // RK024: the device table puts MFD2 and the bitmap past the end of the image
+        (code, _, errors) = Samples.Run("-from", "Path", folder, "-to", "RK024:DOS11", Path.Combine(Samples.TempDir(), "rk.dsk"));
+        Assert.Equal((1, true), (code, errors.Contains("Volume is full: no room for the MFD")));
     }
 
     [Theory]

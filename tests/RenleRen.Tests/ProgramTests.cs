@@ -99,4 +99,16 @@ public class ProgramTests
         Assert.Contains(message, errors);
         Assert.Single(errors.Split('\n', StringSplitOptions.RemoveEmptyEntries));
     }
+
+    [Fact]
+    public void SectionFilterWithAFileSystemTheDeviceDoesNotCarryGivesOneMessage()
+    {
+        var img = Samples.Copy("rt11-rx01.img");
+
+        var (code, _, errors) = Samples.Run("-from", "DU", img, "du", "0..1:ODS1", "-dir");
+
+        Assert.Equal(1, code);
+        Assert.Contains("device DU does not carry file system \"ODS1\"", errors);
+        Assert.Single(errors.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+    }
 }

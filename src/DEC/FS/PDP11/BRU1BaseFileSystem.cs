@@ -162,10 +162,12 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             ext = ODS1FileSystem.ToRadix50Name(ext.TrimStart('.'), 3);
             if (name.Length == 0)
             {
+                informator.Error($"BRU: no Radix-50 name for a file in {dirPart}");
                 return informator.Set(StatusCode.FileSystemFormatError, $"BRU: no Radix-50 name for a file in {dirPart}");
             }
             if (!TryParseUic(dirPart, out ushort uic))
             {
+                informator.Error($"BRU: directory {dirPart} is not a UIC [g,m]");
                 return informator.Set(StatusCode.FileSystemNotSupportedFeature, $"BRU: directory {dirPart} is not a UIC [g,m]");
             }
             if (uic == 0 && (ext == BRU1BackupSet.DirectoryType || (ext == "SYS" && Array.IndexOf(ReservedFileNames, name) >= 0)))

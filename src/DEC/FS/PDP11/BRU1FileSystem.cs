@@ -27,7 +27,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
 
         private FixedSizeBlocksImage MyImage => (FixedSizeBlocksImage)base.Image;
 
-        private long UsableBlocks => MyImage is FixedSizeBlocksImageOverSized overSized ? overSized.UsableBlocksCount : MyImage.BlocksCount;
+        private long UsableBlocks => (MyImage is FixedSizeBlocksImageOverSized overSized ? overSized.UsableLength : MyImage.Length) / BLOCKSIZE;
 
         protected override string MediumName => fsInfo.Parent.IsNotNull() ? fsInfo.Parent.DeviceName : "disk";
 

@@ -136,6 +136,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             {
                 if (file.Directories[dirNum].DirectoryName.IsNotNullOrEmpty())
                 {
+                    informator.Error($"CAPS11FileSystem does not support directories {file.FullName}");
                     return informator.Set(StatusCode.FileSystemNotSupportedFeature, $"CAPS11FileSystem does not support directories {file.FullName}");
                 }
             }

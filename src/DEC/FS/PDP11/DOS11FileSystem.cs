@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.FS;
 using Ru.RenleRen.Common.FS.Images;
@@ -752,6 +753,12 @@ public class DOS11FileSystem : ImageBasedFileSystem
         {
             systemBlocks.Add(fsInfo.UFDFirstBlockN + i);
             preallocatedUFD.Add((ushort)(fsInfo.UFDFirstBlockN + i));
+        }
+
+        long lastSystemBlock = systemBlocks.Max();
+        if (lastSystemBlock >= BlocksCount)
+        {
+            return informator.Set(StatusCode.FileSystemOverflow, $"Volume is full: no room for the MFD, bitmap and UFD blocks up to block {lastSystemBlock} ({BlocksCount} blocks)");
         }
 
         foreach (long blk in systemBlocks)
