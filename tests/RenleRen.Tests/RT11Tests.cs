@@ -77,6 +77,22 @@ public class RT11Tests
     }
 
     [Fact]
+    public void TwoVolumesOfOneImageArePackedApartAndBothExtract()
+    {
+        var when = new DateTime(1985, 6, 1);
+        var image = Pack("OSA0:RT11", new() { ["ZERO.TXT"] = ("volume 0", when) });
+        var one = Samples.TempDir();
+        File.WriteAllText(Path.Combine(one, "ONE.TXT"), "volume 1");
+        Assert.Equal(0, Samples.Run("-from", "Path", one, "-to", "OSA1:RT11", image).code);
+        foreach (var (device, name, text) in new[] { ("OSA0:RT11", "ZERO.TXT", "volume 0"), ("OSA1:RT11", "ONE.TXT", "volume 1") })
+        {
+            var outDir = Path.Combine(Samples.TempDir(), "out");
+            Assert.Equal(0, Samples.Run("-from", device, image, "-to", "Path", outDir).code);
+            Assert.Equal(text, File.ReadAllText(Path.Combine(outDir, name)).TrimEnd('\0'));
+        }
+    }
+
+    [Fact]
     public void FilesThatDoNotFitReportAFullVolumeAndExitWith1()
     {
         var source = Path.Combine(Samples.TempDir(), "src");

@@ -1210,6 +1210,8 @@ public class HostImage
       {
          path = this.ModifyPathForWinFS(isOnlySectionInRequest, idx, fileName);
       }
+      // an interlaced image writes the blocks of its own volume only: the blocks past them map onto the media's other volume
+      long savedLength = sectionDescription.Data is FixedSizeBlocksImage { IsInterlaced: true } ? sectionDescription.UsableSize : sectionDescription.Size;
 
       try
       {
@@ -1217,7 +1219,7 @@ public class HostImage
          {
             long savedSize = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
             Utils.WipeDirectory(path);
-            sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, sectionDescription.Size);
+            sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, savedLength);
          }
          else
          {
@@ -1235,7 +1237,7 @@ public class HostImage
                   }
                   long savedSize = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
                   Utils.WipeDirectory(path);
-                  sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, sectionDescription.Size);
+                  sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, savedLength);
                   if (sectionDescription.FS.FileSystem != FileSystem.NONE)
                   {
                      bFileSystem.Patch();
