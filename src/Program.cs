@@ -176,7 +176,7 @@ public static class Program
     /// </summary>
     private static void Execute(CommandLine cl, string command, ConsoleInformator informator, ConsoleLogger logger)
     {
-        var (from, fromFilters) = Describe(cl.From!, "-from", informator, true);
+        var (from, fromFilters) = Describe(cl.From!, "-from", informator, true, false);
         if (from is null)
         {
             return;
@@ -196,10 +196,14 @@ public static class Program
             informator.Error("Option \"to\" is not given (or -dir to list -from)");
             return;
         }
-        var (to, toFilters) = Describe(cl.To, "-to", informator, false);
+        var (to, toFilters) = Describe(cl.To, "-to", informator, false, IsRaw(from, fromFilters));
         if (to is null)
         {
             return;
+        }
+        if (IsRaw(to, toFilters) && !IsRaw(from, fromFilters))
+        {
+            (from, fromFilters) = Describe(cl.From!, "-from", informator, true, true);
         }
         to.ForcedDataSize = cl.Size;
         HostImage.ConvertImage(informator, logger, command, string.Empty, from, badBlocks, fromFilters, to, toFilters);
@@ -207,9 +211,10 @@ public static class Program
 
     /// <summary>
     /// Builds one side: the device by its name, its file system (named after ':', or the device's only one, or none - raw),
-    /// its schema (given, or the device's only one) and the section filters (a filter without ':fs' takes the side's file system)
+    /// its schema (given, or the device's only one) and the section filters (a filter without ':fs' takes the side's file system);
+    /// when the other side is raw, a side that names no file system is raw too
     /// </summary>
-    private static (HostFileDescription? Description, SectionsFilter[]? Filters) Describe(SideArgs side, string option, ConsoleInformator informator, bool mustExist)
+    private static (HostFileDescription? Description, SectionsFilter[]? Filters) Describe(SideArgs side, string option, ConsoleInformator informator, bool mustExist, bool otherIsRaw)
     {
         if (DevicesDescription.DevicesInfo.Search(side.Device) is not DeviceInfo device)
         {
@@ -217,7 +222,7 @@ public static class Program
             return default;
         }
         var fileSystems = device.FSInfos.Select(f => f.FileSystem).ToArray();
-        var fs = fileSystems.Length == 1 ? fileSystems[0] : FileSystem.NONE;
+        var fs = fileSystems.Length == 1 && !otherIsRaw ? fileSystems[0] : FileSystem.NONE;
         void NotCarried(string name) =>
             informator.Error($"{option}: device {device.DeviceName} does not carry file system \"{name}\"; its file systems: " +
                              (fileSystems.Length > 0 ? string.Join(",", fileSystems.Select(f => f.GetName())) : "none"));
@@ -272,6 +277,9 @@ public static class Program
         }
         return (new HostFileDescription(device, file, schema, fs), filters);
     }
+
+    private static bool IsRaw(HostFileDescription? side, SectionsFilter[]? filters) =>
+        side?.DefaultFileSystem == FileSystem.NONE && (filters ?? []).All(f => f.FileSystem == FileSystem.NONE);
 
     private static bool TryEnum<T>(string name, out T value) where T : Enum
     {

@@ -85,6 +85,27 @@ public class ProgramTests
     }
 
     [Theory]
+    [InlineData("CPM8")]
+    [InlineData("R8X01")]
+    public void RawCopyOfADisketteToDiskAndBackIsByteEqual(string device)
+    {
+        var img = device == "CPM8" ? Samples.Copy("cpm8.img") : Path.Combine(Samples.TempDir(), "r8x01.img");
+        if (device == "R8X01")
+        {
+            var random = new byte[256256];
+            new Random(5).NextBytes(random);
+            File.WriteAllBytes(img, random);
+        }
+        var dsk = img + ".dsk";
+        var back = img + ".back";
+
+        Assert.Equal(0, Samples.Run("-from", device, img, "-to", "Disk", dsk).code);
+        Assert.Contains(File.ReadAllBytes(dsk), b => b != 0);
+        Assert.Equal(0, Samples.Run("-from", "Disk", dsk, "-to", device, back).code);
+        Assert.Equal(File.ReadAllBytes(img), File.ReadAllBytes(back));
+    }
+
+    [Theory]
     [InlineData("RX99", "rt11-rx01.img", "unknown device \"RX99\"; devices: Path,Disk")]
     [InlineData("RX01:CPM", "rt11-rx01.img", "device RX01 does not carry file system \"CPM\"")]
     [InlineData("RX01", "missing.img", "missing.img\" does not exist")]

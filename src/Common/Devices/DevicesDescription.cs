@@ -1202,9 +1202,6 @@ namespace Ru.RenleRen.Common.Devices {
       long
         t = blkNum / 26,
         d = checked((blkNum % 26) * 3);
-      if (d >= 26) {
-        d = checked(d + 1);
-      }
 
       long c = checked(d + 6 * t) % 26;
       t = checked(t + 1);

@@ -1349,7 +1349,7 @@ public class HostImage
             return;
          }
 
-         LongArray<byte> bytes = ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).BlkGetLongPhysicalBlocks(0, ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).PhysicalBlocksCount);
+         LongArray<byte> bytes = ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).BlkGetLongBytes(0, ((FixedSizeBlocksImage)fromHostImage.sections[fromSectionIdx].Data).Length);
          #endregion
 
          informator.Info(logImageidTo + " proceeding...");
