@@ -1,6 +1,8 @@
 using Ru.RenleRen.DEC.Common.PDP11;
 using Ru.RenleRen.Support.Converters;
 using Ru.RenleRen.Types;
+using Ru.RenleRen.DEC.OS.PDP11.DOS11;
+using Ru.RenleRen.Helpers;
 
 namespace RenleRen.Tests;
 
@@ -33,5 +35,13 @@ public class ConvertersTests
         Assert.Equal("000401", OctalConverters.Octal(257));
         Assert.Equal("17", OctalConverters.Octal(15, 1));
         Assert.ThrowsAny<Exception>(() => OctalConverters.Octal("8"));
+    }
+
+    [Fact]
+    public void Dos11TimeTakesBothWords()
+    {
+        var ticks = DOS11Time.Encode(new WTime { Hour = 10, Minute = 20, Second = 30 });
+        var time = new DOS11Time(new SmartArray<ushort>(new[] { (ushort)(ticks >> 16), (ushort)ticks }), 0).Time;
+        Assert.Equal((10u, 20u, 30u), (time.Hour, time.Minute, time.Second));
     }
 }

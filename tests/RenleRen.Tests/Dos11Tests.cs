@@ -89,6 +89,7 @@ public class Dos11Tests
     [Theory]
     [InlineData("TU58:DOS11", "A     .DAT      3 ", "B     .SAV      2C", "FREE BLKS: 456")]
     [InlineData("RL01:XXDP", "          3    000310", "          2C   000313", "FREE BLOCKS: 9995")]
+    [InlineData("RK07:XXDP", "          3    000235", "          2C   000240", "FREE BLOCKS: 53606")]
     public void PackAllocatesLinkedAndContiguousFilesInTheBitmap(string target, string linked, string contiguous, string free)
     {
         var folder = Samples.TempDir();

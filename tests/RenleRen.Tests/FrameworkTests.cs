@@ -1,6 +1,7 @@
 using System.Text;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.FS;
+using Ru.RenleRen.Common.FS.Images;
 using Ru.RenleRen.Support.Std;
 using Ru.RenleRen.Windows.WindowsFS;
 
@@ -88,5 +89,38 @@ public class FrameworkTests
         var physical = Enumerable.Range(0, device.BlockCount).Select(b => device.ToPhysical(b, device.BlockCount)).Order();
 
         Assert.Equal(Enumerable.Range(0, device.BlockCount).Select(b => (long)b), physical);
+    }
+
+    [Fact]
+    public void SectionsThatDoNotFitTheFileFail()
+    {
+        var laid = Task.Run(() => SectionSchemas.Path.GetSections(1024, false, FileSystem.NONE));
+        Assert.True(laid.Wait(10000) && !laid.Result.isCorrect);
+        var pastTheEnd = new List<SectionDescription> { new(2, string.Empty, FileSystem.NONE) };
+        Assert.False(SectionSchemas.DU.CloneSections(pastTheEnd, 1024, false, FileSystem.NONE).isCorrect);
+    }
+
+    [Fact]
+    public void BlockOfAnImageReadsAndWritesThatBlock()
+    {
+        var image = new FixedSizeBlocksImage(new byte[1024]);
+        image.BlkPutWordByWordOffset(1, 3, 0x1234);
+        Assert.Equal(0x1234, image[1].BlkGetWordByWordOffset(0, 3));
+
+        image[1] = new FixedSizeBlocksImage(Enumerable.Repeat((byte)7, 512).ToArray());
+        Assert.Equal(Enumerable.Repeat((byte)7, 512), image.BlkGetBytes(1, 512));
+        Assert.Equal(new byte[512], image.BlkGetBytes(0, 512));
+    }
+
+    [Fact]
+    public void TapeLoadsFromAnOffsetToItsEnd()
+    {
+        var path = Samples.Path("dos11-magtape.tap");
+        var whole = new VariableSizeBlocksImage();
+        whole.Load(path);
+        var rest = new VariableSizeBlocksImage();
+
+        Assert.Equal(new FileInfo(path).Length, rest.Load(path, 22));
+        Assert.Equal(whole.BlocksCount - 1, rest.BlocksCount);
     }
 }

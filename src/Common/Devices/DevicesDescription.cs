@@ -794,23 +794,23 @@ namespace Ru.RenleRen.Common.Devices {
               new DEC.FS.PDP11.XXDPFSInfo(Device.RK07) {
                 UFDFirstBlockN = 31, UFDBlocksCount = 96,
                   BitmapFirstBlockN = 2, BitmapsBlocksCount = 29,
-                  MFD1 = 1, MFD2 = -1, BlockSize = 512, BlockCount = 27104, PreallocatedBlocks = 157, Interleave = 1,
+                  MFD1 = 1, MFD2 = -1, BlockSize = 512, BlockCount = 53768, PreallocatedBlocks = 157, Interleave = 1,
                   BootBlockN = 0,
                   MonitorFirstBlock = 127,
               },
               new DEC.FS.PDP11.DOS11FSInfo(Device.RK07) {
                 UFDFirstBlockN = 31, UFDBlocksCount = 96,
                   BitmapFirstBlockN = 2, BitmapsBlocksCount = 29,
-                  MFD1 = 1, MFD2 = -1, BlockSize = 512, BlockCount = 27104, PreallocatedBlocks = 157, Interleave = 1,
+                  MFD1 = 1, MFD2 = -1, BlockSize = 512, BlockCount = 53768, PreallocatedBlocks = 157, Interleave = 1,
                   BootBlockN = 0,
                   MonitorFirstBlock = 127,
               },
               new DEC.FS.PDP11.RT11FSInfo(Device.RK07) {
-                BlockSize = 512, BlockCount = 27104,
+                BlockSize = 512, BlockCount = 53768,
                   FirstDirectoryBlockN = 6, ReplacableBadBlocks = 32, DirectorySegmentCount=31,
               },
               new DEC.FS.PDP11.ODS1FSInfo(Device.RK07) {
-                BlockSize = 512, BlockCount = 27104, replacable_bad_blocks = 32,
+                BlockSize = 512, BlockCount = 53768, replacable_bad_blocks = 32,
               },
               new DEC.FS.PDP11.BRU1FSInfo(Device.RK07) {
                 BlockSize = 512, BlockCount = uint.MaxValue, replacable_bad_blocks = 0,

@@ -129,7 +129,7 @@ namespace Ru.RenleRen.Common.Devices
 				{
 					currSection.Offset = 0;
 				}
-				FillSectionInfo(currSection, schema, fileSize, isCreateImage);
+				isCorrect &= FillSectionInfo(currSection, schema, fileSize, isCreateImage);
 				outSections.Add(currSection);
 			}
 			return (isCorrect, isCorrect ? outSections : new List<SectionDescription>());
@@ -145,7 +145,7 @@ namespace Ru.RenleRen.Common.Devices
 				do
 				{
 					var currSection = new SectionDescription(index, string.Empty, defaultFileSystem);
-					isCorrect = currSection.FillSectionInfo(schema, fileSize, isCreateImage);
+					isCorrect = currSection.FillSectionInfo(schema, fileSize, isCreateImage) && currSection.Size > 0;
 					if (!isCorrect)
 					{
 						break;
@@ -414,7 +414,7 @@ namespace Ru.RenleRen.Common.Devices
 		{
 			var isCorrect = false;
 			section.Offset = baseOffset;
-			if (section.Offset + fullSize < fileSize)
+			if (section.Offset + fullSize <= fileSize)
 			{
 				section.Size = fullSize;
 				section.UsableSize = usableSize;

@@ -104,6 +104,10 @@ namespace Ru.RenleRen.Common.FS
                     this.currentOffset = this.offset;
                     this.CurrentBlock = this[this.currentBlockNum];
                 }
+                else
+                {
+                    this.CurrentBlock = null;
+                }
                 this.currentBlockNum++;
             }
             else
@@ -274,7 +278,7 @@ namespace Ru.RenleRen.Common.FS
                     br.BaseStream.Seek(offset, SeekOrigin.Begin);
                     if (length == 0)
                     {
-                        length = br.BaseStream.Length;
+                        length = br.BaseStream.Length - offset;
                     }
                     var buf = new LongArray<byte>(length);
                     rLen = LongArrayReadWrite.Read(br, buf, 0, length, false, null);

@@ -346,9 +346,9 @@ namespace Ru.RenleRen.DigitalResearch.FS
                         }
                         else if (metaFile.Type == MetaFileTypes.Monitor)
                         {
-                            if (metaFile.FixedDataStream.IsNotNull() && (metaFile.FixedDataStream.Data.Length != CPM_BLOCKSIZE * fsInfo.SystemAreaSize))
+                            if (metaFile.FixedDataStream.IsNotNull() && (metaFile.FixedDataStream.Data.Length > CPM_BLOCKSIZE * fsInfo.SystemAreaSize))
                             {
-                                return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {metaFile.FixedDataStream.Data.Length} bytes, must {CPM_BLOCKSIZE * fsInfo.SystemAreaSize}");
+                                return informator.Set(StatusCode.FileSystemFormatError, $"Monitor block too big, has {metaFile.FixedDataStream.Data.Length} bytes, max {CPM_BLOCKSIZE * fsInfo.SystemAreaSize}");
                             }
                             if (metaFile.FixedDataStream.IsNotNull())
                             {

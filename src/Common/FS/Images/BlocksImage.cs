@@ -178,8 +178,8 @@ namespace Ru.RenleRen.Common.FS.Images
         /// </summary>
         public FixedSizeBlocksImage this[long blkN]
         {
-            get => this[new MyRange(myRange.Start.Value + blkN, myRange.Start.Value + blkN + 1)];
-            set => this.Bytes[new MyRange(blkN, blkN + 1)] = value.Bytes;
+            get => this[new MyRange(blkN, blkN + 1)];
+            set => this[new MyRange(blkN, blkN + 1)] = value;
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace Ru.RenleRen.Common.FS.Images
         MyRange GetSmartArrayRange(MyRange blks) => new MyRange(GetOffset(blks.Start.Value, 0), GetOffset(blks.End.Value, 0));
         long GetOffset(long blk, long offset = 0)
         {
-            return (myRange.Start.Value + blk) * this.logicalBlockSize + offset;
+            return blk * this.logicalBlockSize + offset;
         }
         #endregion
     }

@@ -238,7 +238,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             uint lbn;
             try
             {
-                // VBN 1 - boot, VBN 2 - home block, then the index bitmap, then header 1...
+                // VBN 1 - boot, VBN 2 - home block, then the index bitmap, then header 1... (VBNtoLBN counts from 0)
                 lbn = indexHeader.VBNtoLBN((uint)(homeBlock.H_IBSZ + 1 + fileNumber));
             }
             catch (ArgumentOutOfRangeException)

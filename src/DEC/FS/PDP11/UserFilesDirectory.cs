@@ -55,7 +55,7 @@ public class UserFilesDirectory : BDirectory
     public UIC? UIC
     {
         get => uic;
-        set => this.Init(value, value.UserIdentificationCode);
+        set => this.Init(value, value?.UserIdentificationCode ?? directoryName);
     }
 
     /// <inheritdoc cref="BDirectory.DirectoryName"/>

@@ -17,7 +17,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
                 }
                 public DOS11Time(IArray<ushort> value, int offset)
                 {
-                        time = Decode(value[offset]);
+                        time = Decode((uint)(value[offset] * 0x10000 + value[offset + 1]));
                 }
 
                 public WTime Time

@@ -231,7 +231,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
             {
                for (val = 0; val < desc.Length; val++)
                {
-                  if (parameters[i].IsCIEQ(desc[val]))
+                  if (parameters[i].Trim().IsCIEQ(desc[val]))
                      break;
                }
 
