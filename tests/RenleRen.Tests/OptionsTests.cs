@@ -5,7 +5,7 @@ namespace RenleRen.Tests;
 
 public class OptionsTests
 {
-    public enum Opt { [CommandName("from")] From, [CommandName("fix")] Fix, [CommandName("dir")] Dir }
+    public enum Opt { [CommandName("from")] From, [CommandName("fix")] Fix, [CommandName("dir")] Dir, Names }
     public enum Arg { [ArgumentName("device")] Device, [ArgumentName("file")] File }
 
     private static Options<Opt, Arg> Define()
@@ -40,6 +40,24 @@ public class OptionsTests
         var o = Define();
         Assert.Equal(expected, o.GetFirst(args));
         Assert.NotEmpty(o.CurrErrorText);
+    }
+
+    [Fact]
+    public void PlainArgumentsEndAtTheNextOption()
+    {
+        var o = Define();
+        o.DefineOption(Opt.Names, new[] { Arg.File }, null, "", "names", "", "", "", "");
+        Assert.Equal(OptionsStatus.OK, o.GetFirst(new[] { "a.dsk", "-from", "RX01", "b.dsk" }));
+        Assert.Equal(Opt.Names, o.CurrentOption);
+        Assert.Equal(OptionsStatus.OK, o.GetNext());
+        Assert.Equal(Opt.From, o.CurrentOption);
+        o.GetArg(Arg.File, out string file);
+        Assert.Equal("b.dsk", file);
+        Assert.Equal(OptionsStatus.EOF, o.GetNext());
+
+        var (code, _, errors) = Samples.Run("stray", "-from", "RX01", "a.dsk");
+        Assert.Equal(1, code);
+        Assert.Contains("Argument \"stray\" with no option", errors);
     }
 
     [Fact]

@@ -16,7 +16,7 @@ namespace Ru.RenleRen.Support.CLI
             char ch;
 
             // Skip past program name (first segment)
-            if (hasProgramName)
+            if (hasProgramName && (cmdLine.Length > 0))
             {
                 do
                 {
@@ -27,7 +27,7 @@ namespace Ru.RenleRen.Support.CLI
                     }
                 }
                 while ((idx < cmdLine.Length) && (insideQuote || (ch != '\t' && ch != ' ')));
-                if (idx < cmdLine.Length)
+                if (!insideQuote && (ch == '\t' || ch == ' '))
                 {
                     idx--;
                 }

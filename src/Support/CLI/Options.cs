@@ -312,6 +312,9 @@ namespace Ru.RenleRen.Support.CLI
                 case OptionsStatus.ArgumentFormatHex:
                     CurrErrorText = $"Argument \"{argNam}\" of option \"{oDesc.Option.GetCommandName()}\" has value \"{argVal}\", which is no hex integer";
                     break;
+                case OptionsStatus.ArgumentFormatBool:
+                    CurrErrorText = $"Argument \"{argNam}\" of option \"{oDesc.Option.GetCommandName()}\" has value \"{argVal}\", which is neither true nor false";
+                    break;
                 default:; break;
             }
             
@@ -626,10 +629,12 @@ namespace Ru.RenleRen.Support.CLI
             //  Find arguments after Option, before next optionname
             // ===========================================================
 
-            // There can be infinite many arguments belonging to an odt nonoption
+            // The arguments belonging to a nonoption run up to the next option
             if (this.currOption == this.nonOptionDescriptor)
             {
-                nArgs = int.MaxValue;
+                int i;
+                for (i = this.CurCLineArgumentIdx + 1; (i < this.argV.Count) && GenericHelpers.IsNull(GetDashedOptionName(this.argV[i])); i++) { }
+                nArgs = i - this.CurCLineArgumentIdx;
             }
             else
             {
@@ -704,7 +709,7 @@ namespace Ru.RenleRen.Support.CLI
             }
             else
             {
-                return ArgError(this.currOption!, OptionsStatus.ArgumentFormatInt, argument, ptrString);
+                return ArgError(this.currOption!, OptionsStatus.ArgumentFormatBool, argument, ptrString);
             }
             return OptionsStatus.OK;
         }
@@ -865,7 +870,7 @@ namespace Ru.RenleRen.Support.CLI
             bool success;
             try
             {
-                val = Convert.ToUInt16(ptrString, 16);
+                val = Convert.ToUInt32(ptrString, 16);
                 success = true;
             }
             catch //parsing fail

@@ -15,5 +15,6 @@ namespace Ru.RenleRen.Support.CLI
         ArgumentFormatInt,
         ArgumentFormatOct,
         ArgumentFormatHex,
+        ArgumentFormatBool,
     }
 }
