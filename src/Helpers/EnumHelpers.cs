@@ -132,7 +132,7 @@ public static class EnumHelpers
     {
         try
         {
-            return Convert.ToUInt32(type) == Convert.ToUInt32(value);
+            return Convert.ToDecimal(type) == Convert.ToDecimal(value);
         }
         catch
         {
@@ -181,7 +181,7 @@ public static class EnumHelpers
     }
 
     // Remove(): easy removal method for enum flags (removes the specified value from the current one without changing the underlying type!)
-    public static void Remove<T>(this Enum type, T value) where T : struct, Enum
+    public static void Remove<T>(this ref T type, T value) where T : struct, Enum
     {
         try
         {

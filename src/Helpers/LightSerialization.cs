@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 
 namespace Ru.RenleRen.Helpers;
@@ -30,6 +31,12 @@ public static class LightSerialization
                 }
 
                 var val = obj.GetValue(member);
+                // a null member writes no line and so stays null when read back
+                if (val is null)
+                {
+                    continue;
+                }
+
                 if (member.IsArray())
                 {
                     Array arr = (Array)val!;
@@ -68,12 +75,15 @@ public static class LightSerialization
             retObj = (T)constructor.Invoke(Array.Empty<object>());
             foreach (var line in lines)
             {
-                var debug = line.Split('=');
+                var debug = line.Split('=', 2);
                 if (debug.Length == 2)
                 {
                     var name = debug[0];
                     var val = debug[1].Trim('\'');
-                    var mems = tType.GetMember(name);
+                    // a member serialized under its mapped name is found by that name
+                    var mems = tType.GetMembers()
+                        .Where(m => (GenericHelpers.GetCustomAttribute(m, typeof(LSerializeAttribute)) as LSerializeAttribute)?.MappedName is { Length: > 0 } mapped ? mapped == name : m.Name == name)
+                        .ToArray();
                     if (mems.Length == 1)
                     {
                         var member = mems[0];

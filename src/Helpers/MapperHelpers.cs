@@ -68,6 +68,7 @@ namespace Ru.RenleRen.Helpers
                     long arrayLen = (mappedData.Bytes.Length - off) / memberLen;
                     if (elementIndex >= arrayLen)
                     {
+                        trail = trail.Prev!;
                         throw new IndexOutOfRangeException();
                     }
                     //
@@ -87,11 +88,13 @@ namespace Ru.RenleRen.Helpers
                     }
                     else
                     {
+                        trail = trail.Prev!;
                         throw new ArgumentException(typeof(T).Name + " is not 'byte' of 'UInt16'");
                     }
                 }
                 else
                 {
+                    trail = trail.Prev!;
                     throw new ArgumentException(typeof(T).Name + " is not BaseMappedClass child class");
                 }
 
@@ -298,12 +301,14 @@ namespace Ru.RenleRen.Helpers
 
                             if (memberLen != valueMemberLen)
                             {
+                                trail = trail.Prev!;
                                 throw new FormatException($"Mismatch member's length - member length {memberLen} vs object length {valueMemberLen}");
                             }
 
                             long arrayLen = (mappedData.Bytes.Length - off) / memberLen;
                             if (elementIndex >= arrayLen)
                             {
+                                trail = trail.Prev!;
                                 throw new IndexOutOfRangeException();
                             }
                             //
@@ -322,12 +327,14 @@ namespace Ru.RenleRen.Helpers
                         }
                         else
                         {
+                            trail = trail.Prev!;
                             throw new ArgumentException(typeof(T).Name + " is not 'byte' of 'UInt16'");
                         }
                     }
                 }
                 else
                 {
+                    trail = trail.Prev!;
                     throw new ArgumentException(typeof(T).Name + " is not 'BaseMappedClass' child class, not 'byte' and not 'UInt16'");
                 }
 
@@ -426,7 +433,7 @@ namespace Ru.RenleRen.Helpers
                                 //
                                 for (int i = 0; i < memberLen; i++)
                                 {
-                                    if (memberOffset + i > mappedData.Bytes.Length)
+                                    if (memberOffset + i >= mappedData.Bytes.Length)
                                     {
                                         break;
                                     }
@@ -580,6 +587,7 @@ namespace Ru.RenleRen.Helpers
                     }
                     else if ((GetCustomAttribute(mi, typeof(CheckSummAttribute)) as CheckSummAttribute) is CheckSummAttribute _)
                     {
+                        checkSum = 0;
                         for (long memberOff = objOffset; memberOff < memberOffset; memberOff += 2)
                         {
                             checkSum += mappedData.Bytes.GetLEWord(memberOff);
@@ -1118,7 +1126,8 @@ namespace Ru.RenleRen.Helpers
             }
             else if (IsNotNull(propertyInfo))
             {
-                propertyInfo.GetSetMethod(true)?.Invoke(obj, new object?[] { fieldObj });
+                object? val = (propertyInfo.PropertyType.IsArray) ? fieldObj : DynamicCast(fieldObj, propertyInfo.PropertyType, attr);
+                propertyInfo.GetSetMethod(true)?.Invoke(obj, new object?[] { val });
             }
         }
 
@@ -1184,7 +1193,7 @@ namespace Ru.RenleRen.Helpers
                                         }
                                     }
                                 }
-                                if (!cont)
+                                if (cont)
                                 {
                                     break;
                                 }
@@ -1487,7 +1496,7 @@ namespace Ru.RenleRen.Helpers
                                         MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(mike)!;
                                         long objOffset = (long)objOffsetFieldInfo?.GetValue(mike)!;
 
-                                        memberLen = mappedData.Bytes.Length / memberLen * aType.GetTypeLength();
+                                        memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * aType.GetTypeLength();
                                     }
                                 }
                             }
@@ -1553,7 +1562,7 @@ namespace Ru.RenleRen.Helpers
                             MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(mike)!;
                             long objOffset = (long)objOffsetFieldInfo?.GetValue(mike)!;
 
-                            memberLen = mappedData.Bytes.Length / memberLen * aType.GetTypeLength();
+                            memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * aType.GetTypeLength();
                         }
                     }
                     offset += memberLen;

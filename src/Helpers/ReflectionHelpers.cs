@@ -84,8 +84,8 @@ public static class ReflectionHelpers
     {
         object? ret = source;
 
-        var sType = source!.GetType();
-        if (sType != destType)
+        var sType = source?.GetType();
+        if (sType != null && sType != destType && !destType.IsAssignableFrom(sType))
         {
             var meth = sType.MyGetMethod("op_Explicit", new Type[] { sType }, destType);
             if (meth.IsNotNull())

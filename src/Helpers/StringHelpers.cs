@@ -140,7 +140,7 @@ public static class StringHelpers
 
     public static int NumLen(this int num)
     {
-        var ret = 0;
+        var ret = num == 0 ? 1 : 0;
         if (num < 0)
         {
             num = 0 - num;
@@ -208,6 +208,9 @@ public static class StringHelpers
             ret.Append(str);
             ret.Append(new string(' ', DefaultTabIncrement - diff));
         }
+
+        // no tab follows the last token
+        ret.Length -= DefaultTabIncrement - toks[^1].Length % DefaultTabIncrement;
 
         return ret.ToString();
     }

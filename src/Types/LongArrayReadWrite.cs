@@ -15,7 +15,7 @@ public static class LongArrayReadWrite
 		using var br = new BinaryReader(File.OpenRead(path));
 		if (!isInterlaced)
 			br.BaseStream.Seek(offset, SeekOrigin.Begin);
-		return isInterlaced ? ReadInterlaced(br, buf, offset, length, interlaceOffset!) : Read(br, buf, 0, length, false, null);
+		return isInterlaced ? ReadInterlaced(br, buf, 0, offset, length, interlaceOffset!) : Read(br, buf, 0, length, false, null);
 	}
 
 	/// <summary>
@@ -24,7 +24,7 @@ public static class LongArrayReadWrite
 	public static long Read(BinaryReader br, LongArray<byte> buf, long offset, long length, bool isInterlaced, Func<long, long>? interlaceOffset)
 	{
 		if (isInterlaced)
-			return ReadInterlaced(br, buf, br.BaseStream.Position, length, interlaceOffset!);
+			return ReadInterlaced(br, buf, offset, br.BaseStream.Position, length, interlaceOffset!);
 		long done = 0;
 		foreach (var (arr, off, len) in buf.GetBase(offset, offset + length))
 		{
@@ -35,7 +35,7 @@ public static class LongArrayReadWrite
 		return done;
 	}
 
-	private static long ReadInterlaced(BinaryReader br, LongArray<byte> buf, long fileOffset, long length, Func<long, long> interlaceOffset)
+	private static long ReadInterlaced(BinaryReader br, LongArray<byte> buf, long offset, long fileOffset, long length, Func<long, long> interlaceOffset)
 	{
 		var all = new byte[br.BaseStream.Length];
 		br.BaseStream.Seek(0, SeekOrigin.Begin);
@@ -45,7 +45,7 @@ public static class LongArrayReadWrite
 		{
 			var pos = fileOffset + interlaceOffset(i);
 			if (pos >= all.LongLength) continue;
-			buf[i] = all[pos];
+			buf[offset + i] = all[pos];
 			done++;
 		}
 		return done;

@@ -27,7 +27,7 @@ public class MappedToByteArray
 
     public MappedToByteArray this [MyRange pRange]
     {
-        get => new MappedToByteArray(this, pRange);
+        get => new MappedToByteArray(this, pRange, Words.ByteOrder);
         set
         {
             var target = array[pRange];

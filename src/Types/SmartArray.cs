@@ -147,7 +147,7 @@ public class SmartArray<T> : IArray<T>
 	{
 		get
 		{
-			if (Parent.IsNotNull()) return (MyRange.End.IsFromEnd ? Parent.Length : MyRange.End.Value) - MyRange.Start.Value; 
+			if (Parent.IsNotNull()) return (MyRange.End.IsFromEnd ? Parent.Length - MyRange.End.Value : MyRange.End.Value) - MyRange.Start.Value; 
 			if (Iam.IsNotNull()) return Iam.Length;
 			throw new NullReferenceException($"{nameof(SmartArray<T>)}<{typeof(T).Name}>.{nameof(Length)} {nameof(Iam)} is null - check implementation!");
 		}

@@ -58,13 +58,13 @@ public class WordSmartArray : IArray<ushort>
 	{
 		get
 		{
-			if (Parent.IsNotNull()) return Parent[MyRange.Start.Value / 2 + idx]; 
+			if (Parent.IsNotNull()) return Reorder(Parent[MyRange.Start.Value / 2 + idx]); 
 			if (Iam.IsNotNull()) return byteOrder == ByteOrder.BigByteEndian ? BytesWordsGenericHelpers.GetBEWord(Iam, idx * 2) : BytesWordsGenericHelpers.GetLEWord(Iam, idx * 2); 
 			throw new NullReferenceException("WordSmartArray>.this[long idx].get Iam is null - check implementation!");
 		}
 		set
 		{
-			if (Parent.IsNotNull()) Parent[MyRange.Start.Value / 2 + idx] = value;
+			if (Parent.IsNotNull()) Parent[MyRange.Start.Value / 2 + idx] = Reorder(value);
 			else if (Iam.IsNotNull())
 			{
 				if (byteOrder == ByteOrder.BigByteEndian) BytesWordsGenericHelpers.PutBEWord(Iam, idx * 2, value);
@@ -87,6 +87,11 @@ public class WordSmartArray : IArray<ushort>
 	{
 		get => new (this, pRange, byteOrder);
 	}
+
+	public ByteOrder ByteOrder => byteOrder;
+
+	// a view's word in its own byte order from the parent's word, and back: the bytes swap when one order is big-endian and the other not
+	private ushort Reorder(ushort word) => (byteOrder == ByteOrder.BigByteEndian) == (Parent.byteOrder == ByteOrder.BigByteEndian) ? word : (ushort)((word << 8) | (word >> 8));
 
 	IArray<ushort> IArray<ushort>.this [MyRange range]
 	{

@@ -1,7 +1,11 @@
 using System.Text;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.FS;
+using Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC;
+using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Support.Std;
+using Ru.RenleRen.Types;
+using Ru.RenleRen.Types.MappedArrays.Attributes;
 using Ru.RenleRen.Windows.WindowsFS;
 
 namespace RenleRen.Tests;
@@ -88,5 +92,76 @@ public class FrameworkTests
         var physical = Enumerable.Range(0, device.BlockCount).Select(b => device.ToPhysical(b, device.BlockCount)).Order();
 
         Assert.Equal(Enumerable.Range(0, device.BlockCount).Select(b => (long)b), physical);
+    }
+
+    [Fact]
+    public void EnumRemoveClearsTheCallersFlag()
+    {
+        var flags = F_UCHA.UC_CON | F_UCHA.UC_DLK;
+        flags.Remove(F_UCHA.UC_CON);
+        Assert.Equal(F_UCHA.UC_DLK, flags);
+    }
+
+    public class Settings
+    {
+        [LSerialize] public string? Name;
+        [LSerialize("Disk")] public string? Device;
+        public IList<int>? Numbers;
+        public object? Tag;
+    }
+
+    [Fact]
+    public void SetValueTakesNullAndValuesOfAssignableTypes()
+    {
+        var settings = new Settings { Name = "A" };
+        settings.SetValue(typeof(Settings).GetField("Name")!, null);
+        settings.SetValue(typeof(Settings).GetField("Numbers")!, new List<int> { 1 });
+        settings.SetValue(typeof(Settings).GetField("Tag")!, "T");
+        Assert.Equal((null, "T"), (settings.Name, settings.Tag));
+        Assert.Equal(new[] { 1 }, settings.Numbers);
+    }
+
+    [Fact]
+    public void LightSerializationRestoresMappedNamesEqualsSignsAndNulls()
+    {
+        var back = new Settings { Name = "A=B", Device = "RX01" }.Serialize().Deserialize<Settings>()!;
+        Assert.Equal(("A=B", "RX01"), (back.Name, back.Device));
+        Assert.Equal(new[] { "Disk='RX01'" }, new Settings { Device = "RX01" }.Serialize());
+    }
+
+    [Theory]
+    [InlineData("AB\tC", "AB      C")]
+    [InlineData("ABC", "ABC")]
+    [InlineData("ABCDEFGH\t", "ABCDEFGH        ")]
+    public void ReplaceTabsPadsToTheNextTabStopOnly(string text, string expected)
+    {
+        Assert.Equal(expected, text.ReplaceTabs());
+    }
+
+    [Fact]
+    public void ArrayViewsKeepTheirRangeAndByteOrder()
+    {
+        var bytes = new SmartArray<byte>(new byte[] { 1, 2, 3, 4, 5 });
+        Assert.Equal(new byte[] { 2, 3, 4 }, bytes[new MyRange(1, new MyIndex(1, true))].ToArray());
+
+        var bigEndian = new WordSmartArray(bytes, ByteOrder.LittleByteEndian)[new MyRange(0, 4), ByteOrder.BigByteEndian];
+        bigEndian[1] = 0x0A0B;
+        Assert.Equal((0x0102, 0x0A, 0x0B), (bigEndian[0], bytes[2], bytes[3]));
+
+        var mapped = new MappedToByteArray(bytes, ByteOrder.BigByteEndian);
+        Assert.Equal(0x0A0B, mapped[new MyRange(2, 4)].Words[0]);
+    }
+
+    [Fact]
+    public void InterlacedStreamReadFillsTheBufferFromItsOffset()
+    {
+        var path = Path.Combine(Samples.TempDir(), "data.bin");
+        File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
+        var buf = new LongArray<byte>(8);
+        using (var br = new BinaryReader(File.OpenRead(path)))
+        {
+            Assert.Equal(4, LongArrayReadWrite.Read(br, buf, 4, 4, true, i => i));
+        }
+        Assert.Equal(new byte[] { 0, 0, 0, 0, 1, 2, 3, 4 }, Enumerable.Range(0, 8).Select(i => buf[i]).ToArray());
     }
 }

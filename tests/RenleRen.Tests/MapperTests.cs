@@ -1,6 +1,8 @@
 using Ru.RenleRen.DEC.OS.PDP11.DOS11;
 using Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC;
 using Ru.RenleRen.DEC.OS.PDP11.RT11.SYSTEM;
+using Ru.RenleRen.Helpers;
+using Ru.RenleRen.Support.Interfaces;
 using Ru.RenleRen.Types;
 using Ru.RenleRen.Types.MappedArrays.Attributes;
 
@@ -72,5 +74,58 @@ public class MapperTests
         var bitmap = new BitMapSegment(Blocks("xxdp-rk05.dsk", mfd1.BitMapStartBlockNumber, 1));
         Assert.Equal((4795, 70, 4799, 0), ((int)mfd1.BitMapStartBlockNumber, mfd1.BitMapPointers.Length, (int)mfd1.BitMapPointers[4], (int)mfd1.BitMapPointers[5]));
         Assert.Equal((4796, 60, 60, 0xFFFF), ((int)bitmap.LinkNext, (int)bitmap.MapSize, bitmap.BitMaps.Length, (int)bitmap.BitMaps[0]));
+    }
+
+    // two checksums, as in the ODS-1 home block: each is the sum of the words before it
+    public class TwoSums : BaseMappedClass
+    {
+        [Map("T.A: .BLKW 1")] public ushort A { get => (ushort)MapperHelpers.GetValue(this)!; set => MapperHelpers.SetValue(this, value); }
+        [CheckSumm] public bool IsSum1Valid { get; set; }
+        [Map("T.S1: .BLKW 1")] public ushort Sum1 { get => (ushort)MapperHelpers.GetValue(this)!; set => MapperHelpers.SetValue(this, value); }
+        [Map("T.B: .BLKW 1")] public ushort B { get => (ushort)MapperHelpers.GetValue(this)!; set => MapperHelpers.SetValue(this, value); }
+        [CheckSumm] public bool IsSum2Valid { get; set; }
+        [Map("T.S2: .BLKW 1")] public ushort Sum2 { get => (ushort)MapperHelpers.GetValue(this)!; set => MapperHelpers.SetValue(this, value); }
+
+        public TwoSums(MappedToByteArray data) : base(data) { }
+    }
+
+    [Fact]
+    public void UpdateCheckSummsSumsEachChecksumFromTheStart()
+    {
+        var sums = new TwoSums(new MappedToByteArray(new SmartArray<byte>(8))) { A = 1, B = 2 };
+        sums.UpdateCheckSumms();
+        Assert.Equal((1, 4), ((int)sums.Sum1, (int)sums.Sum2));
+    }
+
+    public class Inner
+    {
+        [Map("I.LEN: .BLKB 1")] public byte Len;
+        public Inner(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayMapper(this, data, baseOffset);
+    }
+
+    public class Middle
+    {
+        [Map("M.IN: .BLKB ?@<LEN>")] public Inner In;
+        public Middle(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayMapper(this, data, baseOffset);
+    }
+
+    public class Outer
+    {
+        [Map("O.MID: .BLKB ?@<LEN>")] public Middle Mid;
+        [Map("O.DAT: .BLKB ?O.MID/M.IN/I.LEN")] public byte[] Data;
+        public Outer(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayMapper(this, data, baseOffset);
+    }
+
+    public class ThreeBytes
+    {
+        [Map("T.VAL: .BLKB 3")] public uint Value { get; set; }
+        public ThreeBytes(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayMapper(this, data, baseOffset);
+    }
+
+    [Fact]
+    public void OneWayMapperFollowsEveryPartOfALengthNameAndConvertsPropertyValues()
+    {
+        Assert.Equal(new byte[] { 7, 8 }, new Outer(new SmartArray<byte>(new byte[] { 2, 7, 8, 9 })).Data);
+        Assert.Equal(0x030201u, new ThreeBytes(new SmartArray<byte>(new byte[] { 1, 2, 3 })).Value);
     }
 }
