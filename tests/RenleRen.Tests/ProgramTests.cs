@@ -52,6 +52,21 @@ public class ProgramTests
     }
 
     [Fact]
+    public void DirOfFolderListsFilesHeldOnlyInAnExtraStream()
+    {
+        var a = MakeTree();
+        File.WriteAllText(Path.Combine(a, "X.SAV.prefix"), "prefix");
+        File.WriteAllText(Path.Combine(a, "sub", "Y.TSK;1.header"), "header");
+
+        Assert.Equal(0, Samples.Run("-from", "Path", a, "-dir").code);
+
+        var log = Log(a + ".dir.MyLog.txt");
+        Assert.Contains("X.SAV", log);
+        Assert.Contains("Y.TSK", log);
+        Assert.Contains("Grand Total of 3009 bytes in 5 files", log);
+    }
+
+    [Fact]
     public void RawSectionsGoToFolderAndBack()
     {
         var dir = Samples.TempDir();

@@ -136,13 +136,15 @@ public class HostImage
 
    public StatusCode Save(string fileName = null)
    {
+      StatusCode result = StatusCode.OK;
       bool isOnlySectionInRequest = !this.IsMultiSections;
       for (int sectionIdx = 0; sectionIdx < this.sections.Count; sectionIdx++)
       {
-         this.SaveSection(isOnlySectionInRequest, sectionIdx, fileName);
+         StatusCode sectionResult = this.SaveSection(isOnlySectionInRequest, sectionIdx, fileName);
+         if (result == StatusCode.OK) result = sectionResult;
       }
 
-      return StatusCode.OK;
+      return result;
    }
 
    public void Destroy()
@@ -175,7 +177,7 @@ public class HostImage
 
       bool isMultiSectionsDirImage = SectionHelpers.IsMultiSections(dirSectionsFilters);
 
-      TextWriter tw = CreateTWAndWritePrefix(this.GetFileNameForLog(isMultiSectionsDirImage, filteredDirSectionIndexes, suffixDir), command,
+      using TextWriter tw = CreateTWAndWritePrefix(this.GetFileNameForLog(isMultiSectionsDirImage, filteredDirSectionIndexes, suffixDir), command,
                                              this.IsMultiSections);
 
       for (int i = 0; i < filteredDirSectionIndexes.Count; i++)
@@ -330,7 +332,7 @@ public class HostImage
                List<FilteredSections> filteredSectionIndexes
                      = toHostImage.DeviceInfo.Device != Device.Path ? filteredToSectionIndexes : filteredfromSectionIndexes;
                bool isMultiSectionsFilter = SectionHelpers.IsMultiSections(filters);
-               TextWriter tw = CreateTWAndWritePrefix(
+               using TextWriter tw = CreateTWAndWritePrefix(
                      hostImageForLog.GetFileNameForLog(isMultiSectionsFilter, filteredSectionIndexes, suffix),
                      command,
                      filteredfromSectionIndexes.IsNotNullOrEmpty());

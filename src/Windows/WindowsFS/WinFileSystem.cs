@@ -437,6 +437,7 @@ public class WinFileSystem : PathBasedFileSystem
             catch (Exception)
             {
                 informator.Error("SaveFile: can not open \"" + filename + "\"", null);
+                continue;
             }
 
             if (!isSpecFile)
@@ -506,7 +507,7 @@ public class WinFileSystem : PathBasedFileSystem
 
             _ = infoSB.AppendLine(ShowFileInfo(f1));
 
-            filesLen += f1.DataStream.Data.Length;
+            filesLen += f1.DataStream.IsNotNull() ? f1.DataStream.Data.Length : 0;
             filesCnt++;
         }
 
@@ -565,7 +566,7 @@ public class WinFileSystem : PathBasedFileSystem
             WinFile f1 = (WinFile)directory.Files[i];
             _ = infoSB.AppendLine(ShowFileInfo(f1));
 
-            long fileLen = f1.DataStream.Data.Length;
+            long fileLen = f1.DataStream.IsNotNull() ? f1.DataStream.Data.Length : 0;
 
             filesLen += fileLen;
             filesCnt++;
@@ -592,7 +593,7 @@ public class WinFileSystem : PathBasedFileSystem
 
     private static string ShowFileInfo(WinFile file)
     {
-        long iWrited = file.DataStream.Data.Length;
+        long iWrited = file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
         return FormatFullInfo(file, iWrited);
     }
 
