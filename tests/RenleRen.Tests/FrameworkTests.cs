@@ -96,10 +96,11 @@ public class FrameworkTests
     }
 
     [Fact]
-    public void SectionsThatDoNotFitTheFileFail()
+    public async Task SectionsThatDoNotFitTheFileFail()
     {
         var laid = Task.Run(() => SectionSchemas.Path.GetSections(1024, false, FileSystem.NONE));
-        Assert.True(laid.Wait(10000) && !laid.Result.isCorrect);
+        Assert.Same(laid, await Task.WhenAny(laid, Task.Delay(10000)));
+        Assert.False((await laid).isCorrect);
         var pastTheEnd = new List<SectionDescription> { new(2, string.Empty, FileSystem.NONE) };
         Assert.False(SectionSchemas.DU.CloneSections(pastTheEnd, 1024, false, FileSystem.NONE).isCorrect);
     }
