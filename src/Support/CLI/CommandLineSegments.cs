@@ -48,7 +48,7 @@ namespace Ru.RenleRen.Support.CLI
 
                 for (; idx < cmdLine.Length; idx++)
                 {
-                    bool inflag = true;
+                    bool copyChar = true;
 
                     // Count number of backslashes
                     int backslashCount = 0;
@@ -68,7 +68,7 @@ namespace Ru.RenleRen.Support.CLI
                             }
                             else
                             {
-                                inflag = false;
+                                copyChar = false;
                                 insideQuote = !insideQuote;
                             }
                         }
@@ -82,7 +82,7 @@ namespace Ru.RenleRen.Support.CLI
                     {
                         break;
                     }
-                    if (inflag)
+                    if (copyChar)
                     {
                         sb.Append(cmdLine[idx]);
                     }
