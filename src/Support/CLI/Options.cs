@@ -856,7 +856,7 @@ namespace Ru.RenleRen.Support.CLI
         }
 
 
-        public OptionsStatus GetOrgHex(TArgument argument, out uint val)
+        public OptionsStatus GetArgHex(TArgument argument, out uint val)
         {
             val = 0;
 
