@@ -215,7 +215,7 @@ namespace Ru.RenleRen.Support.CLI
                 else 
                 {
                     s = " \"" + this.argV[i] + '"';
-                };
+                }
 
                 OutputAppend(stream, ref line, s, false, linelen, indent);
             }
@@ -284,7 +284,7 @@ namespace Ru.RenleRen.Support.CLI
                         this.CurrErrorText = $"More than {this.currOption.MaxArgCount} arguments for option \"{this.currOption.Option.GetCommandName()}\" at \"{this.curToken}\"";
                     }
                     break;
-                default:; break;
+                default: break;
             }
 
             return error;
@@ -315,7 +315,7 @@ namespace Ru.RenleRen.Support.CLI
                 case OptionsStatus.ArgumentFormatBool:
                     CurrErrorText = $"Argument \"{argNam}\" of option \"{oDesc.Option.GetCommandName()}\" has value \"{argVal}\", which is neither true nor false";
                     break;
-                default:; break;
+                default: break;
             }
             
             return error;
