@@ -224,7 +224,7 @@ namespace Ru.RenleRen.Support.CLI
         }
 
         //--------------------------------------------------------------
-        #region Privat Funktionen Region
+        #region Private functions
         //--------------------------------------------------------------
 
         private static string? GetDashedOptionName(string cLineArg)
@@ -534,7 +534,7 @@ namespace Ru.RenleRen.Support.CLI
         #endregion
 
         //--------------------------------------------------------------
-        #region Options public Funktionen Region
+        #region Public functions
         //--------------------------------------------------------------
 
         public TOption CurrentOption
