@@ -203,7 +203,7 @@ namespace Ru.RenleRen.Helpers
                                     {
                                         if (memberLen > 0)
                                         {
-                                            result = mappedData[new MyRange((MyIndex)memberOffset, memberOffset + memberLen)].DynamicCast(memberType, attr);
+                                            result = mappedData[new MyRange(memberOffset, memberOffset + memberLen)].DynamicCast(memberType, attr);
                                         }
                                     }
                                 }
@@ -1473,30 +1473,30 @@ namespace Ru.RenleRen.Helpers
 
                         if (memberLen == 0)
                         {
-                            object? mike = obj is not null ? ReflectionHelpers.GetValue(obj, mi) : null;
-                            if (IsNotNull(mike))
+                            object? memberValue = obj is not null ? ReflectionHelpers.GetValue(obj, mi) : null;
+                            if (IsNotNull(memberValue))
                             {
-                                Type objType = mike.GetType();
+                                Type objType = memberValue.GetType();
                                 bool isIArray = IsCSEQ(objType.Name.Split('`')[0], "IArray") || objType.GetInterfaces().Where(x => IsCSEQ(x.Name.Split('`')[0], "IArray")).Any();
                                 if (isIArray)
                                 {
-                                    var len = GetNETTypesLength(objType.GetGenericArguments()[0]);
-                                    long l = (long)objType.GetProperty("Length")!.GetValue(mike)!;
-                                    memberLen = l * len;
+                                    var elementSize = GetNETTypesLength(objType.GetGenericArguments()[0]);
+                                    long count = (long)objType.GetProperty("Length")!.GetValue(memberValue)!;
+                                    memberLen = count * elementSize;
                                 }
                                 else
                                 {
-                                    Type aType = objType.BaseType!.GetGenericArguments()[0];
-                                    if (aType.IsSubclassOf(typeof(BaseMappedClass)))
+                                    Type elementType = objType.BaseType!.GetGenericArguments()[0];
+                                    if (elementType.IsSubclassOf(typeof(BaseMappedClass)))
                                     {
-                                        memberLen = aType.GetTypeLength();
+                                        memberLen = elementType.GetTypeLength();
 
                                         FieldInfo? objDataFieldInfo = typeof(BaseMappedClass).GetField("_Data", BindingFlags.Instance | BindingFlags.NonPublic);
                                         FieldInfo? objOffsetFieldInfo = typeof(BaseMappedClass).GetField("_BaseOffset", BindingFlags.Instance | BindingFlags.NonPublic);
-                                        MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(mike)!;
-                                        long objOffset = (long)objOffsetFieldInfo?.GetValue(mike)!;
+                                        MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(memberValue)!;
+                                        long objOffset = (long)objOffsetFieldInfo?.GetValue(memberValue)!;
 
-                                        memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * aType.GetTypeLength();
+                                        memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * elementType.GetTypeLength();
                                     }
                                 }
                             }
@@ -1551,18 +1551,18 @@ namespace Ru.RenleRen.Helpers
 
                     if (memberLen == 0)
                     {
-                        object? mike = ReflectionHelpers.GetValue(obj, mi);
-                        Type aType = mike!.GetType().BaseType!.GetGenericArguments()[0];
-                        if (aType.IsSubclassOf(typeof(BaseMappedClass)))
+                        object? memberValue = ReflectionHelpers.GetValue(obj, mi);
+                        Type elementType = memberValue!.GetType().BaseType!.GetGenericArguments()[0];
+                        if (elementType.IsSubclassOf(typeof(BaseMappedClass)))
                         {
-                            memberLen = aType.GetTypeLength();
+                            memberLen = elementType.GetTypeLength();
 
                             FieldInfo? objDataFieldInfo = typeof(BaseMappedClass).GetField("_Data", BindingFlags.Instance | BindingFlags.NonPublic);
                             FieldInfo? objOffsetFieldInfo = typeof(BaseMappedClass).GetField("_BaseOffset", BindingFlags.Instance | BindingFlags.NonPublic);
-                            MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(mike)!;
-                            long objOffset = (long)objOffsetFieldInfo?.GetValue(mike)!;
+                            MappedToByteArray mappedData = (MappedToByteArray)objDataFieldInfo?.GetValue(memberValue)!;
+                            long objOffset = (long)objOffsetFieldInfo?.GetValue(memberValue)!;
 
-                            memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * aType.GetTypeLength();
+                            memberLen = (mappedData.Bytes.Length - objOffset) / memberLen * elementType.GetTypeLength();
                         }
                     }
                     offset += memberLen;
@@ -1585,10 +1585,10 @@ namespace Ru.RenleRen.Helpers
 
             if ((sourceType != destType) && !(destType?.IsAssignableFrom(sourceType) ?? false))
             {
-                MethodInfo? boolOp = ReflectionHelpers.MyGetMethod(sourceType, "op_Explicit", new Type[] { sourceType }, destType);
-                if (IsNotNull(boolOp))
+                MethodInfo? explicitOp = ReflectionHelpers.MyGetMethod(sourceType, "op_Explicit", new Type[] { sourceType }, destType);
+                if (IsNotNull(explicitOp))
                 {
-                    result = boolOp.Invoke(null, new object[] { source });
+                    result = explicitOp.Invoke(null, new object[] { source });
                 }
 
                 else if (IsNotNull(sourceType?.GetInterface("IConvertible")?.GetMethod("To" + destType!.Name)))
@@ -1635,10 +1635,10 @@ namespace Ru.RenleRen.Helpers
                             res = BytesWordsGenericHelpers.GetBWEWord((IArray<byte>)source, 0, ((IArray<byte>)source).Length);
                         }
 
-                        MethodInfo? ulongImpicit = typeof(ulong).GetInterface("IConvertible")?.GetMethod("To" + destType!.Name);
-                        if (IsNotNull(ulongImpicit))
+                        MethodInfo? ulongConvert = typeof(ulong).GetInterface("IConvertible")?.GetMethod("To" + destType!.Name);
+                        if (IsNotNull(ulongConvert))
                         {
-                            result = ulongImpicit.Invoke(res, new object?[1] { null });
+                            result = ulongConvert.Invoke(res, new object?[1] { null });
                         }
                         else
                         {
