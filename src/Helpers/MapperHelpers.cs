@@ -105,9 +105,9 @@ namespace Ru.RenleRen.Helpers
             if (IsNotNull(result) && result.GetType().IsSubclassOf(typeof(BaseMappedClass)))
             {
                 FieldInfo? fldParent = typeof(BaseMappedClass).GetField("_Parent", BindingFlags.Instance | BindingFlags.NonPublic);
-                MethodInfo? pfldParent = typeof(BaseMappedClass).GetMethod("UpdateParent", BindingFlags.Static | BindingFlags.NonPublic, Type.DefaultBinder, new Type[] { typeof(BaseMappedClass) }, null);
+                MethodInfo? updateParentMethod = typeof(BaseMappedClass).GetMethod("UpdateParent", BindingFlags.Static | BindingFlags.NonPublic, Type.DefaultBinder, new Type[] { typeof(BaseMappedClass) }, null);
                 fldParent?.SetValue(result, obj);
-                pfldParent?.Invoke(result, new object[1] { result });
+                updateParentMethod?.Invoke(result, new object[1] { result });
             }
 
             return result;
@@ -187,11 +187,11 @@ namespace Ru.RenleRen.Helpers
                                         if (memberType != typeof(ushort))
                                         {
                                             // преобразуем к типу члена класса
-                                            ushort rez = (ushort)result!;
-                                            MethodInfo? mthCopyU = memberType.GetMethod("op_Explicit", new Type[] { typeof(ushort) });
-                                            if (IsNotNull(mthCopyU) && (mthCopyU.ReturnType == memberType))
+                                            ushort word = (ushort)result!;
+                                            MethodInfo? explicitOp = memberType.GetMethod("op_Explicit", new Type[] { typeof(ushort) });
+                                            if (IsNotNull(explicitOp) && (explicitOp.ReturnType == memberType))
                                             {
-                                                result = mthCopyU.Invoke(null, new object[] { rez })!;
+                                                result = explicitOp.Invoke(null, new object[] { word })!;
                                             }
                                         }
                                     }
@@ -210,8 +210,8 @@ namespace Ru.RenleRen.Helpers
                             }
                             else if (attr.DataType == PDP11Type.Radix50)
                             {
-                                long memberLen2 = (memberLen + 1) / 2;
-                                result = attr.DataOrder == ByteOrder.BigWordEndian ? Converters.InvertRadix50(mappedData.Bytes.GetWords(memberOffset, memberLen2)) : Converters.Radix50(mappedData.Bytes.GetWords(memberOffset, memberLen2));
+                                long wordCount = (memberLen + 1) / 2;
+                                result = attr.DataOrder == ByteOrder.BigWordEndian ? Converters.InvertRadix50(mappedData.Bytes.GetWords(memberOffset, wordCount)) : Converters.Radix50(mappedData.Bytes.GetWords(memberOffset, wordCount));
                             }
                             else
                             {
@@ -227,9 +227,9 @@ namespace Ru.RenleRen.Helpers
             if (IsNotNull(result) && result.GetType().IsSubclassOf(typeof(BaseMappedClass)))
             {
                 FieldInfo? fldParent = typeof(BaseMappedClass).GetField("_Parent", BindingFlags.Instance | BindingFlags.NonPublic);
-                MethodInfo? pfldParent = typeof(BaseMappedClass).GetMethod("UpdateParent", BindingFlags.Static | BindingFlags.NonPublic, Type.DefaultBinder, new Type[] { typeof(BaseMappedClass) }, null);
+                MethodInfo? updateParentMethod = typeof(BaseMappedClass).GetMethod("UpdateParent", BindingFlags.Static | BindingFlags.NonPublic, Type.DefaultBinder, new Type[] { typeof(BaseMappedClass) }, null);
                 fldParent?.SetValue(result, obj);
-                pfldParent?.Invoke(result, new object[1] { result });
+                updateParentMethod?.Invoke(result, new object[1] { result });
             }
 
             return result;
@@ -381,14 +381,14 @@ namespace Ru.RenleRen.Helpers
                         MappedToByteArray mappedDataVal = (MappedToByteArray)fldDataVal?.GetValue(value)!;
                         long memberOffsetVal = (long)fldOffsetVal?.GetValue(value)!;
                         //
-                        long len1 = memberType.GetTypeLength();
-                        long len2 = valType.GetTypeLength();
-                        if (len1 != len2)
+                        long memberTypeLen = memberType.GetTypeLength();
+                        long valueTypeLen = valType.GetTypeLength();
+                        if (memberTypeLen != valueTypeLen)
                         {
-                            throw new FormatException($"Mismatch member's length - member length {len1} vs object length {len2}");
+                            throw new FormatException($"Mismatch member's length - member length {memberTypeLen} vs object length {valueTypeLen}");
                         }
                         //
-                        for (int i = 0; i < len2; i++)
+                        for (int i = 0; i < valueTypeLen; i++)
                         {
                             mappedData.Bytes[memberOffset + i] = mappedDataVal.Bytes[memberOffsetVal + i];
                         }
@@ -426,9 +426,9 @@ namespace Ru.RenleRen.Helpers
                                 byte filler = 0x00;
                                 IArray<byte> strBytes = ((string)value).ToBytes();
 
-                                if ((GetCustomAttribute(member, typeof(FillCharAttribute)) as FillCharAttribute) is FillCharAttribute filc)
+                                if ((GetCustomAttribute(member, typeof(FillCharAttribute)) as FillCharAttribute) is FillCharAttribute fillChar)
                                 {
-                                    filler = (byte)filc.Filler;
+                                    filler = (byte)fillChar.Filler;
                                 }
                                 //
                                 for (int i = 0; i < memberLen; i++)
@@ -460,14 +460,14 @@ namespace Ru.RenleRen.Helpers
                                     ushort valU;
                                     if (valType != typeof(ushort))
                                     {
-                                        MethodInfo? mthCopyU = valType.GetMethod("op_Explicit", new Type[] { valType });
-                                        if (IsNull(mthCopyU) || (mthCopyU.ReturnType != typeof(ushort)))
+                                        MethodInfo? explicitOp = valType.GetMethod("op_Explicit", new Type[] { valType });
+                                        if (IsNull(explicitOp) || (explicitOp.ReturnType != typeof(ushort)))
                                         {
                                             valU = (ushort)value;
                                         }
                                         else
                                         {
-                                            valU = (ushort)mthCopyU.Invoke(null, new object[] { value })!;
+                                            valU = (ushort)explicitOp.Invoke(null, new object[] { value })!;
                                         }
 
                                     }
@@ -494,12 +494,12 @@ namespace Ru.RenleRen.Helpers
                                 {
                                     if (memberLen > 0)
                                     {
-                                        var dtmp = value.DynamicCast(typeof(byte[]), attr);
-                                        if (IsNull(dtmp))
+                                        var castValue = value.DynamicCast(typeof(byte[]), attr);
+                                        if (IsNull(castValue))
                                         {
                                             throw new NotImplementedException("MapperHelpers.SetValue array value can't cast to byte[]");
                                         }
-                                        Array arr = (Array)dtmp!;
+                                        Array arr = (Array)castValue!;
                                         if (arr.Length != memberLen)
                                         {
                                             throw new NotImplementedException("MapperHelpers.SetValue length of array memeber and array value differ");
@@ -797,20 +797,20 @@ namespace Ru.RenleRen.Helpers
                                         else
                                         {
                                             // неизвестно что читаем.. 
-                                            object? arrayEl = Activator.CreateInstance(typeof(List<>).MakeGenericType(arrayElementType!));
-                                            MethodInfo? aelmtoArray = arrayEl!.GetType().GetMethod("ToArray");
-                                            IList args = (IList)arrayEl;
+                                            object? elementList = Activator.CreateInstance(typeof(List<>).MakeGenericType(arrayElementType!));
+                                            MethodInfo? toArrayMethod = elementList!.GetType().GetMethod("ToArray");
+                                            IList elements = (IList)elementList;
                                             List<long> elementsOffset = new List<long>();
                                             long offset = memberOffset;
                                             while (offset < data.Length)
                                             {
-                                                object? addEl = data[new MyRange(offset, MyIndex.End)].DynamicCast(arrayElementType!, null!);
+                                                object? element = data[new MyRange(offset, MyIndex.End)].DynamicCast(arrayElementType!, null!);
                                                 elementsOffset.Add(offset);
-                                                args.Add(addEl);
-                                                long addOff = addEl.GetOffsetByMemberName();
-                                                offset += addOff;
+                                                elements.Add(element);
+                                                long elementLength = element.GetOffsetByMemberName();
+                                                offset += elementLength;
                                             }
-                                            object? arrayVal = aelmtoArray!.Invoke(arrayEl, new object?[] { });
+                                            object? arrayVal = toArrayMethod!.Invoke(elementList, new object?[] { });
                                             wObj.SetValue(mi, arrayVal!, mapAttribute);
                                         }
 
@@ -909,12 +909,12 @@ namespace Ru.RenleRen.Helpers
                             }
                             else if (mapAttribute.DataType == PDP11Type.Radix50)
                             {
-                                long memberLen2 = (memberLen + 1) / 2;
-                                if (memberOffset + memberLen2 * 2 > data.Length)
+                                long wordCount = (memberLen + 1) / 2;
+                                if (memberOffset + wordCount * 2 > data.Length)
                                 {
-                                    memberLen2 = 0; // не влезло - пустая строка
+                                    wordCount = 0; // не влезло - пустая строка
                                 }
-                                string value = mapAttribute.DataOrder == ByteOrder.BigWordEndian ? Converters.InvertRadix50(data.GetWords(memberOffset, memberLen2)).Trim() : Converters.Radix50(data.GetWords(memberOffset, memberLen2)).Trim();
+                                string value = mapAttribute.DataOrder == ByteOrder.BigWordEndian ? Converters.InvertRadix50(data.GetWords(memberOffset, wordCount)).Trim() : Converters.Radix50(data.GetWords(memberOffset, wordCount)).Trim();
                                 wObj.SetValue(mi, value, mapAttribute);
                             }
                             else
@@ -1071,26 +1071,26 @@ namespace Ru.RenleRen.Helpers
                 };
                 arrayValue = Array.CreateInstance(arrayElementType, arrayElements);
                 //
-                ConstructorInfo? aElementCI = arrayElementType.GetConstructor(new Type[] { data.GetType(), typeof(long) });
-                if (IsNotNull(aElementCI))
+                ConstructorInfo? elementCtor = arrayElementType.GetConstructor(new Type[] { data.GetType(), typeof(long) });
+                if (IsNotNull(elementCtor))
                 {
                     for (int i = 0; i < arrayValue.Length; i++)
                     {
-                        object? orderVal = aElementCI.Invoke(new object[] { data, offset });
-                        arrayValue.SetValue(orderVal, i);
+                        object? element = elementCtor.Invoke(new object[] { data, offset });
+                        arrayValue.SetValue(element, i);
                         offset += arrayElementTypeSize;
                     }
                 }
                 else
                 {
-                    aElementCI = arrayElementType.GetConstructor(new Type[] { typeof(MappedToByteArray), typeof(long) });
-                    if (IsNotNull(aElementCI))
+                    elementCtor = arrayElementType.GetConstructor(new Type[] { typeof(MappedToByteArray), typeof(long) });
+                    if (IsNotNull(elementCtor))
                     {
                         MappedToByteArray newData = new MappedToByteArray(data, ByteOrder.LittleByteEndian);
                         for (int i = 0; i < arrayValue.Length; i++)
                         {
-                            object? orderVal = aElementCI.Invoke(new object[] { newData, offset });
-                            arrayValue.SetValue(orderVal, i);
+                            object? element = elementCtor.Invoke(new object[] { newData, offset });
+                            arrayValue.SetValue(element, i);
                             offset += arrayElementTypeSize;
                         }
                     }
@@ -1100,8 +1100,8 @@ namespace Ru.RenleRen.Helpers
                         {
 
                             object? val = (attr.Field == FieldType.Word) ? data.GetLEWord(offset) : data[offset];
-                            object? orderVal = DynamicCast(val, arrayElementType, null!);
-                            arrayValue.SetValue(orderVal, i);
+                            object? element = DynamicCast(val, arrayElementType, null!);
+                            arrayValue.SetValue(element, i);
                             offset += arrayElementTypeSize;
                         }
                     }
@@ -1138,17 +1138,16 @@ namespace Ru.RenleRen.Helpers
             object? result = null;
             // тут просто пытаюсь получить данные по имени MACNAME..
             string[] parts = name.Split('/');
-            var trailCopy = trail;
             bool cont = true;
             // все члены класса
-            var ic = trailCopy;
-            while (cont && IsNotNull(ic))
+            var link = trail;
+            while (cont && IsNotNull(link))
             {
-                var obj = ic!.Obj;
+                var obj = link!.Obj;
                 while (cont && IsNotNull(obj))
                 {
-                    Type objType1 = obj!.GetType();
-                    foreach (MemberInfo mi in objType1.GetMembers())
+                    Type objType = obj!.GetType();
+                    foreach (MemberInfo mi in objType.GetMembers())
                     {
                         if (((GetCustomAttribute(mi, typeof(MapAttribute)) as MapAttribute) is MapAttribute mapAttribute) && IsCIEQ(mapAttribute!.MacName, parts[0]))
                         {
@@ -1168,8 +1167,8 @@ namespace Ru.RenleRen.Helpers
                             for (int i = 1; i < parts.Length; i++)
                             {
                                 cont = true;
-                                objType1 = result!.GetType();
-                                foreach (MemberInfo mi2 in objType1.GetMembers())
+                                objType = result!.GetType();
+                                foreach (MemberInfo mi2 in objType.GetMembers())
                                 {
                                     if (((GetCustomAttribute(mi2, typeof(MapAttribute)) as MapAttribute) is MapAttribute mapAttribute2) && IsCIEQ(mapAttribute2!.MacName, parts[i]))
                                     {
@@ -1201,7 +1200,7 @@ namespace Ru.RenleRen.Helpers
                             break;
                         }
                     }
-                    if (cont && objType1.IsSubclassOf(typeof(BaseMappedClass)))
+                    if (cont && objType.IsSubclassOf(typeof(BaseMappedClass)))
                     {
                         obj = (typeof(BaseMappedClass).GetField("_Parent", BindingFlags.Instance | BindingFlags.NonPublic))!.GetValue(obj);
                     }
@@ -1212,7 +1211,7 @@ namespace Ru.RenleRen.Helpers
                 }
                 if (cont)
                 {
-                    ic = ic.Prev;
+                    link = link.Prev;
                 }
             }
             return result;
