@@ -111,13 +111,11 @@ public static class ReflectionHelpers
                         }
                         else if (source is ushort)
                         {
-                            ushort tg = (ushort)source;
-                            ret = Enum.ToObject(destType, tg);
+                            ret = Enum.ToObject(destType, (ushort)source);
                         }
                         else if (source is byte)
                         {
-                            byte tgs = (byte)source;
-                            ret = Enum.ToObject(destType, tgs);
+                            ret = Enum.ToObject(destType, (byte)source);
                         }
                         else
                         {
@@ -177,15 +175,15 @@ public static class ReflectionHelpers
     private static System.Array? CreateArray(this Type destType, object[] data)
     {
         System.Array? arr = null;
-        var contType = destType.GetElementType();
-        if (contType.IsNotNull())
+        var elementType = destType.GetElementType();
+        if (elementType.IsNotNull())
         {
-            long s = data.Length;
-            arr = Array.CreateInstance(contType, s);
+            long length = data.Length;
+            arr = Array.CreateInstance(elementType, length);
             for (var it = 0U; it < arr.Length; ++it)
             {
-                var ob = data[it].DynamicCast(contType);
-                arr.SetValue(ob, it);
+                var element = data[it].DynamicCast(elementType);
+                arr.SetValue(element, it);
             }
         }
 
@@ -195,35 +193,35 @@ public static class ReflectionHelpers
     public static MethodInfo? MyGetMethod(this Type type, string name, int genericParameterCount, Type[] types)
     {
         MethodInfo? ret = null;
-        var itr = type.GetMethods();
-        var dict = new List<MethodInfo>();
-        foreach (var methodInfo in itr)
+        var methods = type.GetMethods();
+        var matches = new List<MethodInfo>();
+        foreach (var methodInfo in methods)
         {
             if (methodInfo.Name == name)
             {
                 if (methodInfo.IsGenericMethod && methodInfo.GetGenericArguments().Length == genericParameterCount)
                 {
                     var params_ = methodInfo.GetParameters();
-                    var flag = params_.Length == types.Length;
-                    if (flag)
+                    var isMatch = params_.Length == types.Length;
+                    if (isMatch)
                     {
-                        for (var i = 0; flag && i < types.Length; ++i)
+                        for (var i = 0; isMatch && i < types.Length; ++i)
                         {
-                            flag = params_[i].ParameterType == types[i];
+                            isMatch = params_[i].ParameterType == types[i];
                         }
                     }
 
-                    if (flag)
+                    if (isMatch)
                     {
-                        dict.Add(methodInfo);
+                        matches.Add(methodInfo);
                     }
                 }
             }
         }
 
-        if (dict.Count == 1)
+        if (matches.Count == 1)
         {
-            ret = dict[0];
+            ret = matches[0];
         }
 
         return ret;
@@ -233,42 +231,42 @@ public static class ReflectionHelpers
     {
         MethodInfo? ret = null;
 
-        var itr = type.GetMethods();
-        var dict = new List<MethodInfo>();
+        var methods = type.GetMethods();
+        var matches = new List<MethodInfo>();
 
         var inputSiz = inputTypes.Length;
 
-        foreach (var methodInfo in itr)
+        foreach (var methodInfo in methods)
         {
             if (methodInfo.Name == name)
             {
                 if (!methodInfo.IsGenericMethod)
                 {
                     var params_ = methodInfo.GetParameters();
-                    var flag = params_.Length == inputSiz;
-                    if (flag)
+                    var isMatch = params_.Length == inputSiz;
+                    if (isMatch)
                     {
-                        for (var i = 0; flag && i < inputSiz; ++i)
+                        for (var i = 0; isMatch && i < inputSiz; ++i)
                         {
-                            flag = params_[i].ParameterType == inputTypes[i];
+                            isMatch = params_[i].ParameterType == inputTypes[i];
                         }
                     }
 
-                    if (flag)
+                    if (isMatch)
                     {
-                        flag = methodInfo.ReturnParameter.ParameterType == outputType;
-                        if (flag)
+                        isMatch = methodInfo.ReturnParameter.ParameterType == outputType;
+                        if (isMatch)
                         {
-                            dict.Add(methodInfo);
+                            matches.Add(methodInfo);
                         }
                     }
                 }
             }
         }
 
-        if (dict.Count == 1)
+        if (matches.Count == 1)
         {
-            ret = dict[0];
+            ret = matches[0];
         }
 
         return ret;
