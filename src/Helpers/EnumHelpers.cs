@@ -107,8 +107,8 @@ public static class EnumHelpers
 
             if (!found)
             {
-                var childType = type.GetEnumUnderlyingType();
-                var convert = typeof(string).GetInterface("IConvertible")?.GetMethod("To" + childType.Name);
+                var underlyingType = type.GetEnumUnderlyingType();
+                var convert = typeof(string).GetInterface("IConvertible")?.GetMethod("To" + underlyingType.Name);
                 if (convert.IsNotNull())
                 {
                     try
@@ -128,11 +128,11 @@ public static class EnumHelpers
     }
 
     // Is(): easy is method for enums
-    public static bool Is<T>(this Enum type, T value)
+    public static bool Is<T>(this Enum current, T value)
     {
         try
         {
-            return Convert.ToDecimal(type) == Convert.ToDecimal(value);
+            return Convert.ToDecimal(current) == Convert.ToDecimal(value);
         }
         catch
         {
@@ -141,11 +141,11 @@ public static class EnumHelpers
     }
 
     // Has(): easy has method for enums
-    public static bool Has<T>(this Enum type, T value)
+    public static bool Has<T>(this Enum current, T value)
     {
         try
         {
-            return (Convert.ToUInt32(type) & Convert.ToUInt32(value)) == Convert.ToUInt32(value);
+            return (Convert.ToUInt32(current) & Convert.ToUInt32(value)) == Convert.ToUInt32(value);
         }
         catch
         {
@@ -154,11 +154,11 @@ public static class EnumHelpers
     }
 
     // Any(): easy any method for enums
-    public static bool Any<T>(this Enum type, T value)
+    public static bool Any<T>(this Enum current, T value)
     {
         try
         {
-            return (Convert.ToUInt32(type) & Convert.ToUInt32(value)) != 0;
+            return (Convert.ToUInt32(current) & Convert.ToUInt32(value)) != 0;
         }
         catch
         {
@@ -167,12 +167,12 @@ public static class EnumHelpers
     }
 
     // Add(): easy addition method for enum flags (adds the specified value to the current one without changing the underlying type!)
-    public static void Add<T>(this ref T type, T value) where T : struct, Enum
+    public static void Add<T>(this ref T current, T value) where T : struct, Enum
     {
         try
         {
-            var ut = Enum.GetUnderlyingType(type.GetType());
-            type = (T)Convert.ChangeType(Convert.ToUInt32(type) | Convert.ToUInt32(value), ut);
+            var underlyingType = Enum.GetUnderlyingType(current.GetType());
+            current = (T)Convert.ChangeType(Convert.ToUInt32(current) | Convert.ToUInt32(value), underlyingType);
         }
         catch (Exception e)
         {
@@ -181,12 +181,12 @@ public static class EnumHelpers
     }
 
     // Remove(): easy removal method for enum flags (removes the specified value from the current one without changing the underlying type!)
-    public static void Remove<T>(this ref T type, T value) where T : struct, Enum
+    public static void Remove<T>(this ref T current, T value) where T : struct, Enum
     {
         try
         {
-            var ut = Enum.GetUnderlyingType(type.GetType());
-            type = (T)Convert.ChangeType(Convert.ToUInt32(type) & ~Convert.ToUInt32(value), ut);
+            var underlyingType = Enum.GetUnderlyingType(current.GetType());
+            current = (T)Convert.ChangeType(Convert.ToUInt32(current) & ~Convert.ToUInt32(value), underlyingType);
         }
         catch (Exception e)
         {
