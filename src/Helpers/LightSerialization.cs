@@ -75,18 +75,18 @@ public static class LightSerialization
             retObj = (T)constructor.Invoke(Array.Empty<object>());
             foreach (var line in lines)
             {
-                var debug = line.Split('=', 2);
-                if (debug.Length == 2)
+                var parts = line.Split('=', 2);
+                if (parts.Length == 2)
                 {
-                    var name = debug[0];
-                    var val = debug[1].Trim('\'');
+                    var name = parts[0];
+                    var val = parts[1].Trim('\'');
                     // a member serialized under its mapped name is found by that name
-                    var mems = tType.GetMembers()
+                    var matches = tType.GetMembers()
                         .Where(m => (GenericHelpers.GetCustomAttribute(m, typeof(LSerializeAttribute)) as LSerializeAttribute)?.MappedName is { Length: > 0 } mapped ? mapped == name : m.Name == name)
                         .ToArray();
-                    if (mems.Length == 1)
+                    if (matches.Length == 1)
                     {
-                        var member = mems[0];
+                        var member = matches[0];
                         retObj!.SetValue(member, val);
                     }
                 }
