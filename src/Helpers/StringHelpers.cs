@@ -199,13 +199,13 @@ public static class StringHelpers
         var toks = s.Split('\t');
         var totAdded = 0;
 
-        foreach (var str in toks)
+        foreach (var token in toks)
         {
-            var siz = str.Length;
-            var diff = siz % DefaultTabIncrement;
+            var tokenLength = token.Length;
+            var diff = tokenLength % DefaultTabIncrement;
 
-            totAdded += siz + diff;
-            ret.Append(str);
+            totAdded += tokenLength + diff;
+            ret.Append(token);
             ret.Append(new string(' ', DefaultTabIncrement - diff));
         }
 
