@@ -47,29 +47,29 @@ public static class ArrayHelpers
         {
             bufferSize += array.Length;
         }
-        var ar = new T[bufferSize];
+        var result = new T[bufferSize];
 
         var offset = 0;
 
-        Array.Copy(a, 0, ar, offset, a.Length);
+        Array.Copy(a, 0, result, offset, a.Length);
         offset += a.Length;
 
         foreach (var array in arrays)
         {
-            Array.Copy(array, 0, ar, offset, array.Length);
+            Array.Copy(array, 0, result, offset, array.Length);
             offset += array.Length;
         }
 
-        return ar;
+        return result;
     }
     #endregion
 
     // IsArrayEqual extension method checks that all items of the array are equal to the specified value
-    public static bool IsArrayEqual(this IArray<byte> ptr, byte val)
+    public static bool IsArrayEqual(this IArray<byte> arr, byte val)
     {
-        for (var i = 0; i < ptr.Length; i++)
+        for (var i = 0; i < arr.Length; i++)
         {
-            if (ptr[i] != val)
+            if (arr[i] != val)
             {
                 return false;
             }
