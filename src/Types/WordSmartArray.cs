@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Ru.RenleRen.Support.Converters
-	;
+using Ru.RenleRen.Support.Converters;
 using Ru.RenleRen.Support.Interfaces;
 using Ru.RenleRen.Helpers;
 using Ru.RenleRen.Types.MappedArrays.Attributes;
