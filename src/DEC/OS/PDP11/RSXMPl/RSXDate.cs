@@ -116,17 +116,17 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
          if (bytes.Length != 2)
             throw new ArgumentOutOfRangeException(nameof(bytes));
 
-         var lsd = bytes[0];
-         var msd = bytes[1];
+         var tens = bytes[0];
+         var ones = bytes[1];
 
-         if (lsd == 32)
-            lsd = (byte)'0';
+         if (tens == 32)
+            tens = (byte)'0';
 
-         if (msd == 32)
-            msd = (byte)'0';
+         if (ones == 32)
+            ones = (byte)'0';
 
 
-         return (uint)((lsd - '0') * 10 + (msd - '0'));
+         return (uint)((tens - '0') * 10 + (ones - '0'));
       }
 
       private static byte[] PutNumber(uint num)
@@ -198,18 +198,18 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl
       }
    }
 
-   public static class CommonLib
+   public static class ProtectionHelpers
    {
       #region Protection
       public static string ProtectionDecode(this ushort prot, string[] desc)
       {
          // Each protection field has 4 bits. So, we decompose into four 4 bit values available to be indexed into the string array
-         var wld = (byte)(15 - ( (prot >> 12) & 0xf));
-         var ulr =  (byte)(15 -((prot >>  8) & 0xf));
-         var uld = (byte)(15 -((prot >>  4) & 0xf));
-         var wlr = (byte)(15-(prot  & 0xf));
+         var world = (byte)(15 - ( (prot >> 12) & 0xf));
+         var group =  (byte)(15 -((prot >>  8) & 0xf));
+         var owner = (byte)(15 -((prot >>  4) & 0xf));
+         var system = (byte)(15-(prot  & 0xf));
             
-         return "["+desc[wlr]+","+desc[uld]+","+desc[ulr]+","+desc[wld] + "]";
+         return "["+desc[system]+","+desc[owner]+","+desc[group]+","+desc[world] + "]";
       }
 
       public static ushort ProtectionEncode(this string prot, string[] desc)
