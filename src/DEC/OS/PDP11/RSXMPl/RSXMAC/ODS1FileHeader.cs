@@ -247,8 +247,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                 uint res = 0;
                 for (ushort i = 0; i < RPCount; i++)
                 {
-                    uint lng = GetRP(i).Length; ;
-                    res += lng;
+                    res += GetRP(i).Length;
                 }
                 return res;
             }
@@ -281,7 +280,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                     uint ln = rp.Length;
                     if (vbnTemp <= vbn && vbn < (vbnTemp + ln))
                     {
-                        lbn = lbn + ((uint)vbn - (uint)vbnTemp);
+                        lbn = lbn + (vbn - vbnTemp);
                         return lbn;
                     }
                     vbnTemp += ln;
@@ -374,27 +373,21 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
             if (header.rpCount > 0)
             {
                 string ss = "Retrieval Ponters              :";
-                uint PVBN = 0;
-                uint PLBN = 0;
-                (uint svbn, uint lng) = header.getRP(0);
-                PVBN = svbn; PLBN = lng;
+                (uint runStart, uint runLength) = header.getRP(0);
                 for (UInt16 i = 1; i < header.rpCount; i++)
                 {
-                    uint VBN = 0;
-                    uint LBN = 0;
-                    (uint svbn1, uint lng1) = header.getRP(i);
-                    VBN = svbn1; LBN = lng1;
-                    if (PVBN + PLBN == VBN)
+                    (uint start, uint length) = header.getRP(i);
+                    if (runStart + runLength == start)
                     {
-                        PLBN += LBN;
+                        runLength += length;
                         continue;
                     }
-                    sb.AppendLine($"{ss} {PVBN,10}..{PVBN + PLBN - 1,-10}");
+                    sb.AppendLine($"{ss} {runStart,10}..{runStart + runLength - 1,-10}");
                     ss = "                               :";
-                    PVBN = VBN;
-                    PLBN = LBN;
+                    runStart = start;
+                    runLength = length;
                 }
-                sb.AppendLine($"{ss} {PVBN,10}..{PVBN + PLBN - 1,-10}");
+                sb.AppendLine($"{ss} {runStart,10}..{runStart + runLength - 1,-10}");
             }
         }
 
