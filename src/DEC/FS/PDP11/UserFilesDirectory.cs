@@ -96,20 +96,20 @@ public class UserFilesDirectory : BDirectory
                 {
                     result = directoryName.Split('.');
 
-                    var noneBrackRegional = StringHelpers.IsCSEQ(result[0], "@MetaFiles@") || StringHelpers.IsCSEQ(result[0], "@LostAndFound@");
-                    string part1 = noneBrackRegional ? "" : "[";
-                    string part2 = noneBrackRegional ? "" : "]";
+                    var noBrackets = StringHelpers.IsCSEQ(result[0], MetaFiles.MetaFilesDirectoryName) || StringHelpers.IsCSEQ(result[0], MetaFiles.LostAndFoundDirectoryName);
+                    string openBracket = noBrackets ? "" : "[";
+                    string closeBracket = noBrackets ? "" : "]";
 
                     for (int num = 0; num < result.Length; num++)
                     {
                         if (IsNoNamed(result[num]))
                         {
                             UIC uic = new UIC(result[num]);
-                            result[num] = part1 + uic.UserIdentificationCode.TrimStart('[').TrimEnd(']') + part2;
+                            result[num] = openBracket + uic.UserIdentificationCode.TrimStart('[').TrimEnd(']') + closeBracket;
                         }
                         else
                         {
-                            result[num] = part1 + result[num] + part2;
+                            result[num] = openBracket + result[num] + closeBracket;
                         }
                     }
                 }
@@ -162,12 +162,12 @@ public class UserFilesDirectory : BDirectory
                 string[] splt = dirName.Split(',');
                 if (splt.Length == 2)
                 {
-                    int uicPart = 0;
-                    int uicPart2;
-                    result = IsGoodUFDPart(splt[0], out uicPart2) && IsGoodUFDPart(splt[1], out uicPart);
+                    int member = 0;
+                    int group;
+                    result = IsGoodUFDPart(splt[0], out group) && IsGoodUFDPart(splt[1], out member);
                     if (result)
                     {
-                        result = uicPart2 > 0 && uicPart > 0;
+                        result = group > 0 && member > 0;
                     }
                 }
             }
