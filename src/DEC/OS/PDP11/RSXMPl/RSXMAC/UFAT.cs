@@ -44,12 +44,12 @@ public class UFAT
     {
         get
         {
-            var ot = IsR_RMS_SEQ ? String.Empty :
+            var organization = IsR_RMS_SEQ ? String.Empty :
                      IsR_RMS_REL ? "RMSRelative (" :
                      IsR_RMS_IDX ? "RMSIndexed (" :
                      IsR_RMS_DIR ? "RMSHashed (" : "Unknown (";
 
-            var s = IsR_UND  ? "Undefined" :
+            var recordType = IsR_UND  ? "Undefined" :
                     IsR_FIX  ? "Fixed Length" :
                     IsR_VAR  ? "Variable Length" :
                     IsR_SEQ  ? "Sequential" :
@@ -57,7 +57,7 @@ public class UFAT
                     IsR_STMLF ? "StreamLF" :
                     IsR_STMCR ? "StreamCR" : "Undefined";
 
-            return ot + s + (ot.Length > 0? ")": string.Empty);
+            return organization + recordType + (organization.Length > 0? ")": string.Empty);
         }
     }
 
@@ -79,7 +79,7 @@ public class UFAT
                 (IsFD_BLK ? ", No block boundary spanning" : string.Empty) +
                 (IsFD_MSBRCW ? ", RMS-11 record-length word in MSB order" : string.Empty);
 
-            if (s.Length > 2) { var t = s; s = t[2..]; }
+            if (s.Length > 2) { s = s[2..]; }
 
             return s;
         }
