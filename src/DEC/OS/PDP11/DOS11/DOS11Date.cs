@@ -45,17 +45,17 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
                         ///Обнуляем знаковый разряд
                         w &= 0x7FFF;
 
-                        year = (uint)((uint)(w / 1000) + 1970);
+                        year = (uint)(w / 1000) + 1970;
                         uint day = (uint)(w % 1000);
 
                         uint[] months = (WDate.IsLeapYear(year)) ? WDate.MonthLenLeapYear : WDate.MonthsLen;
-                        uint cnt = (uint)((WDate.IsLeapYear(year)) ? 366 : 365);
+                        uint daysInYear = (uint)((WDate.IsLeapYear(year)) ? 366 : 365);
 
-                        if (day <= cnt)
+                        if (day <= daysInYear)
                         {
                                 uint m = 0;
                                 for (; day > months[m]; day -= months[m], m++) ;
-                                date = new WDate { Year = year, Month = (uint)m, Day = day };
+                                date = new WDate { Year = year, Month = m, Day = day };
                         }
                         else
                         {
@@ -77,12 +77,12 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
 
                 public static ushort Encode(WDate d)
                 {
-                        uint year = d.Year - 1970, month = 0, day = 0;
-                        uint[] montsLen = WDate.IsLeapYear(d.Year) ? WDate.MonthLenLeapYear : WDate.MonthsLen;
+                        uint year = d.Year - 1970, daysBefore = 0, m = 0;
+                        uint[] monthLengths = WDate.IsLeapYear(d.Year) ? WDate.MonthLenLeapYear : WDate.MonthsLen;
 
-                        for (day = 0; day < d.Month; day++) month += montsLen[day];
+                        for (m = 0; m < d.Month; m++) daysBefore += monthLengths[m];
 
-                        return (ushort)(1000 * year + month + d.Day);
+                        return (ushort)(1000 * year + daysBefore + d.Day);
                 }
 
                 public static explicit operator ushort(DOS11Date d) => Encode(d.Date);
