@@ -26,7 +26,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private readonly BlockDeviceInfo deviceInfo;
         private readonly CPMFSInfo fsInfo;
 
-        private bool isStructСhanged;
+        private bool isStructChanged;
         private BFixedBlocksSizeStream noBootBlock;
         private BFixedBlocksSizeStream bootBlock;
         private BFixedBlocksSizeStream systemArea;
@@ -80,7 +80,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             systemArea.Type = Stream.Fixed;
             MFD = new CPMFilesDirectory(this, string.Empty);
             Files = new List<CPMFile>();
-            isStructСhanged = false;
+            isStructChanged = false;
         }
 
         public override void Destroy()
@@ -672,7 +672,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
             MarkFilestreamAsChanged(bootBlock);
             MarkFilestreamAsChanged(systemArea);
-            isStructСhanged = ChangedData.Get(1);
+            isStructChanged = ChangedData.Get(1);
             for (int i = 0; i < Files.Count; i++)
             {
                 CPMFile file = Files[i];
@@ -924,7 +924,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 
@@ -938,7 +938,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 
@@ -971,7 +971,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 

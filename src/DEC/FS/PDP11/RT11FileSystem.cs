@@ -40,7 +40,7 @@ public class RT11FileSystem : ImageBasedFileSystem
     private readonly BlockDeviceInfo deviceInfo;
     private readonly RT11FSInfo fsInfo;
 
-    private bool isStructСhanged;
+    private bool isStructChanged;
     private BFixedBlocksSizeStream bootBlock;
     private BFixedBlocksSizeStream monitor;
 
@@ -112,7 +112,7 @@ public class RT11FileSystem : ImageBasedFileSystem
 
         MFD = new BDirectory(this, string.Empty);
         Files = new List<RT11File>();
-        isStructСhanged = false;
+        isStructChanged = false;
     }
 
     public override void Destroy()
@@ -427,10 +427,10 @@ public class RT11FileSystem : ImageBasedFileSystem
 
         MarkFilestreamAsChanged(bootBlock, 0, 1);
         MarkFilestreamAsChanged(monitor, MonitorFirstBlockN, MonitorBlocksCount);
-        isStructСhanged = IsBlockChanged(HomeBlockN);
+        isStructChanged = IsBlockChanged(HomeBlockN);
         for (long blk = firstDirectoryBlockN; blk < firstDirectoryBlockN + directorySegmentCount * 2L; blk++)
         {
-            isStructСhanged |= IsBlockChanged(blk);
+            isStructChanged |= IsBlockChanged(blk);
         }
         for (int i = 0; i < Files.Count; i++)
         {
@@ -802,7 +802,7 @@ public class RT11FileSystem : ImageBasedFileSystem
             info += file.PrefixStream.IsNotNull() ? $",prefix {file.PrefixBlockCount} blocks" : string.Empty;
             strings.Add($"File[{i}]={file.FileName}{info}");
         }
-        outFile.RenderText(strings, isStructСhanged);
+        outFile.RenderText(strings, isStructChanged);
     }
 
     private void RenderOrderInfo(MetaFile outFile)
@@ -812,7 +812,7 @@ public class RT11FileSystem : ImageBasedFileSystem
         {
             strings.Add(Files[i].FileName);
         }
-        outFile.RenderText(strings, isStructСhanged);
+        outFile.RenderText(strings, isStructChanged);
     }
 
     private void RenderVolumeInfo(MetaFile outFile)
@@ -843,7 +843,7 @@ public class RT11FileSystem : ImageBasedFileSystem
 
         BlockDesc.Render(strings, BadBlocks);
 
-        outFile.RenderText(strings, isStructСhanged);
+        outFile.RenderText(strings, isStructChanged);
     }
 
     private StatusCode Layout()
