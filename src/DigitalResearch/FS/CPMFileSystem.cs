@@ -34,8 +34,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private ushort fsUsedFileBlocks = 0;
         private ushort freeBlocks = 0;
         private ushort fsFreeBlocks = 0;
-        private ushort fileSpaceBlockNum = 0;
-        private ushort renderFreeSpaceBlockNum = 0;
+        private ushort fileSpaceClusterNum = 0;
+        private ushort renderFreeClusterNum = 0;
         private long renderDirectoryPos = 0;
         private CPMFilesDirectory MFD;
         private List<CPMFile> Files;
@@ -462,7 +462,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         public override void SortFiles()
         {
-            _ = FileSort.SortFiles(MyMetaFiles[2], Files);
+            _ = FileSort.SortFiles(MyMetaFiles[(int)MetaFileTypes.OrderInfo], Files);
         }
 
         public override StatusCode Render()
@@ -996,8 +996,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
 
             // файлы размещаются подряд, начиная с первого кластера после каталога
-            fileSpaceBlockNum = (ushort)(fsInfo.DirectoryClusterEnd + 1);
-            renderFreeSpaceBlockNum = fileSpaceBlockNum;
+            fileSpaceClusterNum = (ushort)(fsInfo.DirectoryClusterEnd + 1);
+            renderFreeClusterNum = fileSpaceClusterNum;
             for (int fileNum = 0; fileNum < Files.Count; fileNum++)
             {
                 CPMFile file = Files[fileNum];
@@ -1006,7 +1006,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 file.Clusters.Clear();
                 for (long clusNum = NeededClusters(file.Length); clusNum > 0; clusNum--)
                 {
-                    file.Clusters.Add(renderFreeSpaceBlockNum++);
+                    file.Clusters.Add(renderFreeClusterNum++);
                 }
             }
 
