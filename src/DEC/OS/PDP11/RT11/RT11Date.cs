@@ -90,9 +90,9 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RT11
             if ((t.Year != WDate.UnknownDate.Year) || (t.Month != WDate.UnknownDate.Month) || (t.Day != WDate.UnknownDate.Day))
             {
                 uint year = t.Year - 1972;
-                uint s1 = year / 32;
+                uint age = year / 32;
                 year = year % 32;
-                ret = (ushort)(s1 << 14 | year | ((t.Month + 1) << 10) | t.Day << 5);
+                ret = (ushort)(age << 14 | year | ((t.Month + 1) << 10) | t.Day << 5);
             }
             return ret;
         }
