@@ -235,7 +235,7 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
             get
             { 
                 if(H_DUFAT.F_EFBK>0)
-                    return (uint)((H_DUFAT.F_EFBK-1) * 512 + H_DUFAT.F_FFBY); 
+                    return (uint)((H_DUFAT.F_EFBK-1) * ODS1Definitions.ODS1BlockSize + H_DUFAT.F_FFBY); 
                 else return 0;
             }
 
