@@ -30,20 +30,20 @@ namespace Ru.RenleRen.DEC.OS.PDP11.DOS11
                 public static WTime Decode(uint w, IInformator informator = null)
                 {
                         WTime time = new WTime();
-                        UInt16 l = (UInt16)(w / 0x10000);
-                        UInt16 h = (UInt16)(w % 0x10000);
+                        UInt16 high = (UInt16)(w / 0x10000);
+                        UInt16 low = (UInt16)(w % 0x10000);
 
-                        int W1 = ((l & 0x7FFF) * 0x8000) + (h & 0x7FFF);
+                        int ticks = ((high & 0x7FFF) * 0x8000) + (low & 0x7FFF);
 
-                        UInt32 t = (UInt32)(W1 / 60 / 60 / 60);
+                        UInt32 t = (UInt32)(ticks / 60 / 60 / 60);
                         time.Hour = t;
-                        W1 -= (int)t * 60 * 60 * 60;
+                        ticks -= (int)t * 60 * 60 * 60;
 
-                        t = (UInt32)(W1 / 60 / 60);
+                        t = (UInt32)(ticks / 60 / 60);
                         time.Minute = t;
-                        W1 -= (int)t * 60 * 60;
+                        ticks -= (int)t * 60 * 60;
 
-                        t = (UInt32)(W1 / 60);
+                        t = (UInt32)(ticks / 60);
                         time.Second = t;
 
                         return time;
