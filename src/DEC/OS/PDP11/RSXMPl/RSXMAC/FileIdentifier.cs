@@ -174,9 +174,9 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
         {
             get
             {
-                string l = string.Empty;
+                string text = string.Empty;
 
-                l =
+                text =
                     (IsContiguous ? ", Contiguous" : string.Empty) +
                     (IsLocked ? ", Improperly closed" : string.Empty) +
                     (IsContiguousBest ? ", Contiguous best-effort" : string.Empty) +
@@ -186,13 +186,12 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                     (IsNoIncrBackup ? ", No incremental backup" : string.Empty) +
                     (IsFileWasAndShouldCont ? ", File was and should be contiguous" : string.Empty);
 
-                if (l.Length > 2)
+                if (text.Length > 2)
                 {
-                    string k = l;
-                    l = k.Substring(2, k.Length - 2);
+                    text = text.Substring(2, text.Length - 2);
                 }
 
-                return l;
+                return text;
             }
         }
 
@@ -206,9 +205,9 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
         {
             get
             {
-                string l = string.Empty;
+                string text = string.Empty;
 
-                l =
+                text =
                     (IsMarkedForDeletion ? ", Marked for deletion" : string.Empty) +
                     (IsBadBlockInFile ? ", Bad block in file" : string.Empty) +
                     (IsDirectory ? ", Directory" : string.Empty) +
@@ -216,13 +215,12 @@ namespace Ru.RenleRen.DEC.OS.PDP11.RSXMPl.RSXMAC
                     (IsACL ? ", ACL" : string.Empty) +
                     (IsNoHeaderCheckSum ? ", No Header checksum" : string.Empty);
 
-                if (l.Length > 2)
+                if (text.Length > 2)
                 {
-                    string k = l;
-                    l = k.Substring(2, k.Length -2);
+                    text = text.Substring(2, text.Length -2);
                 }
 
-                return l;
+                return text;
             }
         }
 
