@@ -121,21 +121,21 @@ namespace Ru.RenleRen.DEC.OS.PDP11.CAPS11
 		static private UInt32 GetNumber(IArray<byte> bytes)
 		{
 			if(bytes.Length != 2) throw new ArgumentOutOfRangeException("bytes");
-			Byte _10 = bytes[0];
-			Byte _1000 = bytes[1];
-			if(_10 == ' ') _10 = (Byte)'0'; 
-			if(_1000 == ' ') _1000 = (Byte)'0';
-			return checked((UInt32)((_10 - 48) * 10 + _1000 - 48));
+			Byte tens = bytes[0];
+			Byte ones = bytes[1];
+			if(tens == ' ') tens = (Byte)'0'; 
+			if(ones == ' ') ones = (Byte)'0';
+			return checked((UInt32)((tens - 48) * 10 + ones - 48));
 		}
 
 		static private UInt32 GetNumber(Byte[] bytes, Int32 from)
 		{
 			if(bytes.Length < from + 2) throw new ArgumentOutOfRangeException("bytes");
-			Byte _10 = bytes[from];
-			Byte _1000 = bytes[from + 1];
-			if(_10 == ' ') _10 = (Byte)'0';
-			if(_1000 == ' ') _1000 = (Byte)'0';
-			return checked((UInt32)((_10 - 48) * 10 + _1000 - 48));
+			Byte tens = bytes[from];
+			Byte ones = bytes[from + 1];
+			if(tens == ' ') tens = (Byte)'0';
+			if(ones == ' ') ones = (Byte)'0';
+			return checked((UInt32)((tens - 48) * 10 + ones - 48));
 		}
 
 		#endregion
