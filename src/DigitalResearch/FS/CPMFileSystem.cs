@@ -26,7 +26,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private readonly BlockDeviceInfo deviceInfo;
         private readonly CPMFSInfo fsInfo;
 
-        private bool isStructСhanged;
+        private bool isStructChanged;
         private BFixedBlocksSizeStream noBootBlock;
         private BFixedBlocksSizeStream bootBlock;
         private BFixedBlocksSizeStream systemArea;
@@ -34,8 +34,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
         private ushort fsUsedFileBlocks = 0;
         private ushort freeBlocks = 0;
         private ushort fsFreeBlocks = 0;
-        private ushort fileSpaceBlockNum = 0;
-        private ushort renderFreeSpaceBlockNum = 0;
+        private ushort fileSpaceClusterNum = 0;
+        private ushort renderFreeClusterNum = 0;
         private long renderDirectoryPos = 0;
         private CPMFilesDirectory MFD;
         private List<CPMFile> Files;
@@ -80,7 +80,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             systemArea.Type = Stream.Fixed;
             MFD = new CPMFilesDirectory(this, string.Empty);
             Files = new List<CPMFile>();
-            isStructСhanged = false;
+            isStructChanged = false;
         }
 
         public override void Destroy()
@@ -462,7 +462,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
         public override void SortFiles()
         {
-            _ = FileSort.SortFiles(MyMetaFiles[2], Files);
+            _ = FileSort.SortFiles(MyMetaFiles[(int)MetaFileTypes.OrderInfo], Files);
         }
 
         public override StatusCode Render()
@@ -672,7 +672,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
             MarkFilestreamAsChanged(bootBlock);
             MarkFilestreamAsChanged(systemArea);
-            isStructСhanged = ChangedData.Get(1);
+            isStructChanged = ChangedData.Get(1);
             for (int i = 0; i < Files.Count; i++)
             {
                 CPMFile file = Files[i];
@@ -924,7 +924,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 
@@ -938,7 +938,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 
@@ -971,7 +971,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
 
             outFile.TextStream = new BTextStream { Type = Stream.Text };
             outFile.TextStream.Data.Add(strings);
-            outFile.TextStream.IsChanged = isStructСhanged;
+            outFile.TextStream.IsChanged = isStructChanged;
             outFile.TextStream.IsValid = true;
         }
 
@@ -996,8 +996,8 @@ namespace Ru.RenleRen.DigitalResearch.FS
             }
 
             // файлы размещаются подряд, начиная с первого кластера после каталога
-            fileSpaceBlockNum = (ushort)(fsInfo.DirectoryClusterEnd + 1);
-            renderFreeSpaceBlockNum = fileSpaceBlockNum;
+            fileSpaceClusterNum = (ushort)(fsInfo.DirectoryClusterEnd + 1);
+            renderFreeClusterNum = fileSpaceClusterNum;
             for (int fileNum = 0; fileNum < Files.Count; fileNum++)
             {
                 CPMFile file = Files[fileNum];
@@ -1006,7 +1006,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
                 file.Clusters.Clear();
                 for (long clusNum = NeededClusters(file.Length); clusNum > 0; clusNum--)
                 {
-                    file.Clusters.Add(renderFreeSpaceBlockNum++);
+                    file.Clusters.Add(renderFreeClusterNum++);
                 }
             }
 
