@@ -14,10 +14,10 @@ namespace Ru.RenleRen.Common.FS
     {
         #region Fields
 
-        TAPe fixedPart;
+        TAPContainer fixedPart;
         long fixedPartCount;
 
-        TAPe_S variablePart;
+        TAPContainer_S variablePart;
         long variablePartCount;
 
         long currentBlockNum;
@@ -54,7 +54,7 @@ namespace Ru.RenleRen.Common.FS
         {
             if (data.IsNotNull())
             {
-                this.fixedPart = new TAPe(data, 0); ;
+                this.fixedPart = new TAPContainer(data, 0); ;
                 this.fixedPartCount = fixedPart.Tape.Length;
             }
             else
@@ -65,7 +65,7 @@ namespace Ru.RenleRen.Common.FS
         }
         void Init()
         {
-            variablePart = new TAPe_S();
+            variablePart = new TAPContainer_S();
             variablePartCount = 0;
             Rewind();
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Ru.RenleRen.Common.Devices
 {
-	public class TAPe_S
+	public class TAPContainer_S
 	{
 		public List<TAPRecord> Tape { get; private set; }
 
@@ -16,7 +16,7 @@ namespace Ru.RenleRen.Common.Devices
 			}
 		}
 
-		public TAPe_S() {
+		public TAPContainer_S() {
 			this.Tape = new List<TAPRecord>();
 		}
 	}
