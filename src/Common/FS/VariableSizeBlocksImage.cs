@@ -54,7 +54,7 @@ namespace Ru.RenleRen.Common.FS
         {
             if (data.IsNotNull())
             {
-                this.fixedPart = new TAPContainer(data, 0); ;
+                this.fixedPart = new TAPContainer(data, 0);
                 this.fixedPartCount = fixedPart.Tape.Length;
             }
             else
