@@ -16,16 +16,4 @@ namespace Ru.RenleRen.Support.Bytes { }
 
 namespace Ru.RenleRen.Support.Support { }
 
-namespace Ru.RenleRen.Common.FS.FSItems.Directories
-{
-    using System.Collections.Generic;
-    using System.Linq;
-
-    public static class DirectoriesHelpers
-    {
-        /// <summary>
-        /// Каталоги как каталоги заданного типа
-        /// </summary>
-        public static IEnumerable<T> MyCast<T>(this IEnumerable<BDirectory> directories) where T : BDirectory => directories.Cast<T>();
-    }
-}
+namespace Ru.RenleRen.Common.FS.FSItems.Directories { }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.Devices.SmartDevices;
 using Ru.RenleRen.Common.FS;
@@ -110,7 +111,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             DiagDir(stream);
             stream.WriteLine();
 
-            foreach (UserFilesDirectory dir in MFD.Directories.MyCast<UserFilesDirectory>())
+            foreach (UserFilesDirectory dir in MFD.Directories.Cast<UserFilesDirectory>())
             {
                 if (dir.IsMetaDirectory == false)
                 {
