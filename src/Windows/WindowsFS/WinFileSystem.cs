@@ -23,7 +23,7 @@ public class WinFileSystem : PathBasedFileSystem
 
     public override int FilesCount => Files.Count;
 
-    private bool isStructСhanged;
+    private bool isStructChanged;
 
     public WinFileSystem(IInformator pInformator, WinFSInfo pFSInfo, string rootPath, bool pIsReadonly) : base(pInformator, rootPath, pIsReadonly)
     {
@@ -88,15 +88,15 @@ public class WinFileSystem : PathBasedFileSystem
         foreach (FileInfo fiInfo in filesInfo)
         {
             int doubleCount = 0;
-            string fileNameWithExtension = Path.GetFileNameWithoutExtension(fiInfo.Name);
+            string fileName = Path.GetFileNameWithoutExtension(fiInfo.Name);
             string fileExtension = fiInfo.Extension;
             string fileVersion = string.Empty;
 
             Stream streamType = StreamHelpers.GetStreamType(fileExtension!);
             if (streamType.GetExternalName().IsNotNullOrEmpty())
             {
-                fileExtension = Path.GetExtension(fileNameWithExtension);
-                fileNameWithExtension = Path.GetFileNameWithoutExtension(fileNameWithExtension);
+                fileExtension = Path.GetExtension(fileName);
+                fileName = Path.GetFileNameWithoutExtension(fileName);
             }
 
             if (fileExtension!.Length >= 2 && fileExtension[0..2].IsCSEQ(".$"))
@@ -104,8 +104,8 @@ public class WinFileSystem : PathBasedFileSystem
                 string num = fileExtension;
                 if (int.TryParse(num[2..], out doubleCount))
                 {
-                    fileExtension = Path.GetExtension(fileNameWithExtension);
-                    fileNameWithExtension = Path.GetFileNameWithoutExtension(fileNameWithExtension);
+                    fileExtension = Path.GetExtension(fileName);
+                    fileName = Path.GetFileNameWithoutExtension(fileName);
                 }
             }
 
@@ -121,10 +121,10 @@ public class WinFileSystem : PathBasedFileSystem
 
             if (ufd.IsMetaDirectory)
             {
-                fileInDir = FSUtils.Search<MetaFile>(ufd, fileNameWithExtension, fileExtension!, fileVersion, doubleCount);
+                fileInDir = FSUtils.Search<MetaFile>(ufd, fileName, fileExtension!, fileVersion, doubleCount);
                 if (fileInDir.IsNull())
                 {
-                    int metaIdx = MetaFiles.CreateMetaFile(this, ufd.DirectoryName, fileNameWithExtension, fileExtension!, fileVersion, fiInfo.LastWriteTime, fiInfo.IsReadOnly, doubleCount, out fileInDir);
+                    int metaIdx = MetaFiles.CreateMetaFile(this, ufd.DirectoryName, fileName, fileExtension!, fileVersion, fiInfo.LastWriteTime, fiInfo.IsReadOnly, doubleCount, out fileInDir);
                     MyMetaFiles[-metaIdx] = fileInDir;
                     ufd.Files.Add(fileInDir);
                     fileInDir.Directories.Add(ufd);
@@ -132,12 +132,12 @@ public class WinFileSystem : PathBasedFileSystem
             }
             else
             {
-                outFile = FSUtils.Search<WinFile>(ufd, fileNameWithExtension, fileExtension!, fileVersion, doubleCount);
+                outFile = FSUtils.Search<WinFile>(ufd, fileName, fileExtension!, fileVersion, doubleCount);
                 if (outFile.IsNull())
                 {
                     outFile = new WinFile(this)
                     {
-                        Name = fileNameWithExtension,
+                        Name = fileName,
                         Extension = fileExtension!,
                         Version = fileVersion!,
                         IsReadonly = fiInfo.IsReadOnly,
@@ -254,8 +254,8 @@ public class WinFileSystem : PathBasedFileSystem
                 }
                 else
                 {
-                    MetaFileDescription mfd = MetaFiles.Get(index);
-                    meta.Directories.Add(new WinDirectory(this) { DirectoryName = mfd.DirectoryName });
+                    MetaFileDescription metaFileDescr = MetaFiles.Get(index);
+                    meta.Directories.Add(new WinDirectory(this) { DirectoryName = metaFileDescr.DirectoryName });
                     index = -index;
                     MyMetaFiles[index] = meta;
                 }
@@ -314,14 +314,14 @@ public class WinFileSystem : PathBasedFileSystem
 
     private static void FillStream(BFileStream stream, WinFile newFile)
     {
-        BFileStream tdr = new BFileStream
+        BFileStream dataStream = new BFileStream
         {
             Data = stream.Data,
             IsValid = true,
             IsChanged = true,
             Type = stream.Type
         };
-        newFile.DataStream = tdr;
+        newFile.DataStream = dataStream;
     }
 
     public override void SortFiles()
@@ -359,19 +359,19 @@ public class WinFileSystem : PathBasedFileSystem
             MetaFile? meta = MyMetaFiles[idx];
             if (meta.IsNotNull())
             {
-                string path2 = meta!.Directories[0].SimpleDirectoryName.IsNullOrEmpty() ? pathName!
+                string metaDirPath = meta!.Directories[0].SimpleDirectoryName.IsNullOrEmpty() ? pathName!
                     : Path.Combine(pathName!, Path.Combine(meta.Directories[0].DirectoryParts));
-                if (!IsUnderDirectory(pathName!, path2))
+                if (!IsUnderDirectory(pathName!, metaDirPath))
                 {
-                    informator.Error("Save: directory \"" + path2 + "\" is outside \"" + pathName + "\"", null);
+                    informator.Error("Save: directory \"" + metaDirPath + "\" is outside \"" + pathName + "\"", null);
                     continue;
                 }
-                if (!Directory.Exists(path2))
+                if (!Directory.Exists(metaDirPath))
                 {
-                    _ = Directory.CreateDirectory(path2);
+                    _ = Directory.CreateDirectory(metaDirPath);
                 }
 
-                SaveFile(path2, meta!, true);
+                SaveFile(metaDirPath, meta!, true);
             }
         }
 
@@ -503,11 +503,11 @@ public class WinFileSystem : PathBasedFileSystem
         long filesCnt = 0;
         for (int i = 0; i < MFD.Files.Count; i++)
         {
-            WinFile f1 = (WinFile)MFD.Files[i];
+            WinFile file = (WinFile)MFD.Files[i];
 
-            _ = infoSB.AppendLine(ShowFileInfo(f1));
+            _ = infoSB.AppendLine(ShowFileInfo(file));
 
-            filesLen += f1.DataStream.IsNotNull() ? f1.DataStream.Data.Length : 0;
+            filesLen += file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
             filesCnt++;
         }
 
@@ -563,10 +563,10 @@ public class WinFileSystem : PathBasedFileSystem
         long filesCnt = 0;
         for (int i = 0; i < directory.Files.Count; i++)
         {
-            WinFile f1 = (WinFile)directory.Files[i];
-            _ = infoSB.AppendLine(ShowFileInfo(f1));
+            WinFile file = (WinFile)directory.Files[i];
+            _ = infoSB.AppendLine(ShowFileInfo(file));
 
-            long fileLen = f1.DataStream.IsNotNull() ? f1.DataStream.Data.Length : 0;
+            long fileLen = file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
 
             filesLen += fileLen;
             filesCnt++;
@@ -593,8 +593,8 @@ public class WinFileSystem : PathBasedFileSystem
 
     private static string ShowFileInfo(WinFile file)
     {
-        long iWrited = file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
-        return FormatFullInfo(file, iWrited);
+        long length = file.DataStream.IsNotNull() ? file.DataStream.Data.Length : 0;
+        return FormatFullInfo(file, length);
     }
 
     public override string ToHostFileName(BFile file, string streamName)
@@ -639,10 +639,10 @@ public class WinFileSystem : PathBasedFileSystem
     protected static void RenderOrderInfo(WinFile outFile) => outFile.DataStream = null!;
     private static void RenderVolumeInfo(WinFile outFile) => outFile.DataStream = null!;
 
-    private static string FormatFullInfo(WinFile next, long iWrited)
+    private static string FormatFullInfo(WinFile file, long length)
     {
-        string fn = $"{next.FileName,-20}";
-        string fl = $"{iWrited,-14}";
+        string fn = $"{file.FileName,-20}";
+        string fl = $"{length,-14}";
         return fn + fl;
     }
 }
