@@ -71,7 +71,7 @@ public class WinFileSystem : PathBasedFileSystem
         {
             WinDirectory ufd2 = (WinDirectory)ufd.SearchOrAddDirectory(this, dii.Name);
             ufd2.DirectoryName = Path.Combine(ufd.DirectoryName, dii.Name);
-            if (dii.Name.IsCIEQ("@MetaFiles@"))
+            if (dii.Name.IsCIEQ(MetaFiles.MetaFilesDirectoryName))
             {
                 FileInfo[] filesInfo2 = dii.GetFiles();
                 ParseFiles(ufd2, filesInfo2);
@@ -101,8 +101,7 @@ public class WinFileSystem : PathBasedFileSystem
 
             if (fileExtension!.Length >= 2 && fileExtension[0..2].IsCSEQ(".$"))
             {
-                string num = fileExtension;
-                if (int.TryParse(num[2..], out doubleCount))
+                if (int.TryParse(fileExtension[2..], out doubleCount))
                 {
                     fileExtension = Path.GetExtension(fileName);
                     fileName = Path.GetFileNameWithoutExtension(fileName);
