@@ -15,7 +15,7 @@ namespace Ru.RenleRen.Common.FS
         {
             BFileSystem result = null;
 
-            if(fileSystem != 0)
+            if(fileSystem != FileSystem.NONE)
             {
                 IBFSInfo? fsInfoByBlock = null;
 
