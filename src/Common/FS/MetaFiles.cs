@@ -200,14 +200,14 @@ namespace Ru.RenleRen.Common.FS
             }
             else if(metaFile.Type == MetaFileTypes.BootBlock || metaFile.Type == MetaFileTypes.Monitor)
             {
-                byte[] lines = File.ReadAllBytes(fileName);
+                byte[] data = File.ReadAllBytes(fileName);
 
                 metaFile.FixedDataStream = new BFixedBlocksSizeStream
                 {
                     Type = Stream.Fixed
                 };
 
-                metaFile.FixedDataStream.Data = new FixedSizeBlocksImage(lines);
+                metaFile.FixedDataStream.Data = new FixedSizeBlocksImage(data);
 
                 metaFile.FixedDataStream.IsValid = true;
             }
