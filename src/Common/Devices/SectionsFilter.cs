@@ -72,28 +72,28 @@ namespace Ru.RenleRen.Common.Devices
 						messageText = $"Sections range not supported '{currStringFilter}'";
 						break;
 					}
-					var currFrom = fromToParts[0];
-					if (int.TryParse(currFrom, out var tempIndex))
+					var currBound = fromToParts[0];
+					if (int.TryParse(currBound, out var tempIndex))
 					{
 						fromIndex = tempIndex;
 					}
 					else
 					{
-						fromName = currFrom;
+						fromName = currBound;
 					}
 
 					toIndex = fromIndex;
 					toName = fromName;
 					if (fromToParts.Length == 2)
 					{
-						currFrom = fromToParts[1];
-						if (int.TryParse(currFrom, out var tempIntTo))
+						currBound = fromToParts[1];
+						if (int.TryParse(currBound, out var tempIntTo))
 						{
 							toIndex = tempIntTo;
 						}
 						else
 						{
-							toName = currFrom;
+							toName = currBound;
 						}
 					}
 				}
@@ -472,12 +472,12 @@ namespace Ru.RenleRen.Common.Devices
 
 		public static string GetSectionNameForWinFS(this SectionDescription section)
 		{
-			var freezeSectionName = SectionDeviceSuffix + "." + section.Index.ToString("000");
+			var sectionName = SectionDeviceSuffix + "." + section.Index.ToString("000");
 			if (section.Name.IsNotNullOrEmpty())
 			{
-				freezeSectionName += "." + section.Name;
+				sectionName += "." + section.Name;
 			}
-			return freezeSectionName;
+			return sectionName;
 		}
 
 		public static string GetAllSectionsSuffix(this List<FilteredSections> sections, SectionSchemas schema)
@@ -521,21 +521,21 @@ namespace Ru.RenleRen.Common.Devices
 
 		private static string GetSectionSuffix(this FilteredSections section, SectionSchemas schema)
 		{
-			var suffix = string.Empty;
-			var prefix = string.Empty;
+			var schemaSuffix = string.Empty;
+			var sectionSuffix = string.Empty;
 			if (schema != SectionSchemas.None)
 			{
-				suffix = "." + schema.GetName();
+				schemaSuffix = "." + schema.GetName();
 			}
 			if (section.Name.IsNotNullOrEmpty())
 			{
-				prefix += ("." + section.Name);
+				sectionSuffix += ("." + section.Name);
 			}
 			else
 			{
-				prefix = ".s" + section.Index.ToString().PadLeft(3, '0');
+				sectionSuffix = ".s" + section.Index.ToString().PadLeft(3, '0');
 			}
-			return suffix+prefix;
+			return schemaSuffix+sectionSuffix;
 		}
 
 
@@ -602,7 +602,7 @@ namespace Ru.RenleRen.Common.Devices
 
 		public BFileSystem FS;
 
-		private readonly string savedSectionNumber;
+		private readonly string savedSectionName;
 		private readonly FileSystem savedFileSystem;
 		public SectionDescription(int sectionIndex, string sectionName, FileSystem fileSystem)
 		{
@@ -610,13 +610,13 @@ namespace Ru.RenleRen.Common.Devices
 			this.Name = sectionName;
 			this.FileSystem = fileSystem;
 			this.IsInFileExists = true;
-			savedSectionNumber = sectionName;
+			savedSectionName = sectionName;
 			savedFileSystem = fileSystem;
 		}
 
 		public void Clean()
 		{
-			this.Name = savedSectionNumber;
+			this.Name = savedSectionName;
 			this.FileSystem = savedFileSystem;
 			this.Offset = 0;
 			this.UsableSize = 0;
