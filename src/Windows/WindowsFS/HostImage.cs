@@ -734,17 +734,17 @@ public class HostImage
 
    void CreateNewImage()
    {
-      bool isFixed = this.HostFileDescription.DeviceInfo.Type == DeviceType.FixedBlockSize ||
+      bool isKnownType = this.HostFileDescription.DeviceInfo.Type == DeviceType.FixedBlockSize ||
                      this.HostFileDescription.DeviceInfo.Type == DeviceType.VariableBlockSize ||
                      this.HostFileDescription.DeviceInfo.Type == DeviceType.NotApplicable;
       bool isWinFS = this.HostFileDescription.DeviceInfo.Type == DeviceType.NotApplicable;
-      bool isVaray = this.HostFileDescription.DeviceInfo.Type == DeviceType.FixedBlockSize ||
+      bool isImageFile = this.HostFileDescription.DeviceInfo.Type == DeviceType.FixedBlockSize ||
                      this.HostFileDescription.DeviceInfo.Type == DeviceType.VariableBlockSize;
-      if (isFixed)
+      if (isKnownType)
       {
          try
          {
-            if (isVaray)
+            if (isImageFile)
             {
                if (!File.Exists(this.HostFileDescription.FileName))
                {
@@ -833,7 +833,7 @@ public class HostImage
 
       if (sectionsFilters.IsNotNullOrEmpty())
       {
-         List<FilteredSections> filteredSections_ = new List<FilteredSections>();
+         List<FilteredSections> matchedSections = new List<FilteredSections>();
          for (int i = 0; i < sectionsFilters.Length; i++)
          {
             SectionsFilter sectionsFilter = sectionsFilters[i];
@@ -845,7 +845,7 @@ public class HostImage
                for (int sectionIdx = 0; sectionIdx < this.sections.Count; sectionIdx++)
                {
                   SectionDescription sectionDescription = this.sections[sectionIdx];
-                  filteredSections_.Add(new FilteredSections(sectionDescription.Index, sectionDescription.Name, fileSystem));
+                  matchedSections.Add(new FilteredSections(sectionDescription.Index, sectionDescription.Name, fileSystem));
                }
             }
             else
@@ -869,7 +869,7 @@ public class HostImage
                         if (this.sections[i1].Index == sectionIdx)
                         {
                            SectionDescription sectionDescription = this.sections[i1];
-                           filteredSections_.Add(new FilteredSections(sectionDescription.Index, sectionDescription.Name, fileSystem));
+                           matchedSections.Add(new FilteredSections(sectionDescription.Index, sectionDescription.Name, fileSystem));
 
                            break;
                         }
@@ -880,7 +880,7 @@ public class HostImage
          }
          if (result)
          {
-            filteredSections = filteredSections_;
+            filteredSections = matchedSections;
          }
       }
       else
@@ -1083,22 +1083,22 @@ public class HostImage
    /// </summary>
    void FillSections()
    {
-      int maxid = this.sections.Count > 0 ? this.sections[0].Index : 0;
+      int maxIndex = this.sections.Count > 0 ? this.sections[0].Index : 0;
 
       for (int idx = 1; idx < this.sections.Count; idx++)
       {
-         maxid = Math.Max(maxid, this.sections[idx].Index);
+         maxIndex = Math.Max(maxIndex, this.sections[idx].Index);
       }
 
-      bool[] sectors = new bool[maxid + 1];
+      bool[] isSectionRead = new bool[maxIndex + 1];
 
       for (int idx = 0; idx < this.sections.Count; idx++)
       {
-         int sectorIdx = this.sections[idx].Index;
-         if (!sectors[sectorIdx])
+         int sectionIndex = this.sections[idx].Index;
+         if (!isSectionRead[sectionIndex])
          {
             this.ReadSection(idx);
-            sectors[sectorIdx] = true;
+            isSectionRead[sectionIndex] = true;
          }
       }
    }
@@ -1109,14 +1109,14 @@ public class HostImage
       SectionDescription sectionDescription = this.sections[idx];
 
       long resSize = sectionDescription.Size;
-      string pathTmp = string.Empty;
+      string sectionPath = string.Empty;
       bool isNoneFS = this.HostFileDescription.DeviceInfo.Device == Device.Path && sectionDescription.FileSystem == FileSystem.NONE;
 
       try
       {
          if (isNoneFS)
          {
-            pathTmp = this.ModifyPathForWinFS(isOnlySectionInRequest, idx, this.HostFileDescription.FileName);
+            sectionPath = this.ModifyPathForWinFS(isOnlySectionInRequest, idx, this.HostFileDescription.FileName);
          }
 
          if (this.HostFileDescription.DeviceInfo.Type == DeviceType.FixedBlockSize)
@@ -1165,7 +1165,7 @@ public class HostImage
          {
             PathDeviceInfo pathDeviceInfo = this.HostFileDescription.DeviceInfo as PathDeviceInfo;
 
-            FileInfo fileInfo = new FileInfo(pathTmp);
+            FileInfo fileInfo = new FileInfo(sectionPath);
             if (isStorageExists && !fileInfo.Exists)
             {
                throw new Exception("HostImage.ReadSection - check implementation!");
@@ -1182,7 +1182,7 @@ public class HostImage
                sectionDescription.Data = new FixedSizeBlocksImage(new LongArray<byte>(fileSize));
 
                ((FixedSizeBlocksImage)sectionDescription.Data).SetBlockSize(pathDeviceInfo.BlockSize, pathDeviceInfo.ToPhysical);
-               resSize = sectionDescription.Data.Load(pathTmp, sectionDescription.Offset, sectionDescription.Size);
+               resSize = sectionDescription.Data.Load(sectionPath, sectionDescription.Offset, sectionDescription.Size);
             }
          }
 
@@ -1192,12 +1192,12 @@ public class HostImage
          }
          else
          {
-            this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read {sectionDescription.Size} bytes from \"{pathTmp}\"");
+            this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read {sectionDescription.Size} bytes from \"{sectionPath}\"");
          }
       }
       catch (Exception e)
       {
-         this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read '{pathTmp}': '{e.Message}'");
+         this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read '{sectionPath}': '{e.Message}'");
       }
 
       return resSize;
@@ -1219,9 +1219,9 @@ public class HostImage
       {
          if (sectionDescription.FS.IsNull())
          {
-            long savedSize = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
+            long dataOffset = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
             Utils.WipeDirectory(path);
-            sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, savedLength);
+            sectionDescription.Data.Save(path, sectionDescription.Offset, dataOffset, savedLength);
          }
          else
          {
@@ -1237,9 +1237,9 @@ public class HostImage
                      bFileSystem.Parse();
                      bFileSystem.UnPatch();
                   }
-                  long savedSize = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
+                  long dataOffset = sectionDescription.IsInFileExists ? sectionDescription.Offset : 0;
                   Utils.WipeDirectory(path);
-                  sectionDescription.Data.Save(path, sectionDescription.Offset, savedSize, savedLength);
+                  sectionDescription.Data.Save(path, sectionDescription.Offset, dataOffset, savedLength);
                   if (sectionDescription.FS.FileSystem != FileSystem.NONE)
                   {
                      bFileSystem.Patch();
