@@ -164,9 +164,7 @@ public class HostImage
          allSectionsSuffix = SectionHelpers.GetAllSectionsSuffix(filteredSections, this.HostFileDescription.Schema);
       }
 
-      string fileNameForLog = this.HostFileDescription.FileName + allSectionsSuffix + suffix + HostImage.MyLogSuffix;
-
-      return fileNameForLog;
+      return this.HostFileDescription.FileName + allSectionsSuffix + suffix + HostImage.MyLogSuffix;
    }
 
    public void Dir(SectionsFilter[] dirSectionsFilters, string command, string dirImageFileName, string suffixDir)
@@ -656,8 +654,6 @@ public class HostImage
       this.IsOpened = this.informator.IsNoError;
    }
 
-   #region XXX
-
    /// <returns>Needed size for file</returns>
    long CheckSizes(long reqFileSize)
    {
@@ -730,7 +726,6 @@ public class HostImage
 
       return reqFileSize;
    }
-   #endregion
 
    void CreateNewImage()
    {
@@ -817,7 +812,7 @@ public class HostImage
       }
       catch (Exception e)
       {
-         this.informator.Set(StatusCode.HostFileError, $"{"FillSections"} cannot open '{this.HostFileDescription.FileName}': '{e.Message}'");
+         this.informator.Set(StatusCode.HostFileError, $"FillSections cannot open '{this.HostFileDescription.FileName}': '{e.Message}'");
       }
    }
 
@@ -1192,12 +1187,12 @@ public class HostImage
          }
          else
          {
-            this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read {sectionDescription.Size} bytes from \"{sectionPath}\"");
+            this.informator.Set(StatusCode.HostFileError, $"ReadSection cannot read {sectionDescription.Size} bytes from \"{sectionPath}\"");
          }
       }
       catch (Exception e)
       {
-         this.informator.Set(StatusCode.HostFileError, $"{"ReadSection"} cannot read '{sectionPath}': '{e.Message}'");
+         this.informator.Set(StatusCode.HostFileError, $"ReadSection cannot read '{sectionPath}': '{e.Message}'");
       }
 
       return resSize;
