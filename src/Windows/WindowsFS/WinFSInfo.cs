@@ -45,8 +45,7 @@ public class WinFSInfo : PBFSInfo
     {
         if (DevicesDescription.DevicesInfo.IsNotNull())
         {
-            PathDeviceInfo? pdi = (PathDeviceInfo?)DeviceInfoHelper.Search(DevicesDescription.DevicesInfo, parentDevice);
-            parent = pdi;
+            parent = (PathDeviceInfo?)DeviceInfoHelper.Search(DevicesDescription.DevicesInfo, parentDevice);
         }
     }
 }
