@@ -101,7 +101,7 @@ namespace Ru.RenleRen.Common.Devices {
 			this.afterLength = (int)loadedLength;
 			this.afterClass = 0;
 			if (data.IsNotNull() && data.Length > 0) {
-				this.Data = new SmartArray<byte>((IArray<byte>)data);
+				this.Data = new SmartArray<byte>(data);
 			}
 		}
 
