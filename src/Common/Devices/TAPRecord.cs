@@ -112,12 +112,12 @@ namespace Ru.RenleRen.Common.Devices {
 		public byte[] ToArray() {
 			var array = new byte[this.FullLength];
 
-			var byteArray = System.BitConverter.GetBytes(this.BeforeLength);
-			byteArray[3] = (byte)(this.BeforeClass * 16 + byteArray[3] % 16);
-			array[0] = byteArray[0];
-			array[1] = byteArray[1];
-			array[2] = byteArray[2];
-			array[3] = byteArray[3];
+			var beforeBytes = System.BitConverter.GetBytes(this.BeforeLength);
+			beforeBytes[3] = (byte)(this.BeforeClass * 16 + beforeBytes[3] % 16);
+			array[0] = beforeBytes[0];
+			array[1] = beforeBytes[1];
+			array[2] = beforeBytes[2];
+			array[3] = beforeBytes[3];
 
 			if (this.Data.IsNotNull()) {
 				for (int i = 0; i < this.Data.Length; i++) {
@@ -125,12 +125,12 @@ namespace Ru.RenleRen.Common.Devices {
 				}
 			}
 
-			var byteArray1 = System.BitConverter.GetBytes(this.AfterLength);
-			byteArray1[3] = (byte)(this.AfterClass * 16 + byteArray1[3] % 16);
-			array[array.Length - 4] = byteArray1[0];
-			array[array.Length - 3] = byteArray1[1];
-			array[array.Length - 2] = byteArray1[2];
-			array[array.Length - 1] = byteArray1[3];
+			var afterBytes = System.BitConverter.GetBytes(this.AfterLength);
+			afterBytes[3] = (byte)(this.AfterClass * 16 + afterBytes[3] % 16);
+			array[array.Length - 4] = afterBytes[0];
+			array[array.Length - 3] = afterBytes[1];
+			array[array.Length - 2] = afterBytes[2];
+			array[array.Length - 1] = afterBytes[3];
 
 			return array;
 		}
