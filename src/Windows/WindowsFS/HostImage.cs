@@ -832,8 +832,8 @@ public class HostImage
          for (int i = 0; i < sectionsFilters.Length; i++)
          {
             SectionsFilter sectionsFilter = sectionsFilters[i];
-            FileSystem fileSystem = sectionsFilter.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE
-                                          ? Ru.RenleRen.Common.FS.FileSystem.NONE
+            FileSystem fileSystem = sectionsFilter.FileSystem == FileSystem.NONE
+                                          ? FileSystem.NONE
                                           : (this.DeviceInfo.Device == Device.Path ? FileSystem.WinFS : sectionsFilter.FileSystem);
             if (sectionsFilter.IsAll)
             {
@@ -904,7 +904,7 @@ public class HostImage
          {
             if (this.sections[idx].Index == filteredSectionIndex.Index)
             {
-               if (filteredSectionIndex.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE)
+               if (filteredSectionIndex.FileSystem == FileSystem.NONE)
                {
                   this.sections[idx].FileSystem = FileSystem.NONE;
                }
@@ -915,7 +915,7 @@ public class HostImage
 
          if (idx >= this.sections.Count)
          {
-            FileSystem fileSystem = (filteredSectionIndex.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
+            FileSystem fileSystem = (filteredSectionIndex.FileSystem == FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
             SectionDescription sectionDescription = new SectionDescription(filteredSectionIndex.Index, string.Empty, fileSystem);
             if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
             {
@@ -974,7 +974,7 @@ public class HostImage
                      {
                         if (this.sections[idx1].Index == idx)
                         {
-                           if (sectionsFilter.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE)
+                           if (sectionsFilter.FileSystem == FileSystem.NONE)
                            {
                               this.sections[idx1].FileSystem = FileSystem.NONE;
                            }
@@ -986,7 +986,7 @@ public class HostImage
                      if (idx1 >= this.sections.Count)
                      {
                         isChanged = true;
-                        FileSystem fileSystem = (sectionsFilter.FileSystem == Ru.RenleRen.Common.FS.FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
+                        FileSystem fileSystem = (sectionsFilter.FileSystem == FileSystem.NONE ? FileSystem.NONE : this.HostFileDescription.DefaultFileSystem);
                         SectionDescription sectionDescription = new SectionDescription(idx, string.Empty, fileSystem);
                         if (SectionHelpers.FillSectionInfo(sectionDescription, this.HostFileDescription.Schema, 0, isCreateImage: true))
                         {
