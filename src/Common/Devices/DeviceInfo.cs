@@ -49,7 +49,7 @@ namespace Ru.RenleRen.Common.Devices
         /// <summary>
         /// A method to transform a logical block address into a physical block address
         /// </summary>
-        /// <remarks>If it is null, the file storage is sequential(uses a TAPContainer)</remarks>
+        /// <remarks>If it is null, the file storage is sequential(uses a TAPe)</remarks>
         public MakeInterlace ToPhysical;
 
         public bool IsInterlaced => ToPhysical.IsNotNull();

@@ -14,10 +14,10 @@ namespace Ru.RenleRen.Common.FS
     {
         #region Fields
 
-        TAPContainer fixedPart;
+        TAPe fixedPart;
         long fixedPartCount;
 
-        TAPContainer_S variablePart;
+        TAPe_S variablePart;
         long variablePartCount;
 
         long currentBlockNum;
@@ -54,7 +54,7 @@ namespace Ru.RenleRen.Common.FS
         {
             if (data.IsNotNull())
             {
-                this.fixedPart = new TAPContainer(data, 0);
+                this.fixedPart = new TAPe(data, 0);
                 this.fixedPartCount = fixedPart.Tape.Length;
             }
             else
@@ -65,7 +65,7 @@ namespace Ru.RenleRen.Common.FS
         }
         void Init()
         {
-            variablePart = new TAPContainer_S();
+            variablePart = new TAPe_S();
             variablePartCount = 0;
             Rewind();
         }

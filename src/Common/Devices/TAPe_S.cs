@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Ru.RenleRen.Common.Devices
 {
-	public class TAPContainer_S
+	public class TAPe_S
 	{
 		public List<TAPRecord> Tape { get; private set; }
 
@@ -16,7 +16,7 @@ namespace Ru.RenleRen.Common.Devices
 			}
 		}
 
-		public TAPContainer_S() {
+		public TAPe_S() {
 			this.Tape = new List<TAPRecord>();
 		}
 	}

@@ -4,7 +4,7 @@ using Ru.RenleRen.Helpers;
 
 namespace Ru.RenleRen.Common.Devices
 {
-	public class TAPContainer
+	public class TAPe
 	{
 		[Map(".BLKC ?", PDP11Type.ByDescription, ByteOrder.LittleByteEndian)]
 		public TAPRecord[] Tape { get; set; }
@@ -19,11 +19,11 @@ namespace Ru.RenleRen.Common.Devices
 			}
 		}
 
-		static TAPContainer() {
-			MapperHelpers.StaticFieldsValueUpdater<TAPContainer>();
+		static TAPe() {
+			MapperHelpers.StaticFieldsValueUpdater<TAPe>();
 		}
 
-		public TAPContainer(IArray<byte> data, long baseOffset = 0L) {
+		public TAPe(IArray<byte> data, long baseOffset = 0L) {
 			MapperHelpers.OneWayMapper(this, data, baseOffset);
 		}
 	}
