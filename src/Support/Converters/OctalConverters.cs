@@ -12,10 +12,3 @@ public static class OctalConverters
 	/// </summary>
 	public static string Octal(long value, int minDigits = 6) => System.Convert.ToString(value, 8).PadLeft(minDigits, '0');
 }
-
-/// <summary>
-/// Место для байтовых преобразователей Radix-50
-/// </summary>
-public static class Rad50ByteConverters
-{
-}

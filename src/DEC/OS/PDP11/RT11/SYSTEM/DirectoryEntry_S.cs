@@ -4,7 +4,6 @@ using Ru.RenleRen.Support.Converters;
 using Ru.RenleRen.Support.Interfaces;
 using Ru.RenleRen.Types;
 using Ru.RenleRen.Types.MappedArrays.Attributes;
-using static Ru.RenleRen.Support.Converters.Rad50ByteConverters;
 
 namespace Ru.RenleRen.DEC.OS.PDP11.RT11.SYSTEM
 {
