@@ -1,11 +1,9 @@
 using System.Runtime.Versioning;
 
-using Ru.RenleRen.Common.Buffers;
 using Ru.RenleRen.Common.Devices;
 using Ru.RenleRen.Common.Exceptions;
 using Ru.RenleRen.Common.FS;
 using Ru.RenleRen.Common.FS.Images;
-using Ru.RenleRen.Common.Storages;
 
 using Ru.RenleRen.Helpers;
 

@@ -1,5 +1,4 @@
 using Ru.RenleRen.Common.Devices;
-using Ru.RenleRen.Common.Facade;
 using Ru.RenleRen.Common.FS;
 using Ru.RenleRen.Common.FS.Images;
 using Ru.RenleRen.Helpers;

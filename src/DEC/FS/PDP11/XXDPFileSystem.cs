@@ -2,18 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using Ru.RenleRen.Common.Devices;
-using Ru.RenleRen.Common.Devices.SmartDevices;
 using Ru.RenleRen.Common.FS;
-using Ru.RenleRen.Common.FS.FSItems.BlockLists;
-using Ru.RenleRen.Common.FS.FSItems.Directories;
-using Ru.RenleRen.Common.FS.FSItems.Files;
 using Ru.RenleRen.Common.FS.Images;
 using Ru.RenleRen.DEC.Common.PDP11;
 using Ru.RenleRen.Helpers;
-using Ru.RenleRen.Support.Bytes;
 using Ru.RenleRen.Support.Converters;
 using Ru.RenleRen.Support.Interfaces;
-using Ru.RenleRen.Support.Support;
 using Ru.RenleRen.Support.SupportLibs;
 
 namespace Ru.RenleRen.DEC.FS.PDP11
