@@ -66,9 +66,7 @@ namespace Ru.RenleRen.DEC.FS.PDP11
             bool                    pIsDDMayBePatched
         )
         {
-            var fs = new XXDPFileSystem(pInformator, this, isReadonly, data, changedBlocksFlags, badBlocks, pIsDDMayBePatched);
-
-            return fs;
+            return new XXDPFileSystem(pInformator, this, isReadonly, data, changedBlocksFlags, badBlocks, pIsDDMayBePatched);
         }
 
         #endregion
