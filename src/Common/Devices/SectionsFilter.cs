@@ -19,10 +19,10 @@ namespace Ru.RenleRen.Common.Devices
 		private const long SOneGB = 1024 * S1Mb;
 		private const long S32MbMinus1Block = S32Mb - S1Block;
 
-		private const long duSectionFullSize = 32 * S1Mb;
+		private const long duSectionFullSize = S32Mb;
 		private const long duSectionUsableSize = S32Mb - S1Block;
 
-		private const long cfMBSectionFullSize = 32 * S1Mb;
+		private const long cfMBSectionFullSize = S32Mb;
 		private const long cfMBSectionUsableSize = S32Mb - S1Block;
 		private const long cf1GBSectionFullSize = 1 * SOneGB;
 		private const long cf2GBSectionFullSize = 2 * 1 * SOneGB;
