@@ -608,7 +608,7 @@ namespace Ru.RenleRen.DigitalResearch.FS
             stream.Data = new FixedSizeBlocksImage(MyImage.BlkGetBlocks(start, byteOffset, blkCount));
         }
 
-        private static void Parse2(BFixedBlocksSizeStream stream, byte[] data)
+        private static void Parse(BFixedBlocksSizeStream stream, byte[] data)
         {
             stream.Data = new FixedSizeBlocksImage(data);
         }
