@@ -947,7 +947,7 @@ namespace Ru.RenleRen.Helpers
             }
         }
 
-        public static void OneWayMapper2(this object obj, IArray<byte> data, long baseOffset = 0)
+        public static void OneWayOrdinalMapper(this object obj, IArray<byte> data, long baseOffset = 0)
         {
             if (IsNotNull(obj))
             {

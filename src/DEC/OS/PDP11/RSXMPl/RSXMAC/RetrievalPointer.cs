@@ -14,7 +14,7 @@ public class RetrievalPointer
     [Map("M.CNT: .BLKB ?M.CTSZ")] public uint Count;
     [Map("M.LBN: .BLKB ?M.LBSZ")] public uint StartLBN;
 
-    public RetrievalPointer(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayMapper2(this, data, baseOffset);
+    public RetrievalPointer(IArray<byte> data, long baseOffset = 0) => MapperHelpers.OneWayOrdinalMapper(this, data, baseOffset);
 
     static RetrievalPointer() => MapperHelpers.StaticFieldsValueUpdater<RetrievalPointer>();
 }
