@@ -62,24 +62,24 @@ public class HostImage
 
    #region Manager
 
-   public StatusCode Mount(bool isSaveConent, bool pIsDDMayBePatched)
+   public StatusCode Mount(bool isSaveContent, bool pIsDDMayBePatched)
    {
       StatusCode result = StatusCode.OK;
 
       for (int idx = 0; idx < sections.Count; idx++)
       {
-         result = Mount(idx, isSaveConent, pIsDDMayBePatched);
+         result = Mount(idx, isSaveContent, pIsDDMayBePatched);
 
          if (result != StatusCode.OK) break;
       }
 
       return result;
    }
-   public StatusCode Mount(int sectionIdx, bool isSaveConent, bool pIsDDMayBePatched)
+   public StatusCode Mount(int sectionIdx, bool isSaveContent, bool pIsDDMayBePatched)
    {
-      return Mount(sectionIdx, sections[sectionIdx].FileSystem, isSaveConent, pIsDDMayBePatched);
+      return Mount(sectionIdx, sections[sectionIdx].FileSystem, isSaveContent, pIsDDMayBePatched);
    }
-   public StatusCode Mount(int sectionIdx, FileSystem fileSystem, bool isSaveConent, bool pIsDDMayBePatched)
+   public StatusCode Mount(int sectionIdx, FileSystem fileSystem, bool isSaveContent, bool pIsDDMayBePatched)
    {
       StatusCode result = StatusCode.OK;
       SectionDescription sectionDescription = sections[sectionIdx];
@@ -100,7 +100,7 @@ public class HostImage
       sectionDescription.FS = FSUtils.CreateFS(informator, hostFileName, HostFileDescription.DeviceInfo, fileSystem, sectionDescription.Data,
                                                IsReadonly, ChangedBlocks, badBlocks, pIsDDMayBePatched);
 
-      if (this.isStorageExists && isSaveConent)
+      if (this.isStorageExists && isSaveContent)
       {
          result = sectionDescription.FS.Parse();
          if (result != StatusCode.OK)
